@@ -1,0 +1,455 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using LibVLCSharp.Avalonia;
+using LibVLCSharp.Shared;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using CylaRix.Windows;
+using BeltaBex.AvaloniaUtils.Models;
+using BeltaBex.AvaloniaUtils.Models.IShapeModel;
+using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
+using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
+using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
+using BeltaBex.Globals.Dialogs;
+using BeltaBex.Log;
+using BeltaBex.Model.ProjectClass;
+using BeltaBex.Services;
+using BeltaBex.Services.ApplicationConfiguration;
+using BeltaBex.Services.Dialogs;
+using BeltaBex.Services.ProjectManager;
+using BeltaBex.Services.UserApplicationSetting;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia.Input;
+using Avalonia.Media;
+using BeltaBex.Model;
+
+namespace CylaRix.Controls;
+
+public partial class CanvasEldaNixView : UserControl
+{
+    #region Avalonia améliorations
+
+    private Point _currentMousePosition;
+    private PointerPointProperties _currentMouseButton;
+    private IShapes? _currentAboveShape = null!;
+    private double _scaleFactor;
+    private int _magnetThreshold;
+    private string? _currentDrawingLog;
+    private readonly List<Control> _pointIndicators;
+    private readonly List<string> _currentDrawingLogList;
+    private bool _isShowShapePointsAreVisible;
+
+    private static Action<object>? ObjectActionCallback;
+
+    private static readonly StyledProperty<string?> InitGeoScale = AvaloniaProperty.Register<CanvasEldaNixView, string?>(
+        nameof(InitialGeoScale));
+
+    public string? InitialGeoScale
+    {
+        get => GetValue(InitGeoScale);
+        set => SetValue(InitGeoScale, value);
+    }
+
+    #endregion
+
+    // Constantes pour les seuils et valeurs par défaut
+    private const int MagnetThresholdDefault = 10;
+    private readonly CanvasEldaNixViewModel _canvasEldaNixViewModel;
+
+    // Ajouter un contrôle pour afficher la vidéo
+    private readonly VideoView _videoViewer;
+    private readonly MediaPlayer _mediaPlayer;
+    private readonly LibVLC _libVlc;
+    private Media? _currentMedia;
+
+    // Collection pour stocker les formes
+    private readonly List<IShapes> _shapeList;
+
+    // État actuel
+    private IShapes? _currentShape;
+
+    // Indicateurs visuels
+    private readonly Ellipse _selectionIndicator;
+    private readonly Ellipse _closedIndicator;
+
+    // Interaction states
+    private InteractionMode _currentInteractionMode;
+    private DrawingMode _currentDrawingMode;
+    private ShapeMode _currentShapeMode;
+    private ColorShapeItem _colorShapeItem;
+
+    private ILogger<CanvasEldaNixView> _myLogger;
+
+    // Load configuration settings
+    public IAppConfiguration? AppConfiguration;
+
+    // Services
+    private EventAggregator _eventAggregator = null!;
+    public IProjectManager? ProjectManager { get; }
+    public IUserSettings? UserSettings { get; set; }
+
+    #region Properties
+
+    private Point CurrentMousePosition //   Propriété pour CurrentMousePosition
+    {
+        get => _currentMousePosition;
+        set
+        {
+            _currentMousePosition = value;
+            // Each assignment refreshes the displayed mouse position, even when the value does not
+            // change.
+            UpdateCurrentMousePosition();
+        }
+    }
+
+    private PointerPointProperties CurrentMouseButton //   Propriété pour CurrentMouseButton
+    {
+        get => _currentMouseButton;
+        set
+        {
+            _currentMouseButton = value;
+
+            UpdateCurrentMouseButton();
+        }
+    }
+
+    private string CurrentDrawingLog //   Propriété pour CurrentDrawingLog
+    {
+        get => _currentDrawingLog;
+        set
+        {
+            _currentDrawingLog = value;
+
+            // Each assignment refreshes the displayed log, so setting the same message again still
+            // updates it.
+            UpdateCurrentDrawingLog();
+        }
+    }
+
+    private InteractionMode CurrentInteractionMode
+    {
+        get => _currentInteractionMode;
+        set
+        {
+            // Change handlers run only on a real change, which avoids redundant refreshes.
+            if (_currentInteractionMode != value)
+            {
+                _currentInteractionMode = value;
+                OnInteractionModeChanged();
+            }
+        }
+    }
+
+    private DrawingMode CurrentDrawingMode
+    {
+        get => _currentDrawingMode;
+        set
+        {
+            if (_currentDrawingMode == value) return;
+            _currentDrawingMode = value;
+            OnDrawingModeChanged();
+        }
+    }
+
+    private ShapeMode CurrentShapeMode
+    {
+        get => _currentShapeMode;
+        set
+        {
+            if (_currentShapeMode == value) return;
+            _currentShapeMode = value;
+            OnShapeModeChanged();
+        }
+    }
+
+    // Drawing variables
+    private Dictionary<string, double> DrawingCanvasSize { get; set; }
+
+    // Geographical Map
+    private double GeoScaleFactor { get; set; }
+
+    #endregion
+
+    /// <summary>
+    /// The parameterless constructor shows every toolbar control and hands its view model to the
+    /// main constructor.
+    /// </summary>
+    public CanvasEldaNixView() : this(new CanvasEldaNixViewModel
+    {
+        IsComboBoxGeoScaleIsVisible = true,
+        IsComboBoxGeoMapTypeIsVisible = true,
+        IsButtonPoolIsVisible = true,
+        IsButtonZoneCouvertureIsVisible = true,
+        IsButtonShapeLineIsVisible = true,
+        IsButtonShapeShapePov = true,
+        IsButtonShapeShapeRoseDesVents = true,
+        IsButtonShapeShapeLimiteTerrain = true,
+        IsButtonShapeRectangleIsVisible = true,
+        IsButtonShapeEllipseIsVisible = true,
+        IsButtonShapeClosedIsVisible = true,
+        IsButtonShapeTextIsVisible = true,
+        IsButtonImportImageIsVisible = true,
+        IsButtonResetIsVisible = true,
+        IsButtonCompletedIsVisible = true,
+        IsToggleSwitchScaleIsVisible = true,
+        IsToggleSwitchNaturalFloorIsVisible = true,
+        IsButtonImportLorveRelImageIsVisible = true,
+        IsImageListLorveRelIsVisible = true
+    })
+    {
+    }
+
+    private void InitializeCanvas()
+    {
+        DrawingCanvas.PointerPressed += Canvas_PointerPressed;
+        DrawingCanvas.PointerMoved += Canvas_PointerMoved;
+        DrawingCanvas.PointerReleased += Canvas_PointerReleased;
+        DrawingCanvas.PointerExited += Canvas_PointerExited;
+        DrawingCanvas.PointerEntered += Canvas_PointerEntered;
+
+        // Initializes the scaling factor
+        _scaleFactor = 1.0 / 7.0; // 7 meters long
+
+        // Initializes viewModels
+        InitViewModel();
+
+        // Initializes grid and magnetism parameters
+        _canvasEldaNixViewModel.MagnetThresholdValue = MagnetThresholdDefault;
+
+        // Adds visual indicators
+        DrawingCanvas.Children.Add(_selectionIndicator);
+        DrawingCanvas.Children.Add(_closedIndicator);
+
+        // Initializes the drawing mode
+        CurrentInteractionMode = InteractionMode.None;
+        CurrentDrawingMode = DrawingMode.None;
+        CurrentShapeMode = ShapeMode.None; // Assurez-vous que le ShapeMode est None au démarrage
+
+        // Initializes the Size of the canvas
+        LayoutUpdated += CanvasEldaNixView_LayoutUpdated;
+    }
+
+    private void CanvasEldaNixView_LayoutUpdated(object? sender, EventArgs e)
+    {
+        // Runs on every layout pass, not only on size changes, so the scale and container width
+        // stay in step with the current bounds.
+        ScrollViewer_OnSizeChanged(null, null);
+    }
+
+    private void ScrollViewer_OnSizeChanged(object? sender, SizeChangedEventArgs? e)
+    {
+        // A zero height would make the scale zero and collapse the canvas to nothing, so the
+        // resize waits until the container has been laid out.
+        if (canvasContainer.Bounds.Height == 0) return;
+
+        // The canvas is scaled to fit the container height while keeping its aspect ratio; for
+        // example a 400 high container over an 800 high canvas gives 0.5, and an 1200 wide canvas
+        // then gets a 600 wide container.
+        var scale = canvasContainer.Bounds.Height / _canvasEldaNixViewModel.CanvasSizeHeight;
+        DrawingCanvas.RenderTransform = new MatrixTransform(Matrix.CreateScale(scale, scale));
+        canvasContainer.Width = _canvasEldaNixViewModel.CanvasSizeWidth * scale;
+    }
+
+    private void AddSwimmingPool()
+    {
+        // Check if the object already exists in the _shapeList
+        var existingSwimmingPool = _shapeList.Where(s => s is PoolShape).FirstOrDefault();
+
+        // If the object exists, select it and exit method
+        if (existingSwimmingPool != null)
+        {
+            SetSelectedShape(existingSwimmingPool);
+            return;
+        }
+
+        // CheckIf curentGeoposition dont exists
+        if (ProjectManager.CurrentProject.CurrentGeoPosition.Any() == false) return;
+
+        // Initialise the swimming pool shape
+        PoolShape shape = new PoolShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+        shape.SetProjectManager(ProjectManager);
+        ((PoolShape)shape).SetScale(1);
+
+        // Set swimming pool visibility at the DP2 layer
+        shape.ViewVisibility.Add("DP2");
+        // The drawable element must be on the canvas before redrawing and positioning so that the
+        // shape has a visual to update.
+        DrawingCanvas.Children.Add(shape.GetDrawableElement());
+        shape.Redraw();
+        _shapeList.Add(shape);
+
+        // Set position in the canvas center
+        shape.SetPosition(new Point(DrawingCanvas.Bounds.Width / 2.0, DrawingCanvas.Bounds.Height / 2));
+
+        // Select the new swimming pool
+        SetSelectedShape(shape);
+
+        // Save to project
+        SaveCanvasShapeIntoProject();
+
+        CurrentDrawingLog = "Swimming pool added";
+    }
+
+
+    private void InitViewModel()
+    {
+        // Shows the number of shapes currently in the list.
+        _canvasEldaNixViewModel.DebugShapeNumber = $"{_shapeList.Count}";
+
+        _canvasEldaNixViewModel.IsFillColorIsVisible = false;
+        _canvasEldaNixViewModel.IsShapeMeasurementIsVisible = true;
+        _canvasEldaNixViewModel.IsShapeRotationIsVisible = false;
+        _canvasEldaNixViewModel.IsShapeTextIsVisible = false;
+        _canvasEldaNixViewModel.IsShapeStrokeThicknessIsVisible = false;
+        _canvasEldaNixViewModel.IsShapeStrokeDashArrayIsVisible = false;
+        _canvasEldaNixViewModel.IsShapeStrokeDashArrayIsVisible = false;
+
+        _canvasEldaNixViewModel.ShapeFillColor = Colors.Transparent;
+        _canvasEldaNixViewModel.ShapeName = string.Empty;
+        _canvasEldaNixViewModel.ShapeStrokeColor = Colors.Black;
+        _canvasEldaNixViewModel.StrokeDashArray = 0;
+        _canvasEldaNixViewModel.StrokeThickness = 2;
+        _canvasEldaNixViewModel.RotationValue = 0;
+        _canvasEldaNixViewModel.ShapeSize = 0;
+
+        // The first entry is fully transparent white and serves as the "no colour" choice.
+        _canvasEldaNixViewModel.ShapeAvailableColors = new List<SolidColorBrush>
+        {
+            new(Color.FromArgb(0, 0xff, 0xff, 0xff)),
+            new(Color.FromArgb(255, 0xff, 0, 0)),
+            new(Color.FromArgb(255, 100, 0xff, 100)),
+            new(Color.FromArgb(255, 0, 0, 0xff)),
+            new(Color.FromArgb(255, 100, 100, 100)),
+            new(Color.FromArgb(255, 0, 0, 0))
+        };
+    }
+
+
+    private void UpdateShapeDetailsPanel(string? shapeName = null)
+    {
+        // The panel may not be loaded yet when this is called early.
+        if (shapeDetailsPanel == null) return;
+        // Masque tous les contrôles par défaut
+        foreach (var control in shapeDetailsPanel.Children)
+        {
+            control.IsVisible = false;
+        }
+
+        // Case of DP6, DP7 and DP8
+        if (
+            _canvasEldaNixViewModel.CurrentView == "DP6" ||
+            _canvasEldaNixViewModel.CurrentView == "DP7" ||
+            _canvasEldaNixViewModel.CurrentView == "DP8")
+        {
+            shapeDetailsText.IsVisible = true;
+
+            return;
+        }
+
+        // If shapeName is not null, shows the panel depending on its type
+        if (shapeName != null)
+        {
+            switch (shapeName)
+            {
+                case "ZoneCouverture":
+                    shapeDetailsZone.IsVisible = true;
+                    break;
+                case "TextBlockShape":
+                    shapeDetailsText.IsVisible = true;
+                    break;
+                case "RoseDesVentsShape":
+                    shapeDetailsRoseDesVents.IsVisible = true;
+                    break;
+                case "PoolShape":
+                    shapeDetailsPool.IsVisible = true;
+                    break;
+            }
+        }
+        else
+        {
+            // shows the panel depending on its type
+            StackPanel? visibleControl = null;
+            switch (CurrentDrawingMode)
+            {
+                case DrawingMode.Pool:
+                    visibleControl = shapeDetailsPool;
+                    break;
+                case DrawingMode.Line:
+                    visibleControl = shapeDetailsLine;
+                    break;
+                case DrawingMode.LineDp3:
+                    visibleControl = ShapeDetailsDp3Line;
+                    break;
+                case DrawingMode.Ellipse:
+                    visibleControl = shapeDetailsZone;
+                    break;
+                case DrawingMode.TextBlock:
+                    visibleControl = shapeDetailsText;
+                    break;
+                case DrawingMode.Polygon:
+                    visibleControl = shapeDetailsSurface;
+                    break;
+                case DrawingMode.Rectangle:
+                    visibleControl = shapeDetailsRectangle;
+                    break;
+                case DrawingMode.TerrainLimits:
+                    visibleControl = shapeDetailsTerrainLimits;
+                    break;
+                case DrawingMode.PointOfView:
+                    visibleControl = shapeDetailsPOV;
+                    break;
+                case DrawingMode.RoseDesVents:
+                    visibleControl = shapeDetailsRoseDesVents;
+                    break;
+            }
+
+            // The shape type is matched after the drawing mode, so a selected shape's panel
+            // overrides the one chosen by the current drawing mode; modes or shapes with no case
+            // leave the previous choice, or no panel at all.
+            switch (_currentShape)
+            {
+                case PoolShape:
+                    visibleControl = shapeDetailsPool;
+                    break;
+                case EllipseShape:
+                    visibleControl = shapeDetailsZone;
+                    break;
+                case TextBlockShape:
+                    visibleControl = shapeDetailsText;
+                    break;
+                case LineShape:
+                    visibleControl = shapeDetailsLine;
+                    break;
+                case PolygonShape:
+                    visibleControl = shapeDetailsSurface;
+                    break;
+                case RectangleShape:
+                    visibleControl = shapeDetailsRectangle;
+                    break;
+                case TerrainLimitsShape:
+                    visibleControl = shapeDetailsTerrainLimits;
+                    break;
+                case PointOfViewShape:
+                    visibleControl = shapeDetailsPOV;
+                    break;
+                case RoseDesVentsShape:
+                    visibleControl = shapeDetailsRoseDesVents;
+                    break;
+            }
+
+            // Affiche le panel correspondant
+            if (visibleControl != null)
+            {
+                visibleControl.IsVisible = true;
+            }
+
+            CurrentDrawingLog = "Shape details right panel changed";
+        }
+    }
+}
