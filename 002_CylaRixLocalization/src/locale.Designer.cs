@@ -155,6 +155,36 @@ namespace CylaRix.Localization {
             }
         }
         
+        public static string Text_Account_NoToken {
+            get {
+                return ResourceManager.GetString("Text_Account_NoToken", resourceCulture);
+            }
+        }
+        
+        public static string Text_Account_ServerUnavailable {
+            get {
+                return ResourceManager.GetString("Text_Account_ServerUnavailable", resourceCulture);
+            }
+        }
+        
+        public static string Text_Account_TokenExpired {
+            get {
+                return ResourceManager.GetString("Text_Account_TokenExpired", resourceCulture);
+            }
+        }
+        
+        public static string Text_Account_TokenPresent {
+            get {
+                return ResourceManager.GetString("Text_Account_TokenPresent", resourceCulture);
+            }
+        }
+        
+        public static string Text_Account_TokenValidUntil {
+            get {
+                return ResourceManager.GetString("Text_Account_TokenValidUntil", resourceCulture);
+            }
+        }
+        
         public static string Text_AddToPdf {
             get {
                 return ResourceManager.GetString("Text_AddToPdf", resourceCulture);
@@ -554,6 +584,12 @@ namespace CylaRix.Localization {
         public static string Word_Create {
             get {
                 return ResourceManager.GetString("Word_Create", resourceCulture);
+            }
+        }
+        
+        public static string Word_Declarant {
+            get {
+                return ResourceManager.GetString("Word_Declarant", resourceCulture);
             }
         }
         

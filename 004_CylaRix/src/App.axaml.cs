@@ -22,6 +22,8 @@ using NLog;
 using NLog.Config;
 using NLog.Extensions.Logging;
 using NLog.Targets;
+using Refit;
+using BeltaBex.Http;
 using BeltaBex.Models.ApplicationConfiguration;
 using BeltaBex.Services;
 using BeltaBex.Services.AddressLookup;
@@ -30,7 +32,9 @@ using BeltaBex.Services.Downloader;
 using BeltaBex.Services.PdfProcessing;
 using BeltaBex.Services.PoolData;
 using BeltaBex.Services.ProjectManager;
+using BeltaBex.Services.LoginUser;
 using BeltaBex.Services.UserApplicationSetting;
+using BeltaBex.Services.UserToken;
 using CylaRix.Themes;
 using CylaRix.Ui.ViewModels.Pages.Dp.Menu;
 using CylaRix.Ui.ViewModels.Windows;
@@ -65,7 +69,7 @@ public partial class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         // Set Language Traduction
-        Locales.locale.Culture = new CultureInfo("fr-fr");
+        Localization.locale.Culture = new CultureInfo("fr-fr");
 
         // Read app-settings.json.
         var configurationBuilder = new ConfigurationBuilder();
@@ -78,10 +82,6 @@ public partial class App : Application
 
         // Add the splash image path to Resources
         Resources.Add("AppSplashImagePath", appConfig.AppsConfig.AppSplashImagePath);
-
-        // Register template
-        var dataTemplate = new ViewLocator();
-        DataTemplates.Add(dataTemplate);
 
         ServiceCollection services = new ServiceCollection();
 
@@ -141,6 +141,8 @@ public partial class App : Application
         services.AddSingleton<IPdfGenerator, PdfGenerator>();
         services.AddSingleton<IPdfHelper, PdfHelper>();
         services.AddSingleton<IPdfShapesManager, PdfShapesManager>();
+        // One shared client for the address lookup and the downloader.
+        services.AddSingleton(new HttpClient());
         services.AddTransient<IAddressLookup, AddressLookup>();
 
         // .NET only ships Unicode, ASCII and Latin-1 by default. This makes the legacy code-page
@@ -148,6 +150,21 @@ public partial class App : Application
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
         services.AddSingleton<IPoolDataService, PoolDataService>();
+
+        // Sign-in: login, register and refresh go to the authentication server; data calls go
+        // through AutoRefreshHttpMessageHandler, which renews an expired access token first. One
+        // token store serves them all.
+        services.AddSingleton<IUserToken, UserToken>();
+        services.AddRefitClient<ILoginUserService>()
+            .ConfigureHttpClient(client => client.BaseAddress = new Uri(appConfig.AppsConfig.AppAuthenticationBaseUrl));
+        services.AddRefitClient<IRegisterUserService>()
+            .ConfigureHttpClient(client => client.BaseAddress = new Uri(appConfig.AppsConfig.AppAuthenticationBaseUrl));
+        services.AddRefitClient<IRefreshTokenService>()
+            .ConfigureHttpClient(client => client.BaseAddress = new Uri(appConfig.AppsConfig.AppAuthenticationBaseUrl));
+        services.AddTransient<AutoRefreshHttpMessageHandler>();
+        services.AddRefitClient<IDataService>()
+            .ConfigureHttpClient(client => client.BaseAddress = new Uri(appConfig.AppsConfig.AppDataServerBaseUrl))
+            .AddHttpMessageHandler<AutoRefreshHttpMessageHandler>();
 
         MvvmRegistry.RegisterViewModels(services);
 
@@ -157,7 +174,6 @@ public partial class App : Application
         services.AddSingleton(mvvmNavigation);
 
         services.AddSingleton<EventAggregator>();
-        services.AddTransient<DpMenuTopViewModel>();
         #endregion
 
         // Must come after every registration and before any Ioc.Default lookup. The toolkit only

@@ -1,7 +1,10 @@
 using Microsoft.Extensions.DependencyInjection;
 using CylaRix.Controls;
 using CylaRix.Ui.ViewModels;
+using CylaRix.Ui.ViewModels.Dialogs;
 using CylaRix.Ui.ViewModels.Pages.Account;
+using CylaRix.Ui.ViewModels.Pages.Account.Dialog;
+using CylaRix.Ui.ViewModels.Pages.Dp.Dialog;
 using CylaRix.Ui.ViewModels.Pages.Dp.Menu;
 using CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu;
 using CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
@@ -24,8 +27,8 @@ public static class MvvmRegistry
 {
     /// <summary>
     /// Takes the concrete ServiceCollection rather than IServiceCollection, so it only extends that
-    /// type. CanvasEldaNixViewModel is transient and each resolve builds a new one; every other view
-    /// model here is a singleton.
+    /// type. CanvasEldaNixViewModel and the dialogs' view models are transient and each resolve builds a
+    /// new one; every other view model here is a singleton.
     /// </summary>
     public static void RegisterViewModels(this Microsoft.Extensions.DependencyInjection.ServiceCollection services)
     {
@@ -35,6 +38,12 @@ public static class MvvmRegistry
         // PAGES
         services.AddSingleton<MainViewModel>();
         services.AddSingleton<AccountPageViewModel>();
+        services.AddSingleton<VideoPlayerViewModel>();
+
+        // Dialogs: each window gets its own view model
+        services.AddTransient<AccountDialogViewModel>();
+        services.AddTransient<SettingsDialogViewModel>();
+        services.AddTransient<PdfExportDialogViewModel>();
 
         // Pages / DP / Menu
         services.AddSingleton<DpMenuTopViewModel>();

@@ -14,19 +14,11 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 
-using BeltaBex.AvaloniaUtils.Models.IShapeModel;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Helpers;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
-using BeltaBex.AvaloniaUtils.Models.IUndoRedo;
-using BeltaBex.Enums;
 using BeltaBex.Helpers;
-using BeltaBex.Services.ProjectInSession;
 using BeltaBex.Services.ProjectManager;
-using BeltaBex.ViewModels;
-using CylaRix.Models;
 
 namespace CylaRix.Controls;
 
@@ -118,10 +110,9 @@ public partial class CanvasEldaNixView : UserControl
                     // A point of view is complete after a single press, so it is added to the
                     // canvas and pressed here, and the shape mode goes straight back to None.
                     case DrawingMode.PointOfView:
-                        _currentShape = new PointOfViewShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
                         // Avec ce shape tres special, on doit previousvement capturer le pointer pour le dessin
                         // car il est impossible de le dessiner par mouvement de souris
-                        DrawingCanvas.Children.Add(_currentShape.GetDrawableElement());
+                        _currentShape = AttachShape(new PointOfViewShape());
                         // For a point of view the press is handled here and again at the common
                         // press below, so the shape receives HandlePointerPressed twice on
                         // creation.
@@ -129,16 +120,16 @@ public partial class CanvasEldaNixView : UserControl
                         CurrentShapeMode = ShapeMode.None;
                         break;
                     case DrawingMode.Line:
-                        _currentShape = new LineShape(DrawingCanvas);
+                        _currentShape = AttachShape(new LineShape());
                         break;
                     case DrawingMode.Rectangle:                        
-                        _currentShape = new RectangleShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+                        _currentShape = AttachShape(new RectangleShape());
                         break;
                     case DrawingMode.Ellipse:
-                        _currentShape = new EllipseShape(DrawingCanvas, _scaleFactor, _magnetThreshold, 0, false);
+                        _currentShape = AttachShape(new ZoneShape());
                         break;
                     case DrawingMode.TextBlock:
-                        _currentShape = new TextBlockShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+                        _currentShape = AttachShape(new TextBlockShape());
                         // mode pour tb
                         CurrentShapeMode = ShapeMode.Started;
                         // Started is immediately overwritten. A text block is placed with one
@@ -148,7 +139,7 @@ public partial class CanvasEldaNixView : UserControl
                         _selectionIndicator.IsVisible = false;
                         break;
                     case DrawingMode.Polygon:
-                        _currentShape = new PolyLineShape(DrawingCanvas, _scaleFactor, _magnetThreshold, "Polyline");
+                        _currentShape = AttachShape(new PolyLineShape());
                         break;
                     case DrawingMode.TerrainLimits:
                         // Only one terrain limits shape may exist. If one is already in the list,
@@ -163,8 +154,7 @@ public partial class CanvasEldaNixView : UserControl
                             break;
                         }
 
-                        _currentShape = new TerrainLimitsShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
-                        DrawingCanvas.Children.Add(_currentShape.GetDrawableElement());
+                        _currentShape = AttachShape(new TerrainLimitsShape());
                         CurrentShapeMode = ShapeMode.Started;
                         break;
                 }
@@ -219,11 +209,10 @@ public partial class CanvasEldaNixView : UserControl
                             if(IsNearFirstPointOfPolygon(CurrentMousePosition, _currentShape))
                             {
                                 // fin de dessin
-                                ShowClosedIndicatorForPolygon(isVisible: false, currentMousePosition: CurrentMousePosition);
+                                ShowClosedIndicatorForPolygon(isVisible: false, position: CurrentMousePosition);
 
                                 // creé un nouveau shape et efface l'ancien sur le canvas.
-                                PolygonShape polygondShape = new(DrawingCanvas, _scaleFactor, MagnetThresholdDefault);
-                                DrawingCanvas.Children.Add(polygondShape.GetDrawableElement());
+                                PolygonShape polygondShape = AttachShape(new PolygonShape());
                                 polygondShape.SetProjectManager(ProjectManager);   // Add ProjectManager to shape
                                 polygondShape.SetMagnetTreshold(_magnetThreshold); // Add MagnetTreshold to shape
                                 List<Point> myShapePoints = _currentShape.GetListOfShapePoints();
@@ -232,10 +221,10 @@ public partial class CanvasEldaNixView : UserControl
                                 // only the vertices the user placed.
                                 myShapePoints.Remove(myShapePoints.Last());
                                 polygondShape.AddPoint(myShapePoints);
-                                // protect: true is passed on every delete made while drawing. The
+                                // saveChanges: true is passed on every delete made while drawing. The
                                 // replacement polygon is added to the list afterwards, so the old
                                 // polyline and the new shape never sit in the list together.
-                                DeleteShape(_currentShape, protect: true);
+                                DeleteShape(_currentShape, saveChanges: true);
                                 polygondShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
                                 _shapeList.Add(polygondShape);
                                 CurrentShapeMode = ShapeMode.Ended;
@@ -262,7 +251,7 @@ public partial class CanvasEldaNixView : UserControl
 
                             // Clear all shape if no more point become available.
                             if(_currentShape?.GetListOfShapePoints().Count <= 1)
-                                DeleteShape(_currentShape, protect: true);
+                                DeleteShape(_currentShape, saveChanges: true);
                         }
 
                         // Desactivate selection indicator
@@ -289,7 +278,7 @@ public partial class CanvasEldaNixView : UserControl
 
                             // Clear all shape if no more point become available.
                             if (_currentShape?.GetListOfShapePoints().Count < 3)
-                                DeleteShape(_currentShape, protect: true);
+                                DeleteShape(_currentShape, saveChanges: true);
                         }
 
                         // Desactivate selection indicator
@@ -310,7 +299,7 @@ public partial class CanvasEldaNixView : UserControl
                         else if (CurrentMouseButton.IsRightButtonPressed)
                         {
                             if (_currentShape is null) return;
-                            DeleteShape(_currentShape, protect: true);
+                            DeleteShape(_currentShape, saveChanges: true);
                             CurrentInteractionMode = InteractionMode.None;
                             CurrentShapeMode = ShapeMode.None;
                         }
@@ -486,7 +475,7 @@ public partial class CanvasEldaNixView : UserControl
                 case DrawingMode.TerrainLimits:
                     // The cross cursor is set only in the DP2 view. In other views these tools
                     // leave the cursor as it is.
-                    if (_canvasEldaNixViewModel.CurrentView == ViewEnum.DP2.ToString())
+                    if (_canvasEldaNixViewModel.CurrentView == ViewName.DP2)
                         MouseCursorChange(CurrentMousePosition, new Cursor(StandardCursorType.Cross));
                     break;
 
@@ -597,8 +586,8 @@ public partial class CanvasEldaNixView : UserControl
     private void IsToggleSwitchImageLorveRel_IsCheckedChanged(object? sender, RoutedEventArgs e)
     {
         // The default image toggle applies only to the DP6 and DP7 views.
-        if( _canvasEldaNixViewModel.CurrentView != ViewEnum.DP6.ToString() 
-            && _canvasEldaNixViewModel.CurrentView != ViewEnum.DP7.ToString())
+        if( _canvasEldaNixViewModel.CurrentView != ViewName.DP6 
+            && _canvasEldaNixViewModel.CurrentView != ViewName.DP7)
         {
             return;
         }

@@ -14,15 +14,11 @@ using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Microsoft.IdentityModel.Tokens;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
 using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
-using CylaRix.Helpers;
-using CylaRix.Locales;
-using CylaRix.ViewModels;
+using CylaRix.Localization;
 
 namespace CylaRix.Controls;
 
@@ -610,8 +606,8 @@ public partial class CanvasEldaNixView : UserControl
             return;
         }
 
-        // Only an EllipseShape reacts; for other shapes a diameter change is ignored.
-        if (_currentShape is EllipseShape ellipseShape)
+        // Only a ZoneShape reacts; for other shapes a diameter change is ignored.
+        if (_currentShape is ZoneShape ellipseShape)
         {
             ellipseShape.Diameter = currentDiameter;
             ellipseShape.Redraw();

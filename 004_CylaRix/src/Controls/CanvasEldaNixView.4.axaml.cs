@@ -17,10 +17,7 @@ using Avalonia.Threading;
 using LibVLCSharp.Avalonia;
 using LibVLCSharp.Shared;
 using Microsoft.IdentityModel.Tokens;
-using CylaRix.ViewModels;
 using BeltaBex.AvaloniaUtils;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
@@ -28,6 +25,7 @@ using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
 using BeltaBex.Services.ProjectManager;
 using Vector = Avalonia.Vector;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace CylaRix.Controls;
 
@@ -245,8 +243,8 @@ public partial class CanvasEldaNixView : UserControl
 				_canvasEldaNixViewModel.BackgroundTransparency = shape.ShapeFillColor.A;
 				_canvasEldaNixViewModel.RotationValue = (int)shape.GetRotation();
 				break;
-			// All EllipseShape
-			case EllipseShape:
+			// All ZoneShape
+			case ZoneShape:
 				_canvasEldaNixViewModel.Diameter = shape.Diameter;
 				_canvasEldaNixViewModel.StrokeThickness = shape.StrokeThickness;
 				_canvasEldaNixViewModel.StrokeFillTransparency = shape.ShapeFillColor.A;
@@ -452,7 +450,7 @@ public partial class CanvasEldaNixView : UserControl
 		// On DP1 the first ellipse is selected automatically so its properties fill the panel.
 		if (_canvasEldaNixViewModel.CurrentView == "DP1")
 		{
-			IShapes? ellipseShape = _shapeList.FirstOrDefault(s => s is EllipseShape);
+			IShapes? ellipseShape = _shapeList.FirstOrDefault(s => s is ZoneShape);
 			if (ellipseShape != null)
 			{
 				SetSelectedShape(ellipseShape);
@@ -552,8 +550,6 @@ public partial class CanvasEldaNixView : UserControl
 			}
 
 			_shapeList.Add(shape);
-			Control drawableElement = shape.GetDrawableElement();
-			DrawingCanvas.Children.Add(drawableElement);
 
 			foreach (Path pathElement in shape.GetDrawablePathElements()
 				         .Where(pathElement => !DrawingCanvas.Children.Contains(pathElement)))

@@ -10,18 +10,11 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using CylaRix.Models;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
-using BeltaBex.AvaloniaUtils.Utils;
 using BeltaBex.Services;
 using BeltaBex.Services.ProjectManager;
 using Avalonia.Utilities;
-using CylaRix.Services;
-using CylaRix.Services.RentaRaImageExporter;
-using CylaRix.Services.Tracker;
-using CylaRix.ViewModels;
 using Avalonia;
 using Avalonia.Collections;
 using CylaRix.Events;
@@ -29,7 +22,6 @@ using BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
 using Avalonia.Platform;
 
 namespace CylaRix.Controls;
@@ -100,41 +92,41 @@ public partial class CanvasEldaNixView : UserControl
         switch (dto.ShapeName)
         {
             // These keys must match the ShapeName values written by ConvertToDto. "ZoneCouverture"
-            // maps to EllipseShape and "Surface" maps to PolygonShape, so the key is not always
+            // maps to ZoneShape and "Surface" maps to PolygonShape, so the key is not always
             // the class name.
             case "Line":
-                shape = new LineShape(this.DrawingCanvas);
+                shape = AttachShape(new LineShape(dto.Id));
                 (shape as LineShape).IsAutoInfoTextOn = dto.IsAutoInfoTextOn;
                 (shape as LineShape).InfoText = dto.InfoText;
                 break;
             // The coverage zone gets its radius from Diameter further down, not from the
             // constructor.
             case "ZoneCouverture":
-                shape = new EllipseShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new ZoneShape(dto.Id));
                 break;
             case "Rectangle":
-                shape = new RectangleShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new RectangleShape(dto.Id));
                 break;
             case "TextBlock":
-                shape = new TextBlockShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new TextBlockShape(dto.Id));
                 break;
             case "Surface":
-                shape = new PolygonShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new PolygonShape(dto.Id));
                 break;
             case "Polyline":
-                shape = new PolyLineShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold, "Polyline");
+                shape = AttachShape(new PolyLineShape());
                 break;
             case "TerrainLimits":
-                shape = new TerrainLimitsShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new TerrainLimitsShape(dto.Id));
                 break;
             case "PointOfView":
-                shape = new PointOfViewShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new PointOfViewShape(dto.Id));
                 break;
             case "RoseDesVents":
-                shape = new RoseDesVentsShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new RoseDesVentsShape(dto.Id));
                 break;
             case "Pool":
-                shape = new PoolShape(this.DrawingCanvas, _scaleFactor, _magnetThreshold);
+                shape = AttachShape(new PoolShape(dto.Id));
                 break;
             default:
                 throw new NotSupportedException($"Shape type {dto.Name} is not supported");
@@ -175,7 +167,7 @@ public partial class CanvasEldaNixView : UserControl
 
             // The ellipse control is a circle with width and height both equal to Diameter. A
             // record with Diameter 400 gives a 400 by 400 control.
-            if (shape is EllipseShape ellipseShape)
+            if (shape is ZoneShape ellipseShape)
             {
                 var ellipseControl = ellipseShape.GetDrawableElement();
                 ellipseControl.Width = ellipseShape.Diameter;
@@ -217,7 +209,7 @@ public partial class CanvasEldaNixView : UserControl
         if (!ProjectManager.CurrentProject.CurrentGeoPosition.Any())
             return;
 
-        var Shape = _shapeList.Where(s => s is EllipseShape).FirstOrDefault();
+        var Shape = _shapeList.Where(s => s is ZoneShape).FirstOrDefault();
         if (Shape != null)
         {
             SetSelectedShape(Shape);
@@ -225,7 +217,7 @@ public partial class CanvasEldaNixView : UserControl
         }
 
         CurrentInteractionMode = InteractionMode.None;
-        _currentShape = new EllipseShape(DrawingCanvas, _scaleFactor, _magnetThreshold, 400, true);
+        _currentShape = AttachShape(new ZoneShape { Diameter = 400 });
         _currentShape.SetProjectManager(ProjectManager);
         _currentShape.SetMagnetTreshold(_magnetThreshold);
         _currentShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
@@ -271,12 +263,11 @@ public partial class CanvasEldaNixView : UserControl
             return;
 
         CurrentInteractionMode = InteractionMode.None;
-        _currentShape = new RoseDesVentsShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+        _currentShape = AttachShape(new RoseDesVentsShape());
         _currentShape.SetProjectManager(ProjectManager);
         _currentShape.SetMagnetTreshold(_magnetThreshold);
         _currentShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
         _shapeList.Add(_currentShape);
-        DrawingCanvas.Children.Add(_currentShape.GetDrawableElement());
         UpdateShapeDetailsPanel(null);
 
         // The rose is pinned near the top-right corner: on a canvas 1000 wide it sits at x 790, y
@@ -301,7 +292,7 @@ public partial class CanvasEldaNixView : UserControl
         if(string.IsNullOrEmpty(textValue.Trim())) return;
         if(IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
 
-        var newTextBlockShape = new TextBlockShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+        var newTextBlockShape = AttachShape(new TextBlockShape());
         newTextBlockShape.Text = textValue;
         newTextBlockShape.GeoScaleFactor = this.GeoScaleFactor;
 
@@ -314,7 +305,6 @@ public partial class CanvasEldaNixView : UserControl
         // is placed.
         newTextBlockShape.GetDrawableElement()
             .Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-        DrawingCanvas.Children.Add(newTextBlockShape.GetDrawableElement());
         var width = newTextBlockShape.GetDrawableElement().DesiredSize.Width;
         var height = newTextBlockShape.GetDrawableElement().DesiredSize.Height;
 
@@ -398,12 +388,11 @@ public partial class CanvasEldaNixView : UserControl
             .FirstOrDefault();
         if (footerShape == null)
         {
-            footerShape = new TextBlockShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+            footerShape = AttachShape(new TextBlockShape());
             footerShape.Text = this.txtNewTextBlockFooter.Text;
             footerShape.Name = footerShapeName;
             footerShape.GeoScaleFactor = GeoScaleFactor;
             this._shapeList.Add(footerShape);
-            DrawingCanvas.Children.Add(footerShape.GetDrawableElement());
             // The footer element is disabled so it cannot be picked or dragged on the canvas. Its
             // position is always recomputed here.
             footerShape.GetDrawableElement().IsEnabled = false;

@@ -93,7 +93,9 @@ public partial class CanvasEldaNixView:UserControl
         /// <summary>Déplacer</summary>
         Moving,
         /// <summary>Redimensionner</summary>
-        Resizing
+        Resizing,
+        /// <summary>Survoler</summary>
+        Hovering
     }
 
     /// <summary>Domaine de couleur</summary>

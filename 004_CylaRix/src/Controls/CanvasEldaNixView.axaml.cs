@@ -8,18 +8,13 @@ using LibVLCSharp.Shared;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using CylaRix.Windows;
 using BeltaBex.AvaloniaUtils.Models;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
+using BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases;
+using BeltaBex.Interfaces;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
-using BeltaBex.Globals.Dialogs;
-using BeltaBex.Log;
-using BeltaBex.Model.ProjectClass;
 using BeltaBex.Services;
 using BeltaBex.Services.ApplicationConfiguration;
-using BeltaBex.Services.Dialogs;
 using BeltaBex.Services.ProjectManager;
 using BeltaBex.Services.UserApplicationSetting;
 using System;
@@ -27,11 +22,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Input;
 using Avalonia.Media;
-using BeltaBex.Model;
+using CommunityToolkit.Mvvm.DependencyInjection;
 
 namespace CylaRix.Controls;
 
-public partial class CanvasEldaNixView : UserControl
+public partial class CanvasEldaNixView : UserControl, ICanvasControl
 {
     #region Avalonia améliorations
 
@@ -205,6 +200,69 @@ public partial class CanvasEldaNixView : UserControl
     {
     }
 
+    /// <summary>
+    /// Each DP page builds its own view model with the tools it shows, then this view around it.
+    /// </summary>
+    public CanvasEldaNixView(CanvasEldaNixViewModel canvasEldaNixViewModel)
+    {
+        _canvasEldaNixViewModel = canvasEldaNixViewModel;
+        DataContext = _canvasEldaNixViewModel;
+
+        _myLogger = Ioc.Default.GetService<ILogger<CanvasEldaNixView>>() ?? throw new InvalidOperationException("ILogger service not found.");
+        AppConfiguration = Ioc.Default.GetService<IAppConfiguration>() ?? throw new InvalidOperationException("IAppConfiguration service not found.");
+        ProjectManager = Ioc.Default.GetService<IProjectManager>() ?? throw new InvalidOperationException("IProjectManager service not found.");
+        UserSettings = Ioc.Default.GetService<IUserSettings>() ?? throw new InvalidOperationException("IUserSettings service not found.");
+        _eventAggregator = Ioc.Default.GetService<EventAggregator>() ?? throw new InvalidOperationException("EventAggregator service not found.");
+
+        _shapeList = new List<IShapes>();
+        _pointIndicators = new List<Control>();
+        _currentDrawingLogList = new List<string>();
+        DrawingCanvasSize = new Dictionary<string, double>();
+
+        // Indicators: the pointer position while drawing, and the first point that closes a polygon
+        _selectionIndicator = new Ellipse
+        {
+            Width = MagnetThresholdDefault, Height = MagnetThresholdDefault, ZIndex = 1500,
+            Fill = new SolidColorBrush(Colors.BlueViolet), IsVisible = false, IsHitTestVisible = false
+        };
+        _closedIndicator = new Ellipse
+        {
+            Name = "PointIndicator", Width = 14, Height = 14, ZIndex = 1500,
+            Fill = new SolidColorBrush(Colors.OrangeRed), IsVisible = false, IsHitTestVisible = false
+        };
+        _magnetThreshold = MagnetThresholdDefault;
+
+        _libVlc = new LibVLC();
+        _mediaPlayer = new MediaPlayer(_libVlc);
+        _videoViewer = new VideoView();
+
+        InitializeComponent();
+        InitializeCanvas();
+
+        Loaded += OnLoadedMainWindowView;
+        Unloaded += OnUnloadedMainWindowView;
+        LayoutUpdated += OnCanvasLayoutUpdated;
+    }
+
+    /// <summary>
+    /// The shapes set their cursor on this view while the pointer is over their handles.
+    /// </summary>
+    public void SetCursor(StandardCursorType cursor, bool? overrideCursor = null) => DrawingCanvas.Cursor = new Cursor(cursor);
+
+    /// <summary>
+    /// Puts a new shape on the drawing canvas: AttachToCanvas adds its element and runs its
+    /// OnShapeInit, and this view gives it its cursors.
+    /// </summary>
+    private T AttachShape<T>(T shape) where T : ShapeBase
+    {
+        shape.ScaleFactor = _scaleFactor;
+        shape.GeoScaleFactor = GeoScaleFactor;
+        shape.SetMagnetTreshold(_magnetThreshold);
+        shape.AttachToCanvas(DrawingCanvas);
+        shape.SetCanvasControl(this);
+        return shape;
+    }
+
     private void InitializeCanvas()
     {
         DrawingCanvas.PointerPressed += Canvas_PointerPressed;
@@ -272,15 +330,14 @@ public partial class CanvasEldaNixView : UserControl
         if (ProjectManager.CurrentProject.CurrentGeoPosition.Any() == false) return;
 
         // Initialise the swimming pool shape
-        PoolShape shape = new PoolShape(DrawingCanvas, _scaleFactor, _magnetThreshold);
+        PoolShape shape = AttachShape(new PoolShape());
         shape.SetProjectManager(ProjectManager);
         ((PoolShape)shape).SetScale(1);
 
         // Set swimming pool visibility at the DP2 layer
         shape.ViewVisibility.Add("DP2");
-        // The drawable element must be on the canvas before redrawing and positioning so that the
-        // shape has a visual to update.
-        DrawingCanvas.Children.Add(shape.GetDrawableElement());
+        // The drawable element is on the canvas (AttachShape) before redrawing and positioning so
+        // that the shape has a visual to update.
         shape.Redraw();
         _shapeList.Add(shape);
 
@@ -417,7 +474,7 @@ public partial class CanvasEldaNixView : UserControl
                 case PoolShape:
                     visibleControl = shapeDetailsPool;
                     break;
-                case EllipseShape:
+                case ZoneShape:
                     visibleControl = shapeDetailsZone;
                     break;
                 case TextBlockShape:

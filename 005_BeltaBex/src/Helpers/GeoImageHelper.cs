@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
-using MaxRev.Gdal.Core;
 using OSGeo.GDAL;
 using Svg;
 using System;

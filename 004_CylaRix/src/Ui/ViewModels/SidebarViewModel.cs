@@ -10,11 +10,12 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MvvmNavigation.Avalonia;
 using MvvmNavigation.Avalonia.Abstractions;
 using CylaRix.Events;
-using CylaRix.Ui.Infrastructure.Attributes;
+using CylaRix.Ui.ViewModels.Pages.Dp.Menu;
 using CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
 using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
@@ -86,7 +87,7 @@ public partial class SidebarViewModel : ViewModelBase, INavigationHintsAware, IN
                 this.CloseProject();
                 break;
             case "Declarant":
-                this.NavManager.Navigate(nameof(Ui.ViewModels.Pages.DeclarantViewModel));
+                this.NavManager.Navigate(nameof(DeclarantViewModel));
                 this.CurrentView = value;
                 break;
             case "Project":

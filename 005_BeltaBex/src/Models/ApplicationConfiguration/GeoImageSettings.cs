@@ -9,4 +9,8 @@ public class GeoImageSettings
     /// Held as text; whoever reads it must parse it and decide its unit.
     /// </summary>
     public string GeoImageDefaultCacheSize { get; set; } = string.Empty;
+    /// <summary>
+    /// Address of the map server (WMS) the images are read from.
+    /// </summary>
+    public string GeoImageServerUrl { get; set; } = string.Empty;
 }

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace BeltaBex.Models.Declarant;
 
 /// <summary>
@@ -45,10 +47,11 @@ public class Individual
     {
         // Output always uses this fixed pattern, so reading back gives a normalised string rather
         // than the one that was set.
-        get => _birthDate?.ToString("dd/MM/yyyy");
-        // Parsing uses the current culture, so "03/04/2020" reads as March or April depending on
-        // system settings.
-        set => _birthDate = DateTime.TryParse(value, out var date) ? date : null;
+        get => _birthDate?.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+        // The saved day/month/year pattern is read first, whatever the system culture; other text
+        // is parsed with the current culture.
+        set => _birthDate = DateTime.TryParseExact(value, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
+                            || DateTime.TryParse(value, out date) ? date : null;
     }
 }
 

@@ -3,6 +3,7 @@ public class FirstPageModel
 {
     public Builder Builder { get; set; } = new();
     public string LogoPath { get; set; } = string.Empty;
+    public ProjectOwner ProjectOwner { get; set; } = new();
 }
 
 /// <summary>

@@ -1,5 +1,57 @@
+using BeltaBex.Models.Address;
+using CommunityToolkit.Mvvm.ComponentModel;
+
 namespace BeltaBex.Models.Parcel
 {
+    /// <summary>
+    /// One cadastral parcel as found by the address lookup, with its selection state in the parcel
+    /// list.
+    /// </summary>
+    public partial class ParcelModel : ObservableObject
+    {
+        public ParcelFeature Parcel { get; set; } = new();
+
+        [ObservableProperty] private bool _isSelected;
+
+        /// <summary>
+        /// Surface in square metres of the parcel outline (outer ring less its holes), projected
+        /// locally from degrees; 0 when the outline is absent.
+        /// </summary>
+        public double Area
+        {
+            get
+            {
+                var rings = Parcel.properties.truegeometry?.coordinates;
+                if (rings is null || rings.Count == 0) return 0;
+
+                const double earthRadius = 6378137.0;
+                var area = 0.0;
+                for (var r = 0; r < rings.Count; r++)
+                {
+                    var ring = rings[r];
+                    if (ring.Count < 3) continue;
+                    var cosLat = Math.Cos(ring.Average(p => p[1]) * Math.PI / 180);
+                    var sum = 0.0;
+                    for (var i = 0; i < ring.Count; i++)
+                    {
+                        var a = ring[i];
+                        var b = ring[(i + 1) % ring.Count];
+                        sum += a[0] * cosLat * b[1] - b[0] * cosLat * a[1];
+                    }
+                    var ringArea = Math.Abs(sum) / 2 * Math.Pow(earthRadius * Math.PI / 180, 2);
+                    area += r == 0 ? ringArea : -ringArea;
+                }
+                return area;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The parcel search inputs saved with the project: postal code, town, section, number and the
+    /// towns found for the postal code.
+    /// </summary>
+    public record ParcelPosition(string PostalCode, string Town, string Section, string Number, List<AddressModel> AvailableTowns);
+
     /// <summary>
     /// Lower-case property names match the JSON field names directly, so renaming them changes what
     /// deserializes.

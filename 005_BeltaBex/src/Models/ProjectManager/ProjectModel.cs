@@ -20,11 +20,7 @@ namespace BeltaBex.Models.ProjectManager
         public string SettingsFile { get; set; } = string.Empty;
         public List<double> CurrentGeoPosition { get; set; } = new List<double>();
         public int CurrentGeoScale { get; set; }
-        /// <summary>
-        /// Starts as null despite the non-nullable type, so code reading it before assignment gets
-        /// a null reference.
-        /// </summary>
-        public AddressModel Address { get; set; } = null!;
+        public AddressModel Address { get; set; } = new();
         public CerfaModel Cerfa { get; set; } = new CerfaModel();
         public ParcelPosition ParcelPosition { get; set; } = null!;
         /// <summary>
@@ -36,7 +32,12 @@ namespace BeltaBex.Models.ProjectManager
         public List<ShapeDto> ShapeList { get; set; } = new List<ShapeDto>();
         public ParcelModel? SelectedParcel { get; set; } = new ParcelModel();
         public DeclarantModel Declarant { get; set; } = new DeclarantModel();
-        public ProjectOwner ProjectOwner { get; set; } = new ProjectOwner();
+        public FirstPageModel FirstPage { get; set; } = new FirstPageModel();
+        /// <summary>
+        /// The owner shown on the first page, kept in FirstPage and saved there.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ProjectOwner ProjectOwner { get => FirstPage.ProjectOwner; set => FirstPage.ProjectOwner = value; }
         public DescriptiveNoticeModel DescriptiveNotice { get; set; } = new DescriptiveNoticeModel();
         public List<Models.LorveRelImage.RentaRaImageDTO> LorveRelImageList { get; set; } = new();
         public Dictionary<string, bool> RentaRaImageToggleSwitchStates { get; set; } = new();
@@ -57,6 +58,20 @@ namespace BeltaBex.Models.ProjectManager
         {
             NumberHandling = JsonNumberHandling.AllowReadingFromString
         };
+
+        /// <summary>
+        /// Copies the project's address into the CERFA land fields and returns the CERFA.
+        /// </summary>
+        public CerfaModel BindAddressToCerfa()
+        {
+            var properties = Address.Address.properties ?? new AddressProperties();
+            Cerfa.Partnum = properties.housenumber;
+            Cerfa.Partvoie = properties.street;
+            Cerfa.Partlieu = properties.lieudit;
+            Cerfa.Partcp = properties.postcode;
+            Cerfa.Partcom = properties.city;
+            return Cerfa;
+        }
 
         /// <summary>
         /// Returns null both when the export file is absent and when it cannot be read or parsed,

@@ -390,11 +390,11 @@ public class AddressLookup(IAppConfiguration appConfiguration, HttpClient httpCl
         if (inputGeometry == null)
             return null;
 
-        var jsonParcelGeometryString = inputGeometry.ConvertObjectToJsonString();
+        var jsonParcelGeometryString = JsonOperations.ConvertObjectToJsonString(inputGeometry);
         if (string.IsNullOrWhiteSpace(jsonParcelGeometryString))
             return null;
 
-        var jsonObject = jsonParcelGeometryString.ConvertJsonStringToJsonObject();
+        var jsonObject = JsonOperations.ConvertJsonStringToJsonObject(jsonParcelGeometryString);
 
         // Navigate to the "coordinates" array
         if (jsonObject?["coordinates"]?[0] is not JArray coordinatesArray)

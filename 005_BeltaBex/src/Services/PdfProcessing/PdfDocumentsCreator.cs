@@ -16,7 +16,6 @@ using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
 using BeltaBex.Models.PdfProcessing.Models.DTO;
 using BeltaBex.Services.ProjectManager;
-using static BeltaBex.Constants.Constants;
 using Rectangle = iText.Kernel.Geom.Rectangle;
 
 namespace BeltaBex.Services.PdfProcessing;

@@ -47,9 +47,9 @@ public class PdfFieldsCreator : IPdfFieldsCreator
             data.AddRange(
             [
                 new KeyValuePair<string, string>("D1N_nom",
-                    _projectManager.CurrentProject.Declarant.Individual.FirstName ?? string.Empty),
-                new KeyValuePair<string, string>("D1P_prenom",
                     _projectManager.CurrentProject.Declarant.Individual.LastName ?? string.Empty),
+                new KeyValuePair<string, string>("D1P_prenom",
+                    _projectManager.CurrentProject.Declarant.Individual.FirstName ?? string.Empty),
                 new KeyValuePair<string, string>("D1A_naissance",
                     birthdateWithoutSlash),
                 new KeyValuePair<string, string>("D1C_commune",
@@ -65,9 +65,9 @@ public class PdfFieldsCreator : IPdfFieldsCreator
             data.AddRange(
             [
                 new KeyValuePair<string, string>("D2N_nom",
-                    _projectManager.CurrentProject.Declarant.LegalEntity.FirstName ?? string.Empty),
-                new KeyValuePair<string, string>("D2P_prenom",
                     _projectManager.CurrentProject.Declarant.LegalEntity.LastName ?? string.Empty),
+                new KeyValuePair<string, string>("D2P_prenom",
+                    _projectManager.CurrentProject.Declarant.LegalEntity.FirstName ?? string.Empty),
                 new KeyValuePair<string, string>("D2D_denomination",
                     _projectManager.CurrentProject.Declarant.LegalEntity.Denomination ?? string.Empty),
                 new KeyValuePair<string, string>("D2R_raison",
@@ -109,9 +109,9 @@ public class PdfFieldsCreator : IPdfFieldsCreator
             new KeyValuePair<string, string>("D3D_division",
                 _projectManager.CurrentProject.Declarant.Individual.AbroadTerritorialDivision ?? string.Empty),
             new KeyValuePair<string, string>("D4N_nom",
-                _projectManager.CurrentProject.Declarant.OtherIndividual.FirstName ?? string.Empty),
-            new KeyValuePair<string, string>("D4P_prenom",
                 _projectManager.CurrentProject.Declarant.OtherIndividual.LastName ?? string.Empty),
+            new KeyValuePair<string, string>("D4P_prenom",
+                _projectManager.CurrentProject.Declarant.OtherIndividual.FirstName ?? string.Empty),
             new KeyValuePair<string, string>("D4MD1_denomination",
                 _projectManager.CurrentProject.Declarant.OtherLegalEntity.Denomination ?? string.Empty),
             new KeyValuePair<string, string>("D4R_raison",

@@ -1,14 +1,11 @@
 using Avalonia.Platform;
 using iText.Forms.Form.Element;
 using iText.IO.Image;
-using iText.IO.Source;
-using iText.IO.Util;
 using iText.Kernel.Colors;
 using iText.Kernel.Font;
 using iText.Kernel.Geom;
 using iText.Kernel.Pdf;
 using iText.Kernel.Pdf.Canvas;
-using iText.Kernel.Pdf.Xobject;
 using iText.Layout;
 using iText.Layout.Borders;
 using iText.Layout.Element;
@@ -17,7 +14,6 @@ using iText.Layout.Properties;
 using iText.Layout.Renderer;
 using Microsoft.IdentityModel.Tokens;
 using BeltaBex.Models.PdfProcessing.Models.DTO;
-using BeltaBex.Models.PdfProcessing.Models.Enums;
 using BeltaBex.Models.PdfProcessing.Models.Shapes;
 using System;
 using System.IO;
@@ -49,6 +45,19 @@ namespace BeltaBex.Services.PdfProcessing
                                             .GetOccupiedArea()
                                             .GetBBox()
                                             .GetHeight();
+        }
+
+        /// <summary>
+        /// The paragraph's own width, measured in the same detached 100 by 1000 area as its height.
+        /// </summary>
+        public float GetParagraphWidth(iText.Layout.Document doc, iText.Layout.Element.Paragraph paragraph)
+        {
+            return paragraph.CreateRendererSubTree()
+                                            .SetParent(doc.GetRenderer())
+                                            .Layout(new LayoutContext(new LayoutArea(1, new Rectangle(100, 1000))))
+                                            .GetOccupiedArea()
+                                            .GetBBox()
+                                            .GetWidth();
         }
 
         public iText.Layout.Element.Paragraph CreateDescription(string text)

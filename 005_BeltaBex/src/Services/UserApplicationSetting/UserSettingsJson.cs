@@ -185,14 +185,14 @@ public class UserSettingsJson : IUserSettings,IDisposable
         // creation before anything is saved.
         UserGeoImageCacheSize = int.Parse(_appConfiguration.GeoImageSettings.GeoImageDefaultCacheSize);
 
-        // Copies a default from DefaultUserSettings only for model properties still null and only
-        // when a property of the same name exists there; the three values set above are never
-        // overwritten.
-        foreach (var property in _userSettingsModel.GetType().GetProperties())
+        // Copies a default from DefaultUserSettings only for settings still null or empty and only
+        // when a property of the same name (UserLanguage...) exists there; the three values set
+        // above are never overwritten.
+        foreach (var property in GetType().GetProperties())
         {
             // Value-type properties such as ints and bools are never null, so they keep their
             // current values and never take configured defaults.
-            if (property.GetValue(_userSettingsModel) != null) continue;
+            if (property.GetValue(this) is not (null or "")) continue;
 
             var configProperty = _appConfiguration.DefaultUserSettings.GetType().GetProperty(property.Name);
             if (configProperty is null) continue;
@@ -201,7 +201,7 @@ public class UserSettingsJson : IUserSettings,IDisposable
             
             if (value != null)
             {
-                property.SetValue(_userSettingsModel, value);
+                property.SetValue(this, value);
             }
         }
         

@@ -10,8 +10,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using CylaRix.Ui.Tools.ApplicationLogger;
-using CylaRix.Ui.Tools.Navigation;
 using BeltaBex.Services.ApplicationConfiguration;
 using BeltaBex.Services.PdfProcessing;
 using BeltaBex.Services.PoolData;
@@ -92,7 +90,7 @@ public partial class SplashWindowModel : ViewModelBase
             await ShowSplashScreenInformation("Update Error: " + ex.Message);
         }
 
-        _myLogger.LogProperties(_appConfiguration, "Application configuration Dump");
+        DumpConfig.LogProperties(_appConfiguration, "Application configuration Dump");
         // Unlike pool and PDF loading, a failure here is not caught and ends StartApplication.
         await LoadUserSettings();
 
@@ -137,7 +135,7 @@ public partial class SplashWindowModel : ViewModelBase
         try
         {
             // Each template is fetched in turn; the first failure skips the ones after it.
-            await _pdfDownload.GetPdfTemplate("cerfa_template.pdf");
+            await _pdfDownload.GetPdfTemplate("cerfa_13703-13.pdf");
             await _pdfDownload.GetPdfTemplate("Canvas_DP_Template.pdf");
             await _pdfDownload.GetPdfTemplate("Canvas_FirstPage_Template.pdf");
 
@@ -157,7 +155,7 @@ public partial class SplashWindowModel : ViewModelBase
         // User Settings
         await ShowSplashScreenInformation("Loading User settings");
         await _userSettings.LoadSettingsAsync();
-        _myLogger.LogProperties(_userSettings, "User Settings Dump");
+        DumpConfig.LogProperties(_userSettings, "User Settings Dump");
 
         // Never throws: failures come back as the words "connection problem", "timeout" or
         // "unknown" instead of an address.
@@ -238,7 +236,7 @@ public partial class SplashWindowModel : ViewModelBase
         // Lets the update source roll the install back to an older release rather than only moving
         // forward.
         var updateOptions = new UpdateOptions { AllowVersionDowngrade = true };
-        var mgrUpdate = new UpdateManager(urlUpdateServer, updateOptions, _myLogger);
+        var mgrUpdate = new UpdateManager(urlUpdateServer, updateOptions);
 
         // Not installed through Velopack, so there is nothing to update or report a version for.
         if (!mgrUpdate.IsInstalled)

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.DependencyInjection;
-using CylaRix.Helpers;
+using BeltaBex.Helpers;
 using CylaRix.Ui.ViewModels;
 using System;
 

@@ -1,8 +1,6 @@
-using CylaRix.Ui.Tools.ApplicationLogger;
-
 namespace CylaRix.Ui.ViewModels.Pages.News;
 /// <summary>
-/// Empty view model; the logger import is currently unused.
+/// Empty view model.
 /// </summary>
 public class NewsPageViewModel : ViewModelBase
 {

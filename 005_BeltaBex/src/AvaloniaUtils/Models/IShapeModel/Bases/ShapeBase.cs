@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.VisualTree;
@@ -427,7 +428,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
         public virtual void AddGeoPoint(List<Dictionary<string, double>> points) { }
         public double GetRotation() => Rotation;
         protected SkiaSharp.SKMatrix CreateTransformationMatrix(SkiaSharp.SKPoint position,
-                                                         double angleInDegrees,
+                                                         double angleInDegrees = 0,
                                                          double scaleX = 1,
                                                          double scaleY = 1)
         {

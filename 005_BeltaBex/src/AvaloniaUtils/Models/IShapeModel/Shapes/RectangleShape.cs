@@ -28,8 +28,8 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
     private Point _initialStartShapePoint;
     private RectangleHitType _rectangleHitType;
     private double _transparency = 1;
-    private Color _backgroundColor = new(alpha: 255, red: 255, green: 255, blue: 255);
-    private Color _strokeColor = new(alpha: 255, red: 0, green: 0, blue: 0);
+    private Color _backgroundColor = new(a: 255, r: 255, g: 255, b: 255);
+    private Color _strokeColor = new(a: 255, r: 0, g: 0, b: 0);
     private double _strokeThickness = 1;
     /// <summary>
     /// Corners relative to Position with the rotation removed. There are always four, indexed like
@@ -584,7 +584,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
 
       if (GeoPosition != null)
       {
-        Point reCalculatedPosition = ConvertGeoMeterToCanvasPointXy(geoDegreePoint: GeoPosition);
+        Point reCalculatedPosition = ConvertGeoMeterToCanvasPointXy(point: GeoPosition);
         SetPosition(reCalculatedPosition);
       }
 
@@ -593,7 +593,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
       if (_geoPoints != null && _geoPoints.Count > 0)
       {
         var recalculatedPoints = new List<Point>(_geoPoints
-        .Select(p => ConvertGeoMeterToCanvasPointXy(geoDegreePoint: p)));
+        .Select(p => ConvertGeoMeterToCanvasPointXy(point: p)));
         SKMatrix inverseMatrix = CreateTransformationMatrix(Position.ToSKPoint(), Rotation)
           .Invert();
 
@@ -692,7 +692,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
       }
 
       var recalculatedPoints = new List<Point>(points
-        .Select(p => ConvertGeoMeterToCanvasPointXy(geoDegreePoint: p)));
+        .Select(p => ConvertGeoMeterToCanvasPointXy(point: p)));
       SKMatrix inverseMatrix = CreateTransformationMatrix(Position.ToSKPoint(), Rotation)
         .Invert();
       _points = new List<Point>(

@@ -9,7 +9,6 @@ using System.Linq;
 using Avalonia.Controls.Shapes;
 using Avalonia.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using BeltaBex.AvaloniaUtils.Services.Dto;
 
 namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
 {

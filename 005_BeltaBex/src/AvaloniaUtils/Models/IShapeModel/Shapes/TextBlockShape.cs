@@ -4,7 +4,6 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Skia;
-using BeltaBex.AvaloniaUtils.Core.Extensions;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
 using CylaRix.Localization;

@@ -14,17 +14,17 @@ public class PdfTextShape : IPdfPosition
     public bool IsUnderline { get; set; }
 
     /// <summary>
-    /// A null colour falls back to black; alignment defaults to left with no bold or underline.
+    /// A null colour falls back to black; alignment defaults to centred with no bold or underline.
     /// </summary>
-    public PdfTextShape(float x, float y, string text, int fontSize, System.Drawing.Color? fontColor = null, TextAlignment textAlignment = TextAlignment.LEFT, bool isBold = false, bool isUnderline = false)
+    public PdfTextShape(float x, float y, string text, int fontSize, System.Drawing.Color? color = null, TextAlignment alignment = TextAlignment.CENTER, bool bold = false, bool underline = false)
     {
         X = x;
         Y = y;
         Text = text;
         FontSize = fontSize;
-        FontColor = fontColor ?? System.Drawing.Color.Black;
-        TextAlignment = textAlignment;
-        IsBold = isBold;
-        IsUnderline = isUnderline;
+        FontColor = color ?? System.Drawing.Color.Black;
+        TextAlignment = alignment;
+        IsBold = bold;
+        IsUnderline = underline;
     }
 }

@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using MvvmNavigation.Avalonia.Abstractions;
-using CylaRix.Ui.ViewModels.Attributes;
-using CylaRix.Ui.ViewModels.Base;
 using Microsoft.Extensions.Logging;
 using BeltaBex.Services.ProjectManager;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MvvmNavigation.Avalonia.Abstractions;
-using CylaRix.Ui.Services;
 using BeltaBex.Helpers;
 using BeltaBex.Models.Address;
 using BeltaBex.Models.Parcel;
@@ -168,7 +167,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
     {
         ParcelCollection = new ObservableCollection<ParcelModel>();
         var geoportalParcelList = await Task.Run(() => AddressLookup?.GetGeoPortalParcelListOldAsync(value));
-        ParcelCollection = geoportalParcelList;
+        ParcelCollection = new ObservableCollection<ParcelModel>(geoportalParcelList);
         if (ProjectManager != null)
         {
             ProjectManager.CurrentProject.ParcelList = ParcelCollection.ToList();
@@ -229,7 +228,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
             return;
         }
         var geoportalAddressList = await AddressLookup?.GetGeoPortalAddressListAsync(newAddress);
-        AddressCollection = geoportalAddressList;
+        AddressCollection = new ObservableCollection<AddressModel>(geoportalAddressList);
     }
 
     private async void LoadGeoImageAsync()

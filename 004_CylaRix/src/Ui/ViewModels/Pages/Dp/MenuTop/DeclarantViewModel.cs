@@ -11,8 +11,8 @@ using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
 using Avalonia.Controls.Notifications;
 using CylaRix.Events;
-using CylaRix.Helpers;
-using CylaRix.Locales;
+using BeltaBex.Helpers;
+using CylaRix.Localization;
 
 namespace CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
 

@@ -9,7 +9,7 @@ using BeltaBex.Services.ProjectManager;
 using System;
 using System.Collections.ObjectModel;
 using CylaRix.Events;
-using CylaRix.Locales;
+using CylaRix.Localization;
 
 namespace CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
 

@@ -17,8 +17,7 @@ using BeltaBex.Models.FirstPage;
 using BeltaBex.Services.ProjectManager;
 using BeltaBex.Tools;
 using CylaRix.Events;
-using CylaRix.Locales;
-using CylaRix.Ui.CustomControls;
+using CylaRix.Localization;
 using MvvmNavigation.Avalonia;
 
 namespace CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;

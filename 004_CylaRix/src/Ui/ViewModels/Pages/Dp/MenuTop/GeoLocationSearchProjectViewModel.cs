@@ -12,19 +12,18 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using DynamicData;
+using DynamicData.Aggregation;
 using DynamicData.Binding;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using BeltaBex.AvaloniaUtils.Models.IShapeModel.Controls;
+using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
 using BeltaBex.Helpers;
 using BeltaBex.Models.Address;
 using BeltaBex.Models.Parcel;
 using BeltaBex.Services.AddressLookup;
 using BeltaBex.Services.ApplicationConfiguration;
-using BeltaBex.Services.GeoImage.GeoServices;
+using BeltaBex.Services.GeoImage;
 using BeltaBex.Services.ProjectManager;
-using CylaRix.Helpers;
-using CylaRix.Ui.ViewModels.Core;
 
 
 namespace CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
@@ -177,7 +176,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
     }
     private async Task LoadAddressAsync()
     {
-        var data = await new AddressLookup().GetTownListFromPostalCodeAsync(ParcelPostalCodeInput);
+        var data = await _addressLookup.GetTownListFromPostalCodeAsync(ParcelPostalCodeInput);
 
         if (data == null)
         {
@@ -185,7 +184,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
             return;
         }
 
-        ParcelTownCollection = data;
+        ParcelTownCollection = new ObservableCollection<AddressModel>(data);
         ParcelIsTownSelectorIsVisible = true;
         // A single space keeps the box non-empty for the drop-down, but SearchParcel strips spaces
         // and still rejects it until a town is picked and its city name is written.
@@ -197,7 +196,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
     {
         // Assigning the collection rebuilds SurfaceTotal before the count check. A failed search
         // still replaces the displayed list.
-        ParcelCollection = await new AddressLookup().GetGeoPortalParcelListAsync(MunicipalityCode, DepartmentCode, ParcelSection, ParcelNumber, ParcelSheet);
+        ParcelCollection = new ObservableCollection<ParcelModel>(await _addressLookup.GetGeoPortalParcelListAsync(MunicipalityCode, DepartmentCode, ParcelSection, ParcelNumber, ParcelSheet));
 
         var parcelSelected = ParcelCollection.FirstOrDefault();
         if (parcelSelected != null) parcelSelected.IsSelected = true;
@@ -226,7 +225,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
         var zoneCouverture = _projectManager.CurrentProject.ShapeList.FirstOrDefault(p => p.ShapeName == "ZoneCouverture");
         if (zoneCouverture == null)
         {
-            zoneCouverture = new EllipseShape(null, 0d, 0, 0d, false).ConvertToDTO();
+            zoneCouverture = new ZoneShape().ConvertToDTO();
             _projectManager.CurrentProject.ShapeList.Add(zoneCouverture);
         }
 
@@ -334,7 +333,8 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
 
         if (_geoImageCadastre.GeoImageModel?.Dataset != null)
         {
-            GeoImage = _geoImageCadastre.GeoImageModel.Dataset.CreateWriteableBitmapFromDataset();
+            GeoImage = _geoImageCadastre.GeoImageModel.Dataset.CreateWriteableBitmap();
+            _projectManager.CurrentProject.GeoInformation = _geoImageCadastre.GeoImageModel.ComputeBBox(true, _geoImageCadastre.GeoScale, _geoImageCadastre.GeoCoordinatesCenter.ToArray());
         }
 
         DownloadProgress = null;

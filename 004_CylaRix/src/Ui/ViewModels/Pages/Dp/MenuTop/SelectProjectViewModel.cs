@@ -4,10 +4,8 @@ using CommunityToolkit.Mvvm.Input;
 using MvvmNavigation.Avalonia;
 using MvvmNavigation.Avalonia.Abstractions;
 using BeltaBex.Models.ProjectManager;
-using CylaRix.Helpers;
-using CylaRix.Locales;
-using CylaRix.Ui.ViewModels.Attributes;
-using CylaRix.Ui.ViewModels.Base;
+using BeltaBex.Helpers;
+using CylaRix.Localization;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
@@ -97,9 +95,9 @@ public partial class SelectProjectViewModel : ViewModelBase, INavigationHintsAwa
                     return;
                 }
 
-                // The comparison is exact and case-sensitive against the user settings project
-                // list, so "Demo" and "demo" count as two different names.
-                if (UserSettings.UserProjectList.Any(x => x.Name == NewProjectName))
+                // The comparison is exact and case-sensitive against the available projects, so
+                // "Demo" and "demo" count as two different names.
+                if (ProjectManager.AvailableProjects.Any(x => x.Name == NewProjectName))
                 {
                     NotificationHelper.ShowNotification(locale.Word_Project ?? "",
                                                         "Project Existant");

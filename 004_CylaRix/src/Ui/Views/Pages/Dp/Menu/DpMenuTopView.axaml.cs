@@ -6,8 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CylaRix.Events;
-using CylaRix.Models;
-using CylaRix.Ui.Services.Navigation;
 using CylaRix.Ui.ViewModels.Pages.Dp.Menu;
 using BeltaBex.Services.ProjectManager;
 using BeltaBex.Services;

@@ -1,7 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using CommunityToolkit.Mvvm.DependencyInjection;
-using CylaRix.Ui.ViewModels.Attributes;
-using CylaRix.Ui.ViewModels.Base;
 using Microsoft.Extensions.Logging;
 
 namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu;

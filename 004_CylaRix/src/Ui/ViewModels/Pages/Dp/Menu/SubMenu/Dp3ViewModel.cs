@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using BeltaBex.Services.PoolData;
 using BeltaBex.Services.ProjectManager;
-using CylaRix.Ui.Attributes;
 using ReactiveUI;
 
 namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu
@@ -132,7 +131,7 @@ namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu
             IReadOnlyList<PoolData>? pools = PoolDataService.PoolData;
             if (pools is not null && !string.IsNullOrWhiteSpace(ProjectManager.CurrentProject.FolderPath))
             {
-                // The segments after the second underscore are matched against ModelName, ignoring
+                // The segments after the second underscore are matched against Name, ignoring
                 // case. For example, "pool_top_X_Y.png" gives "X" and "Y.png". The first file with
                 // a matching model wins.
                 PoolData? data = Directory
@@ -142,7 +141,7 @@ namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu
                                  .Select(file => file!.Split('_').Skip(2))
                                  .Select(names => pools.FirstOrDefault(data =>
                                                       names.Any(s
-                                                                    => s.Equals(data.ModelName,
+                                                                    => s.Equals(data.Name,
                                                                                StringComparison
                                                                                    .CurrentCultureIgnoreCase))))
                                  .FirstOrDefault(data => data is not null);
@@ -151,9 +150,9 @@ namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu
                 // singleton, so these may come from a previous visit.
                 if (data is not null)
                 {
-                    Length = data.Length;
-                    Width = data.Width;
-                    Depth = data.Depth;
+                    Length = data.Length ?? Length;
+                    Width = data.Width ?? Width;
+                    Depth = data.Depth ?? Depth;
                 }
                 else
                     _myLogger.LogInformation("Corresponding pool data not found");

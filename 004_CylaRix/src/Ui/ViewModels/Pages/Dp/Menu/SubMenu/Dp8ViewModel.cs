@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using MvvmNavigation.Navigation;
-using CylaRix.Ui.Services;
 using System;
 using System.ComponentModel;
 using System.Net.Http;
