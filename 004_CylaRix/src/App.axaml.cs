@@ -359,7 +359,8 @@ public partial class App : Application
 
             // Add the file content to the multipart content
             content.Add(fileContent);
-            var uploadUrl = "https://logs.example/FileUpload/UploadZipFile";
+            var uploadUrl = (Ioc.Default.GetService<IAppConfiguration>() ??
+                             throw new InvalidOperationException("Configuration service not found.")).AppsConfig.AppLogUploadUrl;
 
             // Send the file using HttpClient
             var response = await client.PostAsync(uploadUrl, content);

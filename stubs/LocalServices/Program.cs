@@ -7,6 +7,7 @@
 //   /geocodage   address, town and parcel search (GeoPortalSettings.GeoAddressSearchUrl, AddressLookup)
 //   /wms         WMS map images (GeoImageSettings.GeoImageServerUrl, GeoImageService through GDAL)
 //   /auth, /api  sign-in and data (AppsConfig.AppAuthenticationBaseUrl, AppDataServerBaseUrl)
+//   /ip, /logs   public address seen by the server, log upload at exit (AppPublicIpUrl, AppLogUploadUrl)
 using LocalServices;
 using Microsoft.AspNetCore.StaticFiles;
 
@@ -28,6 +29,21 @@ app.MapGet("/static/{file}", (string file) =>
 
 // The splash screen times this answer to pick an update server; there is no release feed here.
 app.MapGet("/updates", () => Results.Text("CylaRix update server (local stand-in)"));
+
+// The splash screen logs the address it is seen from (AppsConfig.AppPublicIpUrl).
+app.MapGet("/ip", (HttpContext context) => Results.Text(context.Connection.RemoteIpAddress?.ToString() ?? "unknown"));
+
+// At exit the program uploads its zipped logs (AppsConfig.AppLogUploadUrl), form field "file": kept in Logs/.
+app.MapPost("/logs/FileUpload/UploadZipFile", async (HttpRequest request) =>
+{
+    var form = await request.ReadFormAsync();
+    var file = form.Files["file"];
+    if (file is null) return Results.BadRequest();
+    var folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Logs")).FullName;
+    await using var stream = File.Create(Path.Combine(folder, Path.GetFileName(file.FileName)));
+    await file.CopyToAsync(stream);
+    return Results.Ok();
+}).DisableAntiforgery();
 
 Geocoding.Map(app, Path.Combine(AppContext.BaseDirectory, "Data", "geocoding.json"));
 MapImages.Map(app);

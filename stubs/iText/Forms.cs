@@ -60,6 +60,8 @@ namespace iText.Forms
             // The page copy already holds the widget annotations (with their parents); only the
             // target's form must list their top fields.
             var fields = FormDictionaries.GetAcroForm(toPage.Document.Doc, true)!.Elements.GetArray("/Fields")!;
+            // The copied fields' default appearances name Helvetica as /Helv.
+            FormDictionaries.Helvetica(toPage.Document.Doc);
             foreach (var widget in FormDictionaries.Dictionaries(toPage.Page.Elements.GetArray("/Annots")))
             {
                 if (widget.Elements.GetName("/Subtype") != "/Widget") continue;

@@ -59,7 +59,7 @@ namespace iText.Kernel.Pdf
 
         internal double Height => Page.Height.Point;
 
-        /// <summary>Draws on the page with an XGraphics whose Y axis is turned to count from the bottom.</summary>
+        /// <summary>Draws on the page through an XGraphics (its Y axis counts from the top: callers turn theirs).</summary>
         internal void Draw(Action<XGraphics> draw)
         {
             using var gfx = XGraphics.FromPdfPage(Page, XGraphicsPdfPageOptions.Append);
@@ -98,7 +98,7 @@ namespace iText.Kernel.Pdf
 
         public Geom.PageSize GetDefaultPageSize() => Geom.PageSize.A4;
 
-        public PdfPage GetPage(int pageNumber) => new(this, Doc.Pages[pageNumber - 1]);
+        internal PdfPage GetPage(int pageNumber) => new(this, Doc.Pages[pageNumber - 1]);
 
         public PdfPage GetLastPage() => GetPage(Doc.PageCount);
 
@@ -204,8 +204,7 @@ namespace iText.Kernel.Geom
         public float GetHeight() => Height;
         public float GetLeft() => X;
         public float GetRight() => X + Width;
-        public float GetBottom() => Y;
-        public float GetTop() => Y + Height;
+        internal float GetTop() => Y + Height;
     }
 
     public class PageSize : Rectangle
@@ -263,9 +262,6 @@ namespace iText.Kernel.Font
     {
         public enum EmbeddingStrategy
         {
-            FORCE_EMBEDDED,
-            FORCE_NOT_EMBEDDED,
-            PREFER_EMBEDDED,
             PREFER_NOT_EMBEDDED
         }
 

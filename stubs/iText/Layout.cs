@@ -1,4 +1,4 @@
-// Part of the iText stand-in (see Kernel.cs): iText.Layout. A Document lays block elements out from
+// Part of the iText stand-in (see Kernel.cs): iText.Layout and iText.IO.Image. A Document lays block elements out from
 // the top of the page down between 36 pt margins (a new page when one is full), shows a paragraph at
 // a given point, and places images at fixed positions. Paragraphs wrap their words within their
 // width; text given no font uses a Helvetica-like sans serif, 12 pt, black. Drawing goes through
@@ -65,28 +65,16 @@ namespace iText.Layout
         }
 
         /// <summary>
-        /// Shows the paragraph on the given page, its box anchored at (x, y): horizontally by
-        /// textAlign (left edge, centre or right edge at x, the lines aligned the same way), vertically
-        /// by vertAlign (top, middle or bottom at y). Only an angle of 0 is drawn.
+        /// Shows the paragraph on the given page, the top of its box at y and, by textAlign, its left
+        /// edge or its centre at x (the lines aligned the same way). Only an angle of 0 is drawn.
         /// </summary>
         public Document ShowTextAligned(Paragraph p, float x, float y, int pageNumber, TextAlignment textAlign,
             VerticalAlignment vertAlign, float radAngle)
         {
             var page = _pdf.GetPage(pageNumber);
-            var (width, height) = p.NaturalSize(float.MaxValue);
-            var left = textAlign switch
-            {
-                TextAlignment.CENTER => x - width / 2,
-                TextAlignment.RIGHT => x - width,
-                _ => x
-            };
-            var top = vertAlign switch
-            {
-                VerticalAlignment.MIDDLE => y + height / 2,
-                VerticalAlignment.BOTTOM => y + height,
-                _ => y
-            };
-            p.Draw(page, left, top, width, textAlign);
+            var (width, _) = p.NaturalSize(float.MaxValue);
+            var left = textAlign == TextAlignment.CENTER ? x - width / 2 : x;
+            p.Draw(page, left, y, width, textAlign);
             return this;
         }
 
@@ -121,23 +109,17 @@ namespace iText.Layout.Properties
     public enum TextAlignment
     {
         LEFT,
-        CENTER,
-        RIGHT,
-        JUSTIFIED
+        CENTER
     }
 
     public enum VerticalAlignment
     {
-        TOP,
-        MIDDLE,
-        BOTTOM
+        TOP
     }
 
     public enum HorizontalAlignment
     {
-        LEFT,
-        CENTER,
-        RIGHT
+        CENTER
     }
 }
 
@@ -249,15 +231,11 @@ namespace iText.Layout.Renderer
 
 namespace iText.Layout.Element
 {
-    public interface IElement
+    public interface ILeafElement
     {
     }
 
-    public interface ILeafElement : IElement
-    {
-    }
-
-    public interface IBlockElement : IElement
+    public interface IBlockElement
     {
     }
 
@@ -472,12 +450,7 @@ namespace iText.Layout.Element
         internal override void Draw(PdfPage page, float left, float top, float availableWidth)
         {
             var width = Width ?? availableWidth;
-            left += HorizontalAlignment switch
-            {
-                Properties.HorizontalAlignment.CENTER => (availableWidth - width) / 2,
-                Properties.HorizontalAlignment.RIGHT => availableWidth - width,
-                _ => 0
-            };
+            if (HorizontalAlignment == Properties.HorizontalAlignment.CENTER) left += (availableWidth - width) / 2;
             Draw(page, left, top, width, TextAlignment ?? Properties.TextAlignment.LEFT);
         }
 
@@ -495,12 +468,7 @@ namespace iText.Layout.Element
                 foreach (var line in lines)
                 {
                     var free = width - 2 * Padding - line.Width;
-                    var x = left + Padding + alignment switch
-                    {
-                        Properties.TextAlignment.CENTER => free / 2,
-                        Properties.TextAlignment.RIGHT => free,
-                        _ => 0
-                    };
+                    var x = left + Padding + (alignment == Properties.TextAlignment.CENTER ? free / 2 : 0);
                     var baseline = lineTop - line.Size * (Leading - 1) / 2 - line.Size * 0.8f;
                     foreach (var piece in line.Pieces)
                     {

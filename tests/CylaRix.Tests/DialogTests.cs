@@ -25,7 +25,6 @@ namespace CylaRix.Tests;
 [Collection(nameof(DialogTests))]
 public class DialogTests
 {
-
     public DialogTests()
     {
         TestServices.Ensure();
@@ -135,7 +134,13 @@ public class DialogTests
             ShouldPrintDescriptiveNotice = true,
             ShouldPrintSingleDocument = false
         });
-        Dispatcher.UIThread.RunJobs();
+        // The generator hands its reports on through the thread pool, then to the UI thread.
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (shown.Count == 0 && watch.Elapsed < TimeSpan.FromSeconds(5))
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
 
         Assert.Equal([("Descriptive notice", 100.0)], shown);
     }

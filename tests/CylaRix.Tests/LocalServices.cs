@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace CylaRix.Tests;
 
@@ -18,8 +19,8 @@ public static class LocalServices
     {
         if (Answers()) return true;
 
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "CylaRix.sln"))) root = Path.GetDirectoryName(root)!;
+        // The build output may lie outside the repository; this source file does not.
+        var root = Path.GetFullPath(Path.Combine(SourceFolder(), "..", ".."));
         var process = Process.Start(new ProcessStartInfo("dotnet",
             ["run", "--no-build", "--project", Path.Combine(root, "stubs", "LocalServices")])
         {
@@ -42,6 +43,8 @@ public static class LocalServices
 
         throw new TimeoutException("LocalServices did not answer on " + BaseUrl);
     }
+
+    private static string SourceFolder([CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
 
     private static bool Answers()
     {

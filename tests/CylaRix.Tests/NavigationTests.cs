@@ -1,37 +1,30 @@
 using Avalonia.Controls;
+using BeltaBex.Services.ProjectManager;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
 using Avalonia.Headless.XUnit;
 using MvvmNavigation.Avalonia;
 using MvvmNavigation.Avalonia.Abstractions;
+using CylaRix.Ui.ViewModels.Pages.Dp.Menu;
+using CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
+using CylaRix.Ui.Views.Pages.Dp.Menu;
+using CylaRix.Ui.Views.Pages.Dp.MenuTop;
 using Xunit;
 
 namespace CylaRix.Tests;
 
 public class NavigationTests
 {
-    public class HomePageViewModel : INavigatingFromAware
-    {
-        public int LeftCount { get; private set; }
-        public void OnNavigatingFrom() => LeftCount++;
-    }
-
-    public class DetailPageViewModel : INavigatedToAware
-    {
-        public object? Arg { get; private set; }
-        public void OnNavigatedTo(object? arg = null) => Arg = arg;
-    }
-
-    public class HomePageView : UserControl { }
-    public class DetailPageView : UserControl { }
-
+    // The view models come from Ioc.Default, which the App configures once for the whole run: the
+    // tests navigate between two pages the App registers.
     private static readonly Dictionary<Type, Type> Map = new()
     {
-        { typeof(HomePageViewModel), typeof(HomePageView) },
-        { typeof(DetailPageViewModel), typeof(DetailPageView) },
+        { typeof(SelectProjectViewModel), typeof(SelectProjectView) },
+        { typeof(DpMenuTopViewModel), typeof(DpMenuTopView) },
     };
 
     private static MvvmNavigationManager CreateManager(ContentControl frame)
     {
-        // RegisterFromMapping resolves the view models through Ioc.Default, set up by TestServices.
         TestServices.Ensure();
         var manager = new MvvmNavigationManager();
         manager.SetTargetContentControl(frame);
@@ -40,26 +33,28 @@ public class NavigationTests
     }
 
     [AvaloniaFact]
-    public void Navigate_shows_the_view_with_its_view_model_and_calls_the_page_hooks()
+    public void Navigate_shows_the_view_with_its_view_model_and_hands_on_the_argument()
     {
         var frame = new ContentControl();
         var manager = CreateManager(frame);
         var raised = new List<NavigationEventArgs>();
         manager.Navigated += (_, e) => raised.Add(e);
+        // The menu page shows the current project's statuses.
+        Ioc.Default.GetRequiredService<IProjectManager>().CreateNewProject("Navigation-" + Guid.NewGuid().ToString("N"));
 
-        manager.Navigate(nameof(HomePageViewModel));
-        var home = Assert.IsType<HomePageViewModel>(Assert.IsType<HomePageView>(frame.Content).DataContext);
-        manager.Navigate(nameof(DetailPageViewModel), "parcel");
+        manager.Navigate(nameof(SelectProjectViewModel));
+        Assert.IsType<SelectProjectViewModel>(Assert.IsType<SelectProjectView>(frame.Content).DataContext);
+        manager.Navigate(nameof(DpMenuTopViewModel), "ExportPDF");
 
-        var detailView = Assert.IsType<DetailPageView>(frame.Content);
-        var detail = Assert.IsType<DetailPageViewModel>(detailView.DataContext);
-        Assert.Equal(nameof(DetailPageViewModel), manager.Current);
-        Assert.Equal(1, home.LeftCount);
-        Assert.Equal("parcel", detail.Arg);
+        var menuView = Assert.IsType<DpMenuTopView>(frame.Content);
+        var menu = Assert.IsType<DpMenuTopViewModel>(menuView.DataContext);
+        Assert.Equal(nameof(DpMenuTopViewModel), manager.Current);
+        // OnNavigatedTo("ExportPDF") opens the PDF page of the menu.
+        Assert.Same(menu.GeneratePdfViewModel, menu.SelectedDpProcessMenuPage);
         Assert.Equal(2, raised.Count);
-        Assert.Same(detailView, raised[1].View);
-        Assert.Same(detail, raised[1].ViewModel);
-        Assert.Equal("parcel", raised[1].NavigationArg);
+        Assert.Same(menuView, raised[1].View);
+        Assert.Same(menu, raised[1].ViewModel);
+        Assert.Equal("ExportPDF", raised[1].NavigationArg);
     }
 
     [AvaloniaFact]
@@ -71,6 +66,6 @@ public class NavigationTests
         Assert.Throws<InvalidOperationException>(() => manager.Navigate("MissingViewModel"));
         Assert.Null(frame.Content);
         Assert.Throws<InvalidOperationException>(() => manager.RegisterFromMapping(
-            new Dictionary<Type, Type> { { typeof(HomePageViewModel), typeof(DetailPageView) } }));
+            new Dictionary<Type, Type> { { typeof(SelectProjectViewModel), typeof(DpMenuTopView) } }));
     }
 }

@@ -6,6 +6,8 @@ using BeltaBex.Services.ProjectManager;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.AcroForms.Fields;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace CylaRix.Tests;
@@ -107,5 +109,29 @@ public class PdfTests
         var fields = Fields(pdf);
         Assert.Equal("Martin", TextOf(fields, "D1N_nom"));
         Assert.Equal(NoticeTexts[0], TextOf(fields, "DN_project_description"));
+    }
+
+    [AvaloniaFact]
+    public async Task Dp3_CompletedInItsView_IsPrintedWithTheViewsImage()
+    {
+        var project = OpenProject();
+        var template = new PdfDocumentBuilder();
+        template.AddPage(PageSize.A4);
+        File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf"), template.Build());
+        // What the DP3 canvas writes on "Terminé".
+        project.CompletedViewStatuses["DP3"] = true;
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "dp3_view.png"), Path.Combine(project.FolderPath, "DP3.png"));
+
+        await Ioc.Default.GetRequiredService<IPdfGenerator>().GeneratePdf(new PdfGenerationSettings
+        {
+            ShouldPrintFirstPage = false, ShouldPrintCerfa = false, ShouldPrintDp1 = false, ShouldPrintDp2 = false,
+            ShouldPrintDp3 = true, ShouldPrintDp6 = false, ShouldPrintDp7 = false, ShouldPrintDp8 = false,
+            ShouldPrintDescriptiveNotice = false, ShouldPrintSingleDocument = false
+        });
+
+        using var pdf = PdfDocument.Open(Path.Combine(project.FolderPath, $"{project.Name}_DP3-LONG.pdf"));
+        var page = pdf.GetPage(1);
+        Assert.Contains("PLAN DE COUPE", page.Text);
+        Assert.Single(page.GetImages());
     }
 }

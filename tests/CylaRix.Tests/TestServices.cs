@@ -1,102 +1,67 @@
-using BeltaBex.Http;
 using BeltaBex.Models.ApplicationConfiguration;
-using BeltaBex.Services;
-using BeltaBex.Services.AddressLookup;
 using BeltaBex.Services.ApplicationConfiguration;
-using BeltaBex.Services.Downloader;
-using BeltaBex.Services.PoolData;
-using BeltaBex.Services.PdfProcessing;
-using BeltaBex.Services.ProjectManager;
-using BeltaBex.Services.LoginUser;
 using BeltaBex.Services.UserApplicationSetting;
-using BeltaBex.Services.UserToken;
+using Avalonia.Headless;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
-using Refit;
 
 namespace CylaRix.Tests;
 
 /// <summary>
-/// The one Ioc.Default container of the test run (the toolkit lets it be set once per process).
+/// The one Ioc.Default container of the test run (the toolkit lets it be set once per process):
+/// the one the real App joins at its start (TestAppBuilder).
 /// The 005 services read Ioc.Default in their field initialisers, so every test that touches them
 /// calls TestServices.Ensure() first. Settings point at a temporary folder and at 127.0.0.1 only;
 /// the shared user settings keep their projects under <see cref="ProjectsFolder"/>.
-/// Add further registrations here rather than configuring Ioc.Default elsewhere.
+/// Never configure Ioc.Default elsewhere.
 /// </summary>
 public static class TestServices
 {
     public static string Root { get; } = Directory.CreateTempSubdirectory("cylarix-tests-").FullName;
-    public static string ProjectsFolder { get; } = Directory.CreateDirectory(Path.Combine(Root, "projects")).FullName;
+    public static string ProjectsFolder { get; } = Directory.CreateDirectory(Path.Combine(Root, "documents", "CylaRix", "project")).FullName;
 
-    public static AppConfigurationModel AppConfig { get; } = new()
+    /// <summary>
+    /// The App's own settings object (app-settings.json: 127.0.0.1 only), with the test defaults
+    /// below; tests may change its fields.
+    /// </summary>
+    public static AppConfigurationModel AppConfig => (AppConfigurationModel)Ensure().GetRequiredService<IAppConfiguration>();
+
+    private static readonly Lazy<IServiceProvider> Provider = new(() =>
     {
-        AppsConfig = new AppsConfig
-        {
-            AppName = "CylaRixTests",
-            AppDataFolderPath = Directory.CreateDirectory(Path.Combine(Root, "appdata")).FullName,
-            AppUserSettingsFileName = "user-settings.json",
-            AppUserTokenFileName = "user-token.json",
-            StaticContentUrls = ["http://127.0.0.1:9/"],
-            AppAuthenticationBaseUrl = LocalServices.BaseUrl + "/auth",
-            AppDataServerBaseUrl = LocalServices.BaseUrl + "/api",
-            MapScales = ["1/500", "1/1000"],
-        },
-        DefaultUserSettings = new DefaultUserSettings
+        var appConfig = (AppConfigurationModel)Ioc.Default.GetRequiredService<IAppConfiguration>();
+        appConfig.DefaultUserSettings = new DefaultUserSettings
         {
             UserLanguage = "fr-FR",
             UserMainMenuPosition = "Left",
             UserVersionSettings = "1",
-        },
-        GeoPortalSettings = new GeoPortalSettings { GeoAddressSearchUrl = "http://127.0.0.1:9" },
-        GeoImageSettings = new GeoImageSettings
-        {
-            GeoImageCacheFolder = Path.Combine(Root, "geocache"),
-            GeoImageDefaultCacheSize = "5",
-        },
-    };
-
-    private static readonly Lazy<IServiceProvider> Provider = new(() =>
-    {
-        var services = new ServiceCollection();
-        services.AddLogging();
-        services.AddSingleton<IAppConfiguration>(AppConfig);
-        services.AddSingleton<IUserSettings, UserSettingsJson>();
-        services.AddSingleton<IProjectManager, ProjectManagerJson>();
-        services.AddSingleton(new HttpClient());
-        services.AddTransient<IAddressLookup, AddressLookup>();
-        services.AddSingleton<IDownloader, Downloader>();
-        services.AddSingleton<IPoolDataService, PoolDataService>();
-        services.AddSingleton<EventAggregator>();
-
-        // PDF export, as App.axaml.cs joins it.
-        services.AddSingleton<IFileManager, FileManager>();
-        services.AddSingleton<IPdfDocumentsCreator, PdfDocumentsCreator>();
-        services.AddSingleton<IPdfFieldsCreator, PdfFieldsCreator>();
-        services.AddSingleton<IPdfGenerator, PdfGenerator>();
-        services.AddSingleton<IPdfHelper, PdfHelper>();
-        services.AddSingleton<IPdfShapesManager, PdfShapesManager>();
-
-        // Sign-in, as App.axaml.cs joins it.
-        services.AddSingleton<IUserToken, UserToken>();
-        services.AddRefitClient<ILoginUserService>()
-            .ConfigureHttpClient(client => client.BaseAddress = new Uri(AppConfig.AppsConfig.AppAuthenticationBaseUrl));
-        services.AddRefitClient<IRefreshTokenService>()
-            .ConfigureHttpClient(client => client.BaseAddress = new Uri(AppConfig.AppsConfig.AppAuthenticationBaseUrl));
-        services.AddTransient<AutoRefreshHttpMessageHandler>();
-        services.AddRefitClient<IDataService>()
-            .ConfigureHttpClient(client => client.BaseAddress = new Uri(AppConfig.AppsConfig.AppDataServerBaseUrl))
-            .AddHttpMessageHandler<AutoRefreshHttpMessageHandler>();
-        services.AddTransient<NavigationTests.HomePageViewModel>();
-        services.AddTransient<NavigationTests.DetailPageViewModel>();
-
-        // As App.axaml.cs does: ExcelDataReader asks for code page 1252.
-        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
-
-        var provider = services.BuildServiceProvider();
-        Ioc.Default.ConfigureServices(provider);
-        provider.GetRequiredService<IUserSettings>().UserProjectHomeFolder = ProjectsFolder;
-        return provider;
+        };
+        appConfig.GeoImageSettings.GeoImageDefaultCacheSize = "5";
+        Ioc.Default.GetRequiredService<IUserSettings>().UserProjectHomeFolder = ProjectsFolder;
+        return Ioc.Default;
     });
 
-    public static IServiceProvider Ensure() => Provider.Value;
+    /// <summary>
+    /// The real App (TestAppBuilder) joins the services and configures Ioc.Default when the headless
+    /// session starts it; a plain [Fact] waits here for that start (outside any lock, as the UI
+    /// thread may be asking too).
+    /// </summary>
+    public static IServiceProvider Ensure()
+    {
+        if (!IsConfigured())
+            HeadlessUnitTestSession.GetOrStartForAssembly(typeof(TestServices).Assembly)
+                .Dispatch(() => { }, CancellationToken.None).GetAwaiter().GetResult();
+        return Provider.Value;
+    }
+
+    private static bool IsConfigured()
+    {
+        try
+        {
+            return Ioc.Default.GetService<IAppConfiguration>() is not null;
+        }
+        catch (InvalidOperationException)
+        {
+            return false;
+        }
+    }
 }

@@ -18,6 +18,8 @@ using BeltaBex.AvaloniaUtils.Models.IShapeModel.Interface;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
 using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
+using BeltaBex.Services.GeoImage;
+using BeltaBex.Services.GeoImage.Model;
 using CylaRix.Localization;
 
 namespace CylaRix.Controls;
@@ -420,7 +422,27 @@ public partial class CanvasEldaNixView : UserControl
         var wmsGeoPicture = System.IO.Path.Combine(ProjectManager.CurrentProject.FolderPath,
             $"{ProjectManager.CurrentProject.Name}_WmsFR_{GeoScaleFactor}.jpg");
         _canvasEldaNixViewModel.UpdateCanvasBackgroundImage(wmsGeoPicture);
+        if (!File.Exists(wmsGeoPicture) && ProjectManager.CurrentProject.CurrentGeoPosition.Count > 1)
+            _ = SaveGeoPictureAsync(wmsGeoPicture, (int)GeoScaleFactor);
         CurrentDrawingLog = $"Canvas background image set to : {wmsGeoPicture}";
+    }
+
+    /// <summary>
+    /// Reads the map around the project's position at the scale from the map service (the image
+    /// the PDF's DP pages place under the shapes), saves it at the path and shows it if the scale
+    /// is still the same.
+    /// </summary>
+    private async Task SaveGeoPictureAsync(string path, int geoScale)
+    {
+        var parcel = ProjectManager.CurrentProject.SelectedParcel?.Parcel?.properties;
+        using var geoImageService = new GeoImageService();
+        var geoPicture = await geoImageService.LoadGeoImagesAsync(false,
+            new GeoImageModel().ComputeBBox(false, geoScale, ProjectManager.CurrentProject.CurrentGeoPosition.ToArray()),
+            _canvasEldaNixViewModel.SelectedGeoMapType == "Satellite" ? 2 : 0,
+            parcel?.departmentcode + parcel?.municipalitycode, new Progress<double>());
+        if (geoPicture is null) return;
+        geoPicture.Save(path);
+        if ((int)GeoScaleFactor == geoScale) _canvasEldaNixViewModel.UpdateCanvasBackgroundImage(path);
     }
 
 

@@ -412,7 +412,8 @@ public partial class CanvasEldaNixView : UserControl
 		}
 		else
 		{
-			SetGeoScale(InitialGeoScale);
+			// Pages other than DP1 give no initial scale: the view model's scale is used.
+			SetGeoScale(InitialGeoScale ?? $"1/{_canvasEldaNixViewModel.CurrentGeoScale}");
 		}
 
 		if (ProjectManager.CurrentProject.ViewGeoMapTypes != null &&

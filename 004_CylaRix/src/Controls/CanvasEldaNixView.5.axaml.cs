@@ -156,7 +156,9 @@ public partial class CanvasEldaNixView : UserControl
             // The scale factor comes from this canvas, not from the record, so a restored shape
             // follows the current view's scale.
             shape.GeoScaleFactor = GeoScaleFactor;
-            shape.Diameter = dto.Diameter;
+            // Shapes saved without a diameter (rectangles, polygons, lines) keep their own size: a
+            // zero width would leave them out of the "Terminé" image.
+            if (dto.Diameter > 0) shape.Diameter = dto.Diameter;
 
             // Position and GeoPosition are assigned before the point list is added.
             shape.Position = dto.Position;

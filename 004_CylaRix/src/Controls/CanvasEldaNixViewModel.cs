@@ -12,6 +12,7 @@ using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
 using BeltaBex.Services.ApplicationConfiguration;
 using BeltaBex.Services.ProjectManager;
+using BeltaBex.Tools;
 
 namespace CylaRix.Controls;
 
@@ -89,7 +90,7 @@ public partial class CanvasEldaNixViewModel : ObservableObject
     [ObservableProperty] private double _diameter;
     [ObservableProperty] private double _fontSize = 14;
     [ObservableProperty] private string _text = string.Empty;
-    [ObservableProperty] private string _footerText = string.Empty;
+    [ObservableProperty] private string? _footerText;
     [ObservableProperty] private string _infoText = string.Empty;
     [ObservableProperty] private bool _isAutoInfoTextOn;
     [ObservableProperty] private double _magnetThresholdValue;
@@ -199,6 +200,17 @@ public partial class CanvasEldaNixViewModel : ObservableObject
 
     [RelayCommand]
     private void DeleteRentaRaImage(RentaRaImageModel image) => DeleteRentaRaImageFromList(image);
+
+    /// <summary>
+    /// DP6: adds an image chosen with the file picker to the list; cancelling adds nothing.
+    /// </summary>
+    [RelayCommand]
+    private async Task ImportLorveRelImage()
+    {
+        var imagePath = await PickerSelector.FileImagePickerSelector().ConfigureAwait(true);
+        if (File.Exists(imagePath))
+            CreateNewLorveRelImage(imagePath, default_image: false);
+    }
 
     partial void OnSelectedRentaRaImageChanged(RentaRaImageModel? value)
     {

@@ -117,7 +117,9 @@ namespace BeltaBex.Helpers
             shape.GeoScaleFactor = _geoScaleFactor;
 
             // Geometry properties
-            shape.Diameter = dto.Diameter;
+            // Shapes saved without a diameter (rectangles, polygons, lines) keep their own size: a
+            // zero width would leave them out of the snapshot.
+            if (dto.Diameter > 0) shape.Diameter = dto.Diameter;
             shape.Position = dto.Position;
             shape.GeoPosition = dto.GeoPosition;
             shape.FontSize = dto.FontSize;

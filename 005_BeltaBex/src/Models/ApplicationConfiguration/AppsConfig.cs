@@ -17,6 +17,8 @@ public class AppsConfig
     public string AppVersion { get; set; } = string.Empty;
     public string AppSplashImagePath { get; set; } = string.Empty;
     public string AppIconPath { get; set; } = string.Empty;
+    public string AppLogUploadUrl { get; set; } = string.Empty;
+    public string AppPublicIpUrl { get; set; } = string.Empty;
     /// <summary>
     /// Scales are kept as strings here and need parsing before use as numbers.
     /// </summary>

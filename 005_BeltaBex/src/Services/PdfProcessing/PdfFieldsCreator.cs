@@ -6,7 +6,7 @@ using BeltaBex.Services.UserApplicationSetting;
 namespace BeltaBex.Services.PdfProcessing;
 
 /// <summary>
-/// Builds name/value pairs for form fields from the current project and the user settings; missing
+/// Builds name/value pairs for form fields from the current project; missing
 /// text values become empty strings.
 /// </summary>
 public class PdfFieldsCreator : IPdfFieldsCreator
@@ -211,8 +211,8 @@ public class PdfFieldsCreator : IPdfFieldsCreator
     }
 
     /// <summary>
-    /// Mixes project owner names from the current project with builder details from the user
-    /// settings.
+    /// Takes the project owner names and the builder details from the current project's first
+    /// page.
     /// </summary>
     public List<KeyValuePair<string, string>> GetFirstPageData()
     {
@@ -228,19 +228,19 @@ public class PdfFieldsCreator : IPdfFieldsCreator
             new KeyValuePair<string, string>("FP_project_owner_last_name",
                 _projectManager.CurrentProject.ProjectOwner.LastName ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_company_name",
-                _userSettings.FirstPage.Builder.CompanyName ?? string.Empty),
+                _projectManager.CurrentProject.FirstPage.Builder.CompanyName ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_street_number",
-                _userSettings.FirstPage.Builder.StreetNumber ?? string.Empty),
+                _projectManager.CurrentProject.FirstPage.Builder.StreetNumber ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_street_name",
-                _userSettings.FirstPage.Builder.StreetName ?? string.Empty),
+                _projectManager.CurrentProject.FirstPage.Builder.StreetName ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_place_name",
-                _userSettings.FirstPage.Builder.PlaceName ?? string.Empty),
+                _projectManager.CurrentProject.FirstPage.Builder.PlaceName ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_postal_code",
-                _userSettings.FirstPage.Builder.Cp ?? string.Empty),
+                _projectManager.CurrentProject.FirstPage.Builder.Cp ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_municipality",
-                _userSettings.FirstPage.Builder.Municipality ?? string.Empty),
+                _projectManager.CurrentProject.FirstPage.Builder.Municipality ?? string.Empty),
             new KeyValuePair<string, string>("FP_builder_country",
-                _userSettings.FirstPage.Builder.Country ?? string.Empty)
+                _projectManager.CurrentProject.FirstPage.Builder.Country ?? string.Empty)
         };
 
         return data;

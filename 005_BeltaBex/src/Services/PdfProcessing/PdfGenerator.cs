@@ -64,7 +64,7 @@ public class PdfGenerator : IPdfGenerator
                 bool dp3LongStatus = false;
                 // DP3 counts as one file per completed view, so it adds 0, 1 or 2 files; a missing
                 // project or key counts as not completed.
-                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3-LONG", out dp3LongStatus);
+                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3", out dp3LongStatus);
 
                 if (dp3LongStatus)
                 {
@@ -105,11 +105,11 @@ public class PdfGenerator : IPdfGenerator
             var singleFilePercentage = 1.0 / printedFileCount;
             double percentage = 0;
             int doneFileCount = 0;
-            IProgress<Tuple<string, double>> localProgressReporter = new Progress<Tuple<string, double>>(value =>
+            IProgress<Tuple<string, double>> localProgressReporter = new SynchronousProgress<Tuple<string, double>>(value =>
             {
                 // Overall progress equals finished files plus the fraction of the current one, for
-                // example 2 * 0.25 + 0.25 * 0.5 = 0.625. The callback can run after doneFileCount
-                // has already been incremented, so reported values may run ahead.
+                // example 2 * 0.25 + 0.25 * 0.5 = 0.625. The callback runs within Report, before
+                // doneFileCount is incremented.
                 percentage = doneFileCount * singleFilePercentage + singleFilePercentage * value.Item2;
                 _progressReporter?.Report(new Tuple<string, double>(value.Item1, percentage));
             });
@@ -157,7 +157,7 @@ public class PdfGenerator : IPdfGenerator
             if (pdfGenerationSettings.ShouldPrintDp3)
             {
                 bool dp3DpLongStatus = false;
-                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3-LONG", out dp3DpLongStatus);
+                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3", out dp3DpLongStatus);
                 if (dp3DpLongStatus)
                 {
                     MyLogger.LogInformation("Printing DP3-LONG");
@@ -227,5 +227,13 @@ public class PdfGenerator : IPdfGenerator
         });
 
         return generatePdfResult;
+    }
+
+    /// <summary>
+    /// Runs the handler within Report, on the reporting thread.
+    /// </summary>
+    private sealed class SynchronousProgress<T>(Action<T> handler) : IProgress<T>
+    {
+        public void Report(T value) => handler(value);
     }
 }

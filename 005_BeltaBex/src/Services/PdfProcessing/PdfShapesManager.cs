@@ -55,7 +55,7 @@ public class PdfShapesManager : IPdfShapesManager
     public PdfShapesDTO GetPdfShapesForFirstPage()
     {
         var po = _projectManager.CurrentProject.ProjectOwner;
-        var i = _userSettings.FirstPage;
+        var i = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 51.03f,
@@ -99,10 +99,10 @@ public class PdfShapesManager : IPdfShapesManager
             // original extension is kept so the image format is detected from it. Repeated exports
             // never overwrite each other.
             var logoPathTmp = Path.Combine(Path.GetTempPath(), "scaled_logo_" + Guid.NewGuid() +
-                                                               Path.GetExtension(_userSettings.FirstPage.LogoPath!));
+                                                               Path.GetExtension(_projectManager.CurrentProject.FirstPage.LogoPath!));
             // The logo is fitted into a 6 x 5 cm box (about 170 x 142 pt). It is placed to the
             // left of centre, mirroring the builder text that starts 1.3 cm right of centre.
-            ImageHelper.CopyImageToFitPdfExport(_userSettings.FirstPage.LogoPath, logoPathTmp, width_log * Cm,
+            ImageHelper.CopyImageToFitPdfExport(_projectManager.CurrentProject.FirstPage.LogoPath, logoPathTmp, width_log * Cm,
                 height_log * Cm);
             pdfShapes.ImageShapes.Add(new PdfImageShape(PdfWidth / 2 - (1.3f + width_log) * Cm, PdfHeight - 694.575f,
                 width_log * Cm, height_log * Cm, logoPathTmp));
@@ -135,7 +135,7 @@ public class PdfShapesManager : IPdfShapesManager
         float canvasHeight = 19.96f;
 
         var pdfShapes = new PdfShapesDTO();
-        var i = _userSettings.FirstPage;
+        var i = _projectManager.CurrentProject.FirstPage;
 
 
         // Add text shape for declaration lable
@@ -191,7 +191,7 @@ public class PdfShapesManager : IPdfShapesManager
             canvasRenderer.SetCanvasSize(548, 594);
             canvasRenderer.SetBackgroundImage(imagePath);
             canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
-                    s.ViewVisibility.Contains(rentaRaImage.First().Id)
+                    s.ViewVisibility.Contains(rentaRaImage.First().ImageName)
                     && !s.Name.ToLower().Contains("footer"))
                 .ToList());
             await canvasRenderer.TakeSnapShot(snapshotImagePath);
@@ -205,7 +205,7 @@ public class PdfShapesManager : IPdfShapesManager
         pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, 92f,
             canvasWidth * Cm, canvasHeight * Cm, image));
         var shape = _projectManager.CurrentProject.ShapeList
-            .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.FirstOrDefault().Id);
+            .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.FirstOrDefault().ImageName);
         var s = shape != null ? shape.Text : string.Empty;
         var footerText = s ?? string.Empty;
         pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
@@ -216,7 +216,7 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp1(string viewName)
     {
-        var i = _userSettings.FirstPage;
+        var i = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
@@ -259,9 +259,10 @@ public class PdfShapesManager : IPdfShapesManager
 
         float canvasWidth = 18.48f;
         float canvasHeight = 19.96f;
-        // The map background is read from "<view>_map.png" in the project folder. That file must
-        // already exist before export.
-        var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName}_map.png");
+        // The map background is the view's canvas map "<project>_WmsFR_<scale>.jpg" in the project
+        // folder, saved when the view showed it at that scale.
+        var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath,
+            $"{_projectManager.CurrentProject.Name}_WmsFR_{_projectManager.CurrentProject.ViewGeoScales[viewName]}.jpg");
         var snapshotImagePath =
             Path.Combine(Path.GetTempPath(),
                 $"{Guid.NewGuid()}.png");
@@ -291,7 +292,7 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp2(string viewName)
     {
-        var i = _userSettings.FirstPage;
+        var i = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
@@ -385,7 +386,7 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp36(string viewName)
     {
-        var i = _userSettings.FirstPage;
+        var i = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
@@ -421,11 +422,11 @@ public class PdfShapesManager : IPdfShapesManager
                 width_log * Cm, height_log * Cm, logoPathTmp));
         }
 
-        var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"_pdf{viewName}.png");
+        var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName.Split('-')[0]}.png");
         float canvasWidth = 18.48f;
         var canvasHeight = 19.96f;
-        // DP6 gets a shorter frame and an extra image from DP7.png. Every other view uses the
-        // pre-rendered "_pdf<view>.png" at full height.
+        // DP6 gets a shorter frame and an extra image from DP7.png. DP3 uses the DP3 canvas image
+        // "DP3.png" at full height.
         if (viewName == "DP6")
         {
             canvasHeight = 13.4f;
@@ -451,7 +452,7 @@ public class PdfShapesManager : IPdfShapesManager
                 canvasRenderer.SetBackgroundImage(path0);
 
                 canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
-                        s.ViewVisibility.Contains(rentaRaImage.First().Id)
+                        s.ViewVisibility.Contains(rentaRaImage.First().ImageName)
                         && !s.Name.ToLower().Contains("footer"))
                     .ToList());
                 await canvasRenderer.TakeSnapShot(snapshotImagePath);
@@ -476,7 +477,7 @@ public class PdfShapesManager : IPdfShapesManager
             // On DP6 this footer and the view-name footer added after the if block are both drawn
             // at the same position, so the two texts can overlap.
             var text = _projectManager.CurrentProject.ShapeList
-                           .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.FirstOrDefault().Id)?.Text ??
+                           .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.FirstOrDefault().ImageName)?.Text ??
                        string.Empty;
             pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, text, FontSize_S,
                 alignment: TextAlignment.LEFT));
@@ -498,7 +499,7 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp78(string viewName)
     {
-        var i = _userSettings.FirstPage;
+        var i = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
@@ -541,7 +542,8 @@ public class PdfShapesManager : IPdfShapesManager
             _projectManager.CurrentProject.LorveRelImageList.Where(i => i.CurrentView == viewName && i.IsRentaRaImage);
         if (rentaRaImage.Any())
         {
-            var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName}_map.png");
+            var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath,
+                $"{_projectManager.CurrentProject.Name}_WmsFR_{_projectManager.CurrentProject.ViewGeoScales[viewName]}.jpg");
             var snapshotImagePath =
                 Path.Combine(Path.GetTempPath(),
                     $"{rentaRaImage.FirstOrDefault().Id}.png");
@@ -555,7 +557,7 @@ public class PdfShapesManager : IPdfShapesManager
                     canvasRenderer.SetBackgroundImage(path0);
 
                     canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
-                            s.ViewVisibility.Contains(rentaRaImage.First().Id)
+                            s.ViewVisibility.Contains(rentaRaImage.First().ImageName)
                             && !s.Name.ToLower().Contains("footer"))
                         .ToList());
                     await canvasRenderer.TakeSnapShot(snapshotImagePath);
@@ -567,7 +569,7 @@ public class PdfShapesManager : IPdfShapesManager
             }
 
             var footerText = _projectManager.CurrentProject.ShapeList
-                .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.First().Id)?.Text ?? string.Empty;
+                .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.First().ImageName)?.Text ?? string.Empty;
             pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
                 alignment: TextAlignment.LEFT));
         }

@@ -175,7 +175,8 @@ public partial class SplashWindowModel : ViewModelBase
             // HttpClient rejects Timeout changes after its first request, so it must be set before
             // the call.
             httpClient.Timeout = TimeSpan.FromSeconds(10);
-            return await httpClient.GetStringAsync("https://api.ipify.org");
+            return await httpClient.GetStringAsync((Ioc.Default.GetService<IAppConfiguration>() ??
+                throw new InvalidOperationException("Configuration service not found.")).AppsConfig.AppPublicIpUrl);
         }
         catch (HttpRequestException ex)
         {

@@ -19,6 +19,7 @@ public class PolyLineShape : DrawableBase
 
 	private void InitNewShape()
 	{
+		ShapeName = "Polyline";
 		ZIndex = 1;
 
 		var polygon = new Polyline

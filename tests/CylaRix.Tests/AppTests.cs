@@ -1,0 +1,213 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Notifications;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using BeltaBex.Services.ProjectManager;
+using BeltaBex.Services.UserApplicationSetting;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CylaRix.Localization;
+using CylaRix.Ui.ViewModels;
+using CylaRix.Ui.ViewModels.Pages.Dp.Menu;
+using CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
+using CylaRix.Ui.ViewModels.Windows;
+using CylaRix.Ui.Views;
+using CylaRix.Ui.Views.Pages.Dp.Menu;
+using CylaRix.Ui.Views.Pages.Dp.MenuTop;
+using CylaRix.Ui.Views.Windows;
+using Microsoft.Extensions.DependencyInjection;
+using MvvmNavigation.Avalonia;
+using Xunit;
+
+namespace CylaRix.Tests;
+
+/// <summary>
+/// The program's start, main window and pages, on the services the real App joins (TestAppBuilder).
+/// </summary>
+[Collection(nameof(AppTests))]
+public class AppTests
+{
+    private static IProjectManager ProjectManager => Ioc.Default.GetRequiredService<IProjectManager>();
+    private static MvvmNavigationManager NavManager => Ioc.Default.GetRequiredService<MvvmNavigationManager>();
+
+    /// <summary>
+    /// As after the splash: no project open, projects scanned, then the main window shown.
+    /// </summary>
+    private static async Task<MainWindow> ShowMainWindowAsync()
+    {
+        TestServices.Ensure();
+        ProjectManager.ClearCurrentProject();
+        await ProjectManager.RefreshAvailableProjectsAsync();
+        var window = new MainWindow();
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        return window;
+    }
+
+    private static string NewName(string prefix) => prefix + "-" + Guid.NewGuid().ToString("N")[..8];
+
+    private static object? PageShown(Window window) =>
+        window.GetVisualDescendants().OfType<ContentControl>().Single(c => c.Name == "MainContentControl").Content;
+
+    private static IEnumerable<string?> NoticesShown(Window window)
+    {
+        Dispatcher.UIThread.RunJobs();
+        return window.GetVisualDescendants().OfType<NotificationCard>()
+            .Select(card => (card.Content as INotification)?.Message);
+    }
+
+    /// <summary>
+    /// Presses the sidebar button carrying the key, as a click does.
+    /// </summary>
+    private static void PressSidebarButton(Window window, string key)
+    {
+        var button = window.GetVisualDescendants().OfType<SidebarView>().Single()
+            .GetVisualDescendants().OfType<Button>().Single(b => Equals(b.CommandParameter, key));
+        Assert.True(button.IsEffectivelyVisible, key);
+        button.Command!.Execute(button.CommandParameter);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    private static async Task<(MainWindow Window, string Name)> OpenNewProjectAsync()
+    {
+        var window = await ShowMainWindowAsync();
+        var name = NewName("Piscine");
+        var selectProject = Ioc.Default.GetRequiredService<SelectProjectViewModel>();
+        selectProject.NewProjectName = name;
+        selectProject.SelectProjectCommand.Execute("CREATE");
+        Dispatcher.UIThread.RunJobs();
+        return (window, name);
+    }
+
+    [AvaloniaFact]
+    public async Task StartUp_GoesFromTheSplashToTheMainWindowWithTheProjectList()
+    {
+        TestServices.Ensure();
+        var existing = NewName("Existant");
+        ProjectManager.CreateNewProject(existing);
+        ProjectManager.NotifyProjectStateChanged();
+        ProjectManager.ClearCurrentProject();
+
+        // The splash as App.OnFrameworkInitializationCompleted shows it under the desktop lifetime.
+        MainWindow? window = null;
+        var splash = new SplashWindow(() =>
+        {
+            window = new MainWindow();
+            window.Show();
+        }, new SplashWindowModel());
+        splash.Show();
+        for (var wait = 0; window is null && wait < 600; wait++) await Task.Delay(50);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.NotNull(window);
+        Assert.False(splash.IsVisible);
+        Assert.Equal(nameof(SelectProjectViewModel), NavManager.Current);
+        Assert.IsType<SelectProjectView>(PageShown(window));
+        Assert.Contains(window.GetVisualDescendants().OfType<ProjectView>(),
+            tile => (tile.DataContext as BeltaBex.Models.ProjectManager.ProjectModel)?.Name == existing);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task CreateProject_RefusesAnEmptyOrExistingName_ThenOpensOnTheDeclarantPage()
+    {
+        var existing = NewName("Existant");
+        ProjectManager.CreateNewProject(existing);
+        ProjectManager.NotifyProjectStateChanged();
+        var window = await ShowMainWindowAsync();
+        var selectProject = Ioc.Default.GetRequiredService<SelectProjectViewModel>();
+        var projectCount = ProjectManager.AvailableProjects.Count;
+
+        selectProject.NewProjectName = "";
+        selectProject.SelectProjectCommand.Execute("CREATE");
+        Assert.Contains(locale.Text_ProjectNameEmpty, NoticesShown(window));
+
+        selectProject.NewProjectName = existing;
+        selectProject.SelectProjectCommand.Execute("CREATE");
+        Assert.Contains("Project Existant", NoticesShown(window));
+        Assert.Equal(projectCount, ProjectManager.AvailableProjects.Count);
+        Assert.Equal(nameof(SelectProjectViewModel), NavManager.Current);
+
+        var name = NewName("Piscine");
+        selectProject.NewProjectName = name;
+        selectProject.SelectProjectCommand.Execute("CREATE");
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal(name, ProjectManager.CurrentProject.Name);
+        Assert.Equal(nameof(DeclarantViewModel), NavManager.Current);
+        Assert.IsType<DeclarantView>(PageShown(window));
+        var sidebar = Ioc.Default.GetRequiredService<SidebarViewModel>();
+        Assert.True(sidebar.IsSideBarButtonVisible);
+        Assert.Equal("Declarant", sidebar.CurrentView);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task SidebarKeys_OpenTheirPages()
+    {
+        var (window, _) = await OpenNewProjectAsync();
+        var pages = new (string Key, string ViewModel, Type View)[]
+        {
+            ("Project", nameof(GeoLocationSearchProjectViewModel), typeof(GeoLocationSearchProjectView)),
+            ("JoinPiece", nameof(DpMenuTopViewModel), typeof(DpMenuTopView)),
+            ("Notice", nameof(DescriptiveNoticeViewModel), typeof(DescriptiveNoticeView)),
+            ("FirstPage", nameof(FirstPageViewModel), typeof(FirstPageView)),
+            ("Declarant", nameof(DeclarantViewModel), typeof(DeclarantView)),
+            ("CERFA", nameof(DpMenuTopViewModel), typeof(DpMenuTopView)),
+        };
+
+        foreach (var (key, viewModel, view) in pages)
+        {
+            PressSidebarButton(window, key);
+            Assert.Equal(viewModel, NavManager.Current);
+            Assert.IsType(view, PageShown(window));
+            Assert.Equal(key, Ioc.Default.GetRequiredService<SidebarViewModel>().CurrentView);
+        }
+
+        // "CERFA" is the DP menu opened on the PDF export page.
+        Assert.IsType<GeneratePdfViewModel>(Ioc.Default.GetRequiredService<DpMenuTopViewModel>().SelectedDpProcessMenuPage);
+        Assert.NotEmpty(window.GetVisualDescendants().OfType<GeneratePdfView>());
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task DeclarantFinished_IsSavedInTheProjectAndTurnsTheSidebarButtonGreen()
+    {
+        var (window, _) = await OpenNewProjectAsync();
+        var sidebarButton = window.GetVisualDescendants().OfType<SidebarView>().Single()
+            .GetVisualDescendants().OfType<Button>().Single(b => Equals(b.CommandParameter, "Declarant"));
+        Assert.True(sidebarButton.Classes.Contains("orange"));
+
+        var finished = window.GetVisualDescendants().OfType<DeclarantView>().Single()
+            .GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, locale.Word_Finished));
+        finished.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(ProjectManager.CurrentProject.CompletedViewStatuses["Declarant"]);
+        Assert.True(sidebarButton.Classes.Contains("green"));
+        Assert.False(sidebarButton.Classes.Contains("orange"));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task ClosingTheProject_ReturnsToTheProjectList()
+    {
+        var (window, _) = await OpenNewProjectAsync();
+
+        PressSidebarButton(window, "DP");
+
+        Assert.Equal(nameof(SelectProjectViewModel), NavManager.Current);
+        Assert.IsType<SelectProjectView>(PageShown(window));
+        Assert.False(Ioc.Default.GetRequiredService<SidebarViewModel>().IsSideBarButtonVisible);
+        Assert.Null(Ioc.Default.GetRequiredService<IUserSettings>().OpenedProject);
+        Assert.Null(ProjectManager.CurrentProject);
+        window.Close();
+    }
+}
+
+/// <summary>
+/// The app tests open and close projects on the shared services, so they run alone.
+/// </summary>
+[CollectionDefinition(nameof(AppTests), DisableParallelization = true)]
+public class AppTestsCollection;
