@@ -27,6 +27,7 @@ public class GeoImageTests
     private sealed class WmsListener : IDisposable
     {
         private readonly HttpListener _listener = new();
+        private readonly string _serverUrl;
         public List<string> Queries { get; } = new();
         public bool Fails { get; init; }
 
@@ -41,6 +42,7 @@ public class GeoImageTests
             _ = Task.Run(Serve);
 
             TestServices.Ensure();
+            _serverUrl = TestServices.AppConfig.GeoImageSettings.GeoImageServerUrl;
             TestServices.AppConfig.GeoImageSettings.GeoImageServerUrl = $"http://127.0.0.1:{port}/wms";
         }
 
@@ -68,7 +70,12 @@ public class GeoImageTests
             }
         }
 
-        public void Dispose() => _listener.Stop();
+        public void Dispose()
+        {
+            _listener.Stop();
+            // The other tests read the map from the local stand-in again.
+            TestServices.AppConfig.GeoImageSettings.GeoImageServerUrl = _serverUrl;
+        }
     }
 
     private sealed class ListProgress : IProgress<double>

@@ -5,6 +5,8 @@ using Avalonia.ReactiveUI;
 [assembly: AvaloniaTestApplication(typeof(CylaRix.Tests.TestAppBuilder))]
 // One App for the whole run: its start configures Ioc.Default, which can be done once per process.
 [assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
+// The test classes share the App's singletons (current project, navigation): they run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CylaRix.Tests;
 
