@@ -29,6 +29,7 @@ using BeltaBex.Services;
 using BeltaBex.Services.AddressLookup;
 using BeltaBex.Services.ApplicationConfiguration;
 using BeltaBex.Services.Downloader;
+using BeltaBex.Services.GeoImage;
 using BeltaBex.Services.PdfProcessing;
 using BeltaBex.Services.PoolData;
 using BeltaBex.Services.ProjectManager;
@@ -144,6 +145,7 @@ public partial class App : Application
         // One shared client for the address lookup and the downloader.
         services.AddSingleton(new HttpClient());
         services.AddTransient<IAddressLookup, AddressLookup>();
+        services.AddSingleton<IGeoImage, GeoImageService>();
 
         // .NET only ships Unicode, ASCII and Latin-1 by default. This makes the legacy code-page
         // encodings available to any code that asks for them.

@@ -3,8 +3,13 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using Avalonia.Headless.XUnit;
 using BeltaBex.Helpers;
+using BeltaBex.Models.Address;
 using BeltaBex.Services.GeoImage;
 using BeltaBex.Services.GeoImage.Model;
+using BeltaBex.Services.ProjectManager;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CylaRix.Ui.ViewModels.Pages.Dp.MenuTop;
+using Microsoft.Extensions.DependencyInjection;
 using OSGeo.OSR;
 using SkiaSharp;
 using Xunit;
@@ -155,5 +160,43 @@ public class GeoImageTests
 
         Assert.NotEmpty(wms.Queries);
         Assert.Null(service.GeoImageModel.Dataset);
+    }
+
+    /// <summary>
+    /// Choosing the address on the CERFA page saves the project's map images one after another
+    /// (local stand-in WMS); stopped once the aerial photograph at 1/1000 is saved, the page shows it.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Cerfa_address_saves_the_project_map_images_until_stopped_and_shows_the_aerial_one()
+    {
+        LocalServices.EnsureStarted();
+        TestServices.Ensure();
+        // As in the program, the project list page exists before the CERFA page loads images.
+        Ioc.Default.GetRequiredService<SelectProjectViewModel>();
+        var projectManager = Ioc.Default.GetRequiredService<IProjectManager>();
+        projectManager.CreateNewProject("Carte-" + Guid.NewGuid().ToString("N")[..8]);
+        var project = projectManager.CurrentProject!;
+        var cerfa = Ioc.Default.GetRequiredService<CerfaViewModel>();
+        cerfa.OnNavigatedTo();
+
+        cerfa.CurrentAddress = new AddressModel
+        {
+            Address = new AddressFeature
+            {
+                geometry = new AddressGeometry { coordinates = [.. Centre] },
+                properties = new AddressProperties { label = "Paris", citycode = "75056" }
+            }
+        };
+        var aerial = Path.Combine(project.FolderPath, $"{project.Name}_WmsOrtho_1000.jpg");
+        for (var wait = 0; !File.Exists(aerial) && wait < 300; wait++) await Task.Delay(50);
+        cerfa.StopLoadingGeoImage();
+        for (var wait = 0; cerfa.CerfaGeoImage?.PixelSize.Width != 2192 && wait < 300; wait++) await Task.Delay(50);
+        cerfa.OnNavigatingFrom();
+
+        var saved = Directory.GetFiles(project.FolderPath, "*.jpg").Select(Path.GetFileName).ToList();
+        Assert.Contains($"{project.Name}_WmsOrtho_200.jpg", saved);
+        Assert.InRange(saved.Count, 4, 29);
+        Assert.False(cerfa.ProgressBarGeoDownloadIsVisible);
+        Assert.Equal(new Avalonia.PixelSize(2192, 2376), cerfa.CerfaGeoImage!.PixelSize);
     }
 }

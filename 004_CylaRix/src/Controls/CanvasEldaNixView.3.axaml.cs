@@ -19,7 +19,6 @@ using BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes;
 using BeltaBex.Helpers;
 using BeltaBex.Models.LorveRelImage;
 using BeltaBex.Services.GeoImage;
-using BeltaBex.Services.GeoImage.Model;
 using CylaRix.Localization;
 
 namespace CylaRix.Controls;
@@ -436,12 +435,9 @@ public partial class CanvasEldaNixView : UserControl
     {
         var parcel = ProjectManager.CurrentProject.SelectedParcel?.Parcel?.properties;
         using var geoImageService = new GeoImageService();
-        var geoPicture = await geoImageService.LoadGeoImagesAsync(false,
-            new GeoImageModel().ComputeBBox(false, geoScale, ProjectManager.CurrentProject.CurrentGeoPosition.ToArray()),
-            _canvasEldaNixViewModel.SelectedGeoMapType == "Satellite" ? 2 : 0,
-            parcel?.departmentcode + parcel?.municipalitycode, new Progress<double>());
-        if (geoPicture is null) return;
-        geoPicture.Save(path);
+        if (!await geoImageService.SaveGeoImageAsync(path, _canvasEldaNixViewModel.SelectedGeoMapType == "Satellite" ? 2 : 0,
+                geoScale, ProjectManager.CurrentProject.CurrentGeoPosition.ToArray(),
+                parcel?.departmentcode + parcel?.municipalitycode, new Progress<double>())) return;
         if ((int)GeoScaleFactor == geoScale) _canvasEldaNixViewModel.UpdateCanvasBackgroundImage(path);
     }
 

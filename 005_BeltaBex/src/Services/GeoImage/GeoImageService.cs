@@ -4,6 +4,7 @@ using Avalonia.Media.Imaging;
 using BeltaBex.Helpers;
 using BeltaBex.Services.ApplicationConfiguration;
 using BeltaBex.Services.GeoImage.Model;
+using BeltaBex.Services.ProjectManager;
 using BeltaBex.Services.UserApplicationSetting;
 using OSGeo.GDAL;
 
@@ -15,7 +16,7 @@ namespace BeltaBex.Services.GeoImage;
 /// EPSG:3857, and each read takes the window around a centre at a scale. GDAL keeps the
 /// downloaded tiles in the on-disk cache set up by InitSettings.
 /// </summary>
-public class GeoImageService : IDisposable
+public class GeoImageService : IGeoImage, IDisposable
 {
     /// <summary>
     /// The world in EPSG:3857 at 2^30 pixels each way, about 3.7 cm per pixel; GDAL reads coarser
@@ -33,6 +34,18 @@ public class GeoImageService : IDisposable
     private static readonly string[] MapTypeLayers =
         ["CP.CadastralParcel,BU.Building", "CADASTRALPARCELS.PARCELLAIRE_EXPRESS", "ORTHOIMAGERY.ORTHOPHOTOS"];
 
+    /// <summary>
+    /// Map type of each tag of the project's image files "&lt;project&gt;_&lt;tag&gt;_&lt;scale&gt;.jpg":
+    /// the aerial photographs, the cadastral plan (the canvases' map) and the parcels.
+    /// </summary>
+    private static readonly Dictionary<string, int> ProjectImageMapTypes =
+        new() { ["WmsOrtho"] = 2, ["WmsFR"] = 0, ["WmsPci"] = 1 };
+
+    /// <summary>
+    /// Scales (N of 1/N) of the project's image files, those the CERFA page offers.
+    /// </summary>
+    private static readonly int[] ProjectImageScales = [200, 500, 650, 1000, 1250, 1500, 2000, 2500, 4000, 5000];
+
     private readonly ILogger<GeoImageService> _myLogger =
         Ioc.Default.GetService<ILogger<GeoImageService>>() ??
         throw new InvalidOperationException("ILogger service not found.");
@@ -44,6 +57,10 @@ public class GeoImageService : IDisposable
     private readonly IUserSettings _userSettings =
         Ioc.Default.GetService<IUserSettings>() ??
         throw new InvalidOperationException("IUserSettings service not found.");
+
+    private readonly IProjectManager _projectManager =
+        Ioc.Default.GetService<IProjectManager>() ??
+        throw new InvalidOperationException("IProjectManager service not found.");
 
     /// <summary>
     /// GDAL datasets may not be used from two threads at once.
@@ -182,6 +199,44 @@ public class GeoImageService : IDisposable
         using var dataset = await Task.Run(() => ReadBoundingBox(bbox, progress));
         CloseGeoPortalDatasetSource();
         return dataset?.CreateWriteableBitmap();
+    }
+
+    /// <summary>
+    /// Reads the DP image of a map type around geoPosition [longitude, latitude] at geoScale and
+    /// saves it at path; false when it could not be read.
+    /// </summary>
+    public async Task<bool> SaveGeoImageAsync(string path, int mapType, int geoScale, double[] geoPosition,
+        string inseeCode, IProgress<double> progress)
+    {
+        var geoImage = await LoadGeoImagesAsync(false, GeoImageModel.ComputeBBox(false, geoScale, geoPosition),
+            mapType, inseeCode, progress);
+        if (geoImage is null) return false;
+        geoImage.Save(path);
+        return true;
+    }
+
+    /// <summary>
+    /// Saves the DP image of each map type at each scale around the current project's address in
+    /// the project folder; progressScale gives the fraction of the images done, progressImage the
+    /// percentage read of the current one. Throws OperationCanceledException once the token is
+    /// cancelled.
+    /// </summary>
+    public async Task LoadGeoImage(IProgress<double> progressScale, IProgress<double> progressImage,
+        CancellationToken cancellationToken)
+    {
+        var project = _projectManager.CurrentProject!;
+        var address = project.Address.Address;
+        var imageProgress = new Progress<double>(value => progressImage.Report(value * 100));
+        var done = 0;
+        foreach (var (tag, mapType) in ProjectImageMapTypes)
+        foreach (var scale in ProjectImageScales)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            await SaveGeoImageAsync(Path.Combine(project.FolderPath, $"{project.Name}_{tag}_{scale}.jpg"), mapType,
+                scale, address.geometry.coordinates.ToArray(), address.properties?.citycode ?? string.Empty,
+                imageProgress);
+            progressScale.Report(++done / (double)(ProjectImageMapTypes.Count * ProjectImageScales.Length));
+        }
     }
 
     /// <summary>
