@@ -163,11 +163,11 @@ public class GeoImageTests
     }
 
     /// <summary>
-    /// Choosing the address on the CERFA page saves the project's map images one after another
-    /// (local stand-in WMS); stopped once the aerial photograph at 1/1000 is saved, the page shows it.
+    /// Choosing the address on the CERFA page saves the project's map images, three map types at
+    /// each scale the page offers (local stand-in WMS); then the page shows the aerial one at 1/1000.
     /// </summary>
     [AvaloniaFact]
-    public async Task Cerfa_address_saves_the_project_map_images_until_stopped_and_shows_the_aerial_one()
+    public async Task Cerfa_address_saves_the_project_map_images_and_shows_the_aerial_one()
     {
         LocalServices.EnsureStarted();
         TestServices.Ensure();
@@ -187,15 +187,17 @@ public class GeoImageTests
                 properties = new AddressProperties { label = "Paris", citycode = "75056" }
             }
         };
-        var aerial = Path.Combine(project.FolderPath, $"{project.Name}_WmsOrtho_1000.jpg");
-        for (var wait = 0; !File.Exists(aerial) && wait < 300; wait++) await Task.Delay(50);
-        cerfa.StopLoadingGeoImage();
-        for (var wait = 0; cerfa.CerfaGeoImage?.PixelSize.Width != 2192 && wait < 300; wait++) await Task.Delay(50);
+        for (var wait = 0; wait < 1200 && (cerfa.ProgressBarGeoDownloadIsVisible
+                 || Directory.GetFiles(project.FolderPath, "*.jpg").Length < 30
+                 || cerfa.CerfaGeoImage?.PixelSize.Width != 2192); wait++)
+            await Task.Delay(50);
         cerfa.OnNavigatingFrom();
 
         var saved = Directory.GetFiles(project.FolderPath, "*.jpg").Select(Path.GetFileName).ToList();
-        Assert.Contains($"{project.Name}_WmsOrtho_200.jpg", saved);
-        Assert.InRange(saved.Count, 4, 29);
+        Assert.Contains($"{project.Name}_WmsOrtho_1000.jpg", saved);
+        Assert.Contains($"{project.Name}_WmsFR_200.jpg", saved);
+        Assert.Contains($"{project.Name}_WmsPci_5000.jpg", saved);
+        Assert.Equal(30, saved.Count);
         Assert.False(cerfa.ProgressBarGeoDownloadIsVisible);
         Assert.Equal(new Avalonia.PixelSize(2192, 2376), cerfa.CerfaGeoImage!.PixelSize);
     }
