@@ -13,6 +13,13 @@ public static class LocalServices
 
     private static readonly Lazy<bool> Started = new(Start);
 
+    // The stand-in was built with the tests, in the same configuration.
+#if DEBUG
+    private const string Configuration = "Debug";
+#else
+    private const string Configuration = "Release";
+#endif
+
     public static void EnsureStarted() => _ = Started.Value;
 
     private static bool Start()
@@ -22,7 +29,7 @@ public static class LocalServices
         // The build output may lie outside the repository; this source file does not.
         var root = Path.GetFullPath(Path.Combine(SourceFolder(), "..", ".."));
         var process = Process.Start(new ProcessStartInfo("dotnet",
-            ["run", "--no-build", "--project", Path.Combine(root, "stubs", "LocalServices")])
+            ["run", "--no-build", "-c", Configuration, "--project", Path.Combine(root, "stubs", "LocalServices")])
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
