@@ -1,9 +1,12 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Notifications;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using BeltaBex.Services.PdfProcessing;
 using BeltaBex.Services.ProjectManager;
 using BeltaBex.Services.UserApplicationSetting;
 using CommunityToolkit.Mvvm.DependencyInjection;
@@ -18,6 +21,9 @@ using CylaRix.Ui.Views.Pages.Dp.MenuTop;
 using CylaRix.Ui.Views.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using MvvmNavigation.Avalonia;
+using UglyToad.PdfPig;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace CylaRix.Tests;
@@ -187,6 +193,78 @@ public class AppTests
         Assert.True(ProjectManager.CurrentProject.CompletedViewStatuses["Declarant"]);
         Assert.True(sidebarButton.Classes.Contains("green"));
         Assert.False(sidebarButton.Classes.Contains("orange"));
+        window.Close();
+    }
+
+    private static TextBox DeclarantEmailBox(Window window) => window.GetVisualDescendants().OfType<TextBox>()
+        .First(box => box.Watermark == locale.Watermark_Declarant_Email_Address);
+
+    /// <summary>
+    /// Types the address into the declarant's e-mail box, then Tab, as a user does.
+    /// </summary>
+    private static void TypeEmail(Window window, string address)
+    {
+        var box = DeclarantEmailBox(window);
+        box.Focus();
+        box.Clear();
+        window.KeyTextInput(address);
+        window.KeyPressQwerty(PhysicalKey.Tab, RawInputModifiers.None);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    [AvaloniaFact]
+    public async Task DeclarantEmail_IsSavedOnlyOnceValid_AndStaysWithItsProject()
+    {
+        var (window, firstName) = await OpenNewProjectAsync();
+        var first = ProjectManager.CurrentProject;
+        window.GetVisualDescendants().OfType<RadioButton>()
+            .Single(radio => Equals(radio.Content, locale.RadioButton_Declarant_You_Individual)).IsChecked = true;
+        window.GetVisualDescendants().OfType<DatePicker>().Single().SelectedDate = new DateTimeOffset(1980, 5, 17, 0, 0, 0, TimeSpan.Zero);
+        TypeEmail(window, "paul.martin@example.fr");
+        Assert.Equal("paul.martin@example.fr", first.Declarant.Individual.EmailAddress);
+
+        TypeEmail(window, "paul.martin@");
+        Assert.Contains(string.Format(locale.Notification_Declarant_Message_Invalid_Email_Address, "paul.martin@"), NoticesShown(window));
+        Assert.Equal("paul.martin@example.fr", first.Declarant.Individual.EmailAddress);
+
+        // Another project, with no address, opened on the Declarant page, then the first one again.
+        PressSidebarButton(window, "DP");
+        var selectProject = Ioc.Default.GetRequiredService<SelectProjectViewModel>();
+        selectProject.NewProjectName = NewName("Piscine");
+        selectProject.SelectProjectCommand.Execute("CREATE");
+        Dispatcher.UIThread.RunJobs();
+        var second = ProjectManager.CurrentProject;
+        Assert.Equal("", DeclarantEmailBox(window).Text);
+        PressSidebarButton(window, "DP");
+        selectProject.SelectedProject = ProjectManager.AvailableProjects.Single(project => project.Name == firstName);
+        selectProject.SelectProjectCommand.Execute("OPEN");
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal("paul.martin@example.fr", DeclarantEmailBox(window).Text);
+        Assert.Equal("paul.martin@example.fr", ProjectManager.CurrentProject.Declarant.Individual.EmailAddress);
+        Assert.True(string.IsNullOrEmpty(second.Declarant.Individual.EmailAddress));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task FirstPage_TakesTheIndividualDeclarantAsOwner_AndTheCoverPrintsTheName()
+    {
+        var (window, _) = await OpenNewProjectAsync();
+        var declarant = Ioc.Default.GetRequiredService<DeclarantViewModel>();
+        declarant.IsIndividual = true;
+        declarant.CurrentDeclarant.Individual.FirstName = "Paul";
+        declarant.CurrentDeclarant.Individual.LastName = "Martin";
+        declarant.SaveCommand.Execute(null);
+
+        PressSidebarButton(window, "FirstPage");
+
+        var owner = ProjectManager.CurrentProject.FirstPage.ProjectOwner;
+        Assert.Equal(("Paul", "Martin"), (owner.FirstName, owner.LastName));
+        var template = new PdfDocumentBuilder();
+        template.AddPage(PageSize.A4);
+        File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Canvas_FirstPage_Template.pdf"), template.Build());
+        using var cover = PdfDocument.Open(Ioc.Default.GetRequiredService<IPdfDocumentsCreator>().CreateFirstPageDocument());
+        Assert.Contains("Paul Martin", cover.GetPage(1).Text);
         window.Close();
     }
 

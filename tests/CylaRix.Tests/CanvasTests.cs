@@ -7,9 +7,11 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
+using BeltaBex.Helpers;
 using BeltaBex.Models.ProjectManager;
 using BeltaBex.Services.GeoImage.Model;
 using BeltaBex.Services.PoolData;
@@ -47,9 +49,11 @@ public class CanvasTests
     private static List<ShapeDto> ReadShapes(ProjectModel project) =>
         JObject.Parse(File.ReadAllText(project.SettingsFile))["ShapeList"]!.ToObject<List<ShapeDto>>()!;
 
-    private static (Window Window, CanvasEldaNixView Canvas) ShowDp2()
+    private static (Window Window, CanvasEldaNixView Canvas) ShowDp2() => ShowPage(new Dp2View());
+
+    private static (Window Window, CanvasEldaNixView Canvas) ShowPage(Control page)
     {
-        var window = new Window { Width = 1400, Height = 900, Content = new Dp2View() };
+        var window = new Window { Width = 1400, Height = 900, Content = page };
         window.Show();
         Dispatcher.UIThread.RunJobs();
         var canvasView = window.GetLogicalDescendants().OfType<CanvasEldaNixView>().Single();
@@ -168,6 +172,42 @@ public class CanvasTests
         Assert.Equal(1, poolDto.Scale);
         Assert.Equal(project.CurrentGeoPosition[0], poolDto.GeoPosition!["Long"], 6);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Dp1_TextAndZone_KeepTheirColoursOnReopening_AndTheSnapshotShowsTheText()
+    {
+        var project = NewProject();
+        var (window, canvasView) = ShowPage(new Dp1View());
+        canvasView.FindControl<ToggleButton>("ToggleButtonShapeZoneCouverture")!.IsChecked = true;
+        canvasView.FindControl<TextBox>("txtNewTextBlock")!.Text = "Terrain Martin";
+        canvasView.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "Ajouter le texte"))
+            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
+        // Leaving the reopened page (the zone selected on opening) kept its colour too.
+        ShowPage(new Dp1View()).Window.Close();
+
+        (window, canvasView) = ShowPage(new Dp1View());
+        var zone = DrawingCanvas(canvasView).Children.OfType<Ellipse>().Single(e => e.Name == "Circle");
+        Assert.Equal(Color.FromArgb(125, 0, 255, 0), ((ISolidColorBrush)zone.Fill!).Color);
+        var text = DrawingCanvas(canvasView).Children.OfType<TextBlock>().Single(t => t.Text == "Terrain Martin");
+        Assert.Equal(Colors.Black, ((ISolidColorBrush)text.Foreground!).Color);
+        window.Close();
+
+        // The DP1 snapshot as PdfShapesManager.GetPdfShapesForDp1 takes it: dark text pixels on the text's white box.
+        var renderer = new CanvasToImageRenderer();
+        renderer.SetProjectManager(Ioc.Default.GetRequiredService<IProjectManager>());
+        renderer.SetGeoScale(project.ViewGeoScales["DP1"]);
+        renderer.SetShapelist(project.ShapeList.Where(s => s.ViewVisibility.Contains("DP1") && !s.Name.ToLower().Contains("footer")));
+        var snapshot = System.IO.Path.Combine(project.FolderPath, "dp1-snapshot.png");
+        await renderer.TakeSnapShot(snapshot);
+
+        var position = Assert.Single(project.ShapeList, s => s.Text == "Terrain Martin").Position;
+        using var image = new MagickImage(snapshot);
+        using var pixels = image.GetPixels();
+        var dark = Enumerable.Range(-40, 80).Count(dx => pixels.GetPixel((int)position.X + dx, (int)position.Y).ToColor()!.R < 100);
+        Assert.True(dark > 5, $"{dark} text pixels");
     }
 
     [AvaloniaFact]

@@ -9,8 +9,10 @@ using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
 using BeltaBex.Helpers;
+using BeltaBex.Models.PdfProcessing;
 using BeltaBex.Services.GeoImage.Model;
 using BeltaBex.Services.PdfProcessing;
+using BeltaBex.Services.PoolData;
 using BeltaBex.Services.ProjectManager;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CylaRix.Controls;
@@ -172,6 +174,39 @@ public class PdfJobTests
         Assert.Equal("AB", fields["T2S_section"]);
         Assert.Equal("0123", fields["T2N_numero"]);
         Assert.Equal(Notice, fields["DN_project_description"]);
+    }
+
+    /// <summary>
+    /// A pool added on DP2 before anything was exported from the 3D program (no Top.png) is left off
+    /// the DP2 page, and the declaration is still written.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Dp2PoolWithNothingExported_GivesTheDeclarationWithItsDp2Page()
+    {
+        TestServices.Ensure();
+        LocalServices.EnsureStarted();
+        await Ioc.Default.GetRequiredService<IPdfDownload>().GetPdfTemplate("Canvas_DP_Template.pdf");
+        await Ioc.Default.GetRequiredService<IPoolDataService>().InitializeAsync();
+        var projectManager = Ioc.Default.GetRequiredService<IProjectManager>();
+        projectManager.CreateNewProject("Pool-" + Guid.NewGuid().ToString("N")[..8]);
+        var project = projectManager.CurrentProject!;
+        project.CurrentGeoPosition = [5.056, 43.917];
+        project.GeoInformation = new GeoImageModel().ComputeBBox(true, 500, [5.056, 43.917]);
+        var window = Show(new Dp2View());
+        window.GetLogicalDescendants().OfType<ToggleButton>().Single(b => b.Name == "ToggleButtonShapePool").IsChecked = true;
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
+        Assert.Single(project.ShapeList, s => s.ShapeName == "Pool");
+
+        await Ioc.Default.GetRequiredService<IPdfGenerator>().GeneratePdf(new PdfGenerationSettings
+        {
+            ShouldPrintFirstPage = false, ShouldPrintCerfa = false, ShouldPrintDp1 = false, ShouldPrintDp2 = true,
+            ShouldPrintDp3 = false, ShouldPrintDp6 = false, ShouldPrintDp7 = false, ShouldPrintDp8 = false,
+            ShouldPrintDescriptiveNotice = false, ShouldPrintSingleDocument = true
+        });
+
+        using var pdf = PdfDocument.Open(Path.Combine(project.FolderPath, $"{project.Name}_CERFA_13703.pdf"));
+        Assert.Contains("PLAN DE MASSE", Assert.Single(pdf.GetPages()).Text);
     }
 
     /// <summary>

@@ -248,6 +248,7 @@ public partial class CanvasEldaNixView : UserControl
 				_canvasEldaNixViewModel.Diameter = shape.Diameter;
 				_canvasEldaNixViewModel.StrokeThickness = shape.StrokeThickness;
 				_canvasEldaNixViewModel.StrokeFillTransparency = shape.ShapeFillColor.A;
+				_canvasEldaNixViewModel.ShapeFillColor = shape.ShapeFillColor;
 				break;
 			// Only LineShape
 			case LineShape lineShape:

@@ -8,7 +8,8 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases;
 /// <summary>
 /// Base for the shapes drawn as one control (ellipse, line, image, border, text block) whose canvas
 /// left/top is the shape's Position. Colours, stroke and text are read from and written to that
-/// control; a press inside the shape lets it be dragged.
+/// control, but for a text block's stroke: it saves none, so its text keeps its own colour. A press
+/// inside the shape lets it be dragged.
 /// </summary>
 public abstract class ControlsBase : ShapeBase
 {
@@ -64,7 +65,6 @@ public abstract class ControlsBase : ShapeBase
     {
         get => CurrentControl switch
         {
-            TextBlock textBlock => (textBlock.Foreground as ISolidColorBrush)?.Color ?? Colors.Black,
             Border border => (border.BorderBrush as ISolidColorBrush)?.Color ?? Colors.Black,
             Shape shape => (shape.Stroke as ISolidColorBrush)?.Color ?? Colors.Black,
             _ => base.ShapeStrokeColor
@@ -73,7 +73,6 @@ public abstract class ControlsBase : ShapeBase
         {
             switch (CurrentControl)
             {
-                case TextBlock textBlock: textBlock.Foreground = new SolidColorBrush(value); break;
                 case Border border: border.BorderBrush = new SolidColorBrush(value); break;
                 case Shape shape: shape.Stroke = new SolidColorBrush(value); break;
                 default: base.ShapeStrokeColor = value; break;

@@ -71,7 +71,7 @@ public class PoolShape:ControlsBase
 	{
 		var poolImageFilepath = Path.Combine(ProjectManager!.CurrentProject.FolderPath!, "Top.png");
 
-		if (string.IsNullOrEmpty(poolImageFilepath))
+		if (!File.Exists(poolImageFilepath))
 		{
 			MyLogger.Log(LogLevel.Error, $"Error while loading the pool model image file. The image filepath '{poolImageFilepath}' not found!");
 			return null;

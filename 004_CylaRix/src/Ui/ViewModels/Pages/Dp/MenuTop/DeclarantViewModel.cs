@@ -63,9 +63,6 @@ public partial class DeclarantViewModel : ViewModelBase, IHeaderedViewModel
 
     public void OnLoaded()
     {
-        // The flag is set before the fields are copied from the model, so assigning
-        // DeclarantBirthDate below already triggers a Save through OnDeclarantBirthDateChanged.
-        CanSave = true;
         Logger.LogInformation("Loaded");
         IsIndividual = CurrentDeclarant.IsIndividual;
         // The model keeps only IsIndividual, so the legal entity choice is always its complement.
@@ -79,6 +76,9 @@ public partial class DeclarantViewModel : ViewModelBase, IHeaderedViewModel
         DeclarantBirthDate = GetParsedDate(CurrentDeclarant.Individual.BirthDate);
         DeclarantEmailAddress = CurrentDeclarant.Individual.EmailAddress ?? "";
         OtherIndividualEmailAddress = CurrentDeclarant.OtherIndividual.EmailAddress ?? "";
+        // The flag is set once the fields are copied from the model, so assigning
+        // DeclarantBirthDate above saves none of the previous project's values over this one.
+        CanSave = true;
     }
 
     public void OnUnloaded()

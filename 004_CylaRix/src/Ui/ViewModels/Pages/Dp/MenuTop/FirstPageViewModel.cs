@@ -85,13 +85,14 @@ public partial class FirstPageViewModel : ViewModelBase, IHeaderedViewModel, INo
         
         string firstName = string.Empty;
         string lastName = string.Empty;
-        // If both flags are set, the OtherIndividual names overwrite the Individual ones.
+        // IsOtherIndividual is only the other contact's kind, so its names are taken only for a
+        // declarant who is not an individual.
         if (decl.IsIndividual)
         {
             firstName = decl.Individual.FirstName ?? string.Empty;
             lastName = decl.Individual.LastName ?? string.Empty;
         }
-        if (decl.IsOtherIndividual)
+        else if (decl.IsOtherIndividual)
         {
             firstName = decl.OtherIndividual.FirstName ?? string.Empty;
             lastName = decl.OtherIndividual.LastName ?? string.Empty;

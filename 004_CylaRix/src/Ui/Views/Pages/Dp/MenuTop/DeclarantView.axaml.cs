@@ -74,6 +74,12 @@ public partial class DeclarantView : UserControl
         _viewModel.OnUnloaded();
     }
 
+    /// <summary>
+    /// Keeps an e-mail box's keystrokes from the page-wide save: the address is saved only once its
+    /// check passes, when the box loses focus.
+    /// </summary>
+    private void EmailTextBox_OnTextChanged(object? sender, TextChangedEventArgs e) => e.Handled = true;
+
     private void ButtonComplete_OnClick(object? sender, RoutedEventArgs e)
     {
         // Toggles the finished state, tells the listeners and saves it in the current project.
