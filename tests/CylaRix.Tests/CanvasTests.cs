@@ -179,6 +179,7 @@ public class CanvasTests
     {
         var project = NewProject();
         var (window, canvasView) = ShowPage(new Dp1View());
+        Assert.Equal("1/1500", canvasView.FindControl<ComboBox>("CmbGeoScale")!.SelectedItem);
         canvasView.FindControl<ToggleButton>("ToggleButtonShapeZoneCouverture")!.IsChecked = true;
         canvasView.FindControl<TextBox>("txtNewTextBlock")!.Text = "Terrain Martin";
         canvasView.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "Ajouter le texte"))
