@@ -90,7 +90,14 @@ namespace CylaRix
         private class SyntaxReceiver : ISyntaxContextReceiver
         {
             public List<(ISymbol, ServiceLifetime)> ViewModels { get; } = new();
-            public List<(ISymbol, ISymbol)> Views { get; } = new();
+            public List<ISymbol> ViewTypes { get; } = new();
+
+            // A view is paired once every class has been visited, so the order in which classes are
+            // visited does not matter. The first registered view model whose name starts with the
+            // view's name wins; for example, MainView matches MainViewModel.
+            public List<(ISymbol, ISymbol)> Views => ViewTypes
+                .Select(view => (ViewModels.FirstOrDefault(x => x.Item1.Name.StartsWith(view.Name)).Item1, view))
+                .Where(pair => pair.Item1 != null).ToList();
 
 			public void OnVisitSyntaxNode(GeneratorSyntaxContext context)
             {
@@ -109,7 +116,9 @@ namespace CylaRix
                         // Only classes that carry the attribute with at least one constructor
                         // argument are collected. Classes whose name ends in ViewModel but lack
                         // the attribute are never registered.
-                        if (attr != null && attr.ConstructorArguments.Length > 0)
+                        // A partial class is visited once per declaration and is collected once.
+                        if (attr != null && attr.ConstructorArguments.Length > 0
+                            && !ViewModels.Any(x => SymbolEqualityComparer.Default.Equals(x.Item1, typeSymbol)))
                         {
                             // The argument comes back as its underlying integer. The cast relies
                             // on this enum's values matching the generated enum's order, Singleton
@@ -118,18 +127,10 @@ namespace CylaRix
                             ViewModels.Add((typeSymbol, lifetime));
                         }
                     }
-                    else if (typeSymbolName?.EndsWith("View") == true)
+                    else if (typeSymbolName?.EndsWith("View") == true
+                        && !ViewTypes.Contains(typeSymbol, SymbolEqualityComparer.Default))
                     {
-
-                        // A view is paired only with a view model collected earlier in the visit,
-                        // so pairing depends on the order in which classes are visited. The first
-                        // registered view model whose name starts with the view's name wins; for
-                        // example, MainView matches MainViewModel.
-                        var viewModel = ViewModels.FirstOrDefault(x => x.Item1.Name.StartsWith(typeSymbolName)).Item1;
-                        if (viewModel != null)
-                        {
-                            Views.Add((viewModel, typeSymbol));
-						}
+                        ViewTypes.Add(typeSymbol);
                     }
                 }
             }

@@ -25,7 +25,19 @@ public class GeneratorTests
             .Append(typeof(ServiceCollection).Assembly.Location)
             .Append(typeof(ServiceCollectionServiceExtensions).Assembly.Location)
             .Select(path => MetadataReference.CreateFromFile(path));
-        var compilation = CSharpCompilation.Create("Demo", [CSharpSyntaxTree.ParseText(source)], references,
+        // A view visited before its view model, and classes declared in two parts.
+        const string earlier = """
+            namespace Demo;
+            public partial class LateView { }
+            public partial class LateView { }
+            """;
+        const string later = """
+            namespace Demo;
+            [CylaRix.RegisterViewModel(CylaRix.ServiceLifetime.Singleton)] public partial class LateViewModel { }
+            public partial class LateViewModel { }
+            """;
+        var compilation = CSharpCompilation.Create("Demo",
+            [CSharpSyntaxTree.ParseText(earlier), CSharpSyntaxTree.ParseText(source), CSharpSyntaxTree.ParseText(later)], references,
             new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 
         CSharpGeneratorDriver.Create(new ViewModelRegistrationGenerator())
@@ -37,6 +49,8 @@ public class GeneratorTests
         Assert.DoesNotContain("OtherView", generated);
         Assert.Contains("{ typeof(Demo.MainViewModel), typeof(Demo.MainView) }", generated);
         Assert.Contains("{ typeof(Demo.DialogViewModel), typeof(Demo.DialogView) }", generated);
+        Assert.Equal(2, generated.Split("{ typeof(Demo.LateViewModel), typeof(Demo.LateView) }").Length);
+        Assert.Equal(2, generated.Split("services.AddSingleton<Demo.LateViewModel>();").Length);
         Assert.Empty(output.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
     }
 }
