@@ -241,4 +241,63 @@ public class CanvasTests
         Assert.True(Math.Abs(expected.X - actual.X) < 1 && Math.Abs(expected.Y - actual.Y) < 1,
             $"expected {expected}, got {actual}");
     }
+
+    /// <summary>
+    /// A new rectangle leaves the map visible under it, and dragging its corner handle resizes it.
+    /// </summary>
+    [AvaloniaFact]
+    public void Dp2_Rectangle_IsTransparentAndResizesFromItsCorner()
+    {
+        var project = NewProject();
+        var (window, canvasView) = ShowDp2();
+        Draw(window, canvasView, "ToggleButtonShapeRectangle", new Point(150, 300), new Point(350, 450));
+        var drawingCanvas = DrawingCanvas(canvasView);
+        var rectangle = drawingCanvas.Children.OfType<Polygon>().Single(p => p.Name == "Rectangle");
+        Assert.Equal(0, ((ISolidColorBrush)rectangle.Fill!).Color.A);
+        Assert.Equal(0, Assert.Single(ReadShapes(project), s => s.ShapeName == "Rectangle").ShapeFillColor.A);
+
+        // With the rectangle tool on, hover the top-left corner, then drag it up and to the left.
+        canvasView.FindControl<ToggleButton>("ToggleButtonShapeRectangle")!.IsChecked = true;
+        var corner = drawingCanvas.TranslatePoint(new Point(150, 300), window)!.Value;
+        var target = drawingCanvas.TranslatePoint(new Point(100, 250), window)!.Value;
+        window.MouseMove(corner);
+        window.MouseDown(corner, MouseButton.Left);
+        window.MouseMove(target);
+        window.MouseUp(target, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+
+        var expected = new[] { new Point(100, 250), new Point(350, 250), new Point(350, 450), new Point(100, 450) };
+        foreach (var (point, actual) in expected.Zip(rectangle.Points))
+            AssertNear(point, actual);
+        window.Close();
+    }
+
+    /// <summary>
+    /// A Top.png with no export, or with an export naming a model the pool data lacks, leaves the pool
+    /// off the DP2 snapshot instead of stopping it.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Dp2_PoolWithoutAKnownExport_IsLeftOffTheSnapshot()
+    {
+        LocalServices.EnsureStarted();
+        await Ioc.Default.GetRequiredService<IPoolDataService>().InitializeAsync();
+        foreach (var export in new[] { null, """{ "Name": "Inconnu 9 x 9", "Length": 9, "Width": 9, "Depth": 1.5 }""" })
+        {
+            var project = NewProject();
+            if (export != null) File.WriteAllText(System.IO.Path.Combine(project.FolderPath, "os3dexport.json"), export);
+            new RenderTargetBitmap(new PixelSize(80, 40)).Save(System.IO.Path.Combine(project.FolderPath, "Top.png"));
+            var (window, canvasView) = ShowDp2();
+            canvasView.FindControl<ToggleButton>("ToggleButtonShapePool")!.IsChecked = true;
+            Dispatcher.UIThread.RunJobs();
+            window.Close();
+
+            var renderer = new CanvasToImageRenderer();
+            renderer.SetProjectManager(Ioc.Default.GetRequiredService<IProjectManager>());
+            renderer.SetGeoScale(project.ViewGeoScales["DP2"]);
+            renderer.SetShapelist(project.ShapeList.Where(s => s.ViewVisibility.Contains("DP2")));
+            var snapshot = System.IO.Path.Combine(project.FolderPath, "dp2-snapshot.png");
+            await renderer.TakeSnapShot(snapshot);
+            Assert.True(File.Exists(snapshot));
+        }
+    }
 }

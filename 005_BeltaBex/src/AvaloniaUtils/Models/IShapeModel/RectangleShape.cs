@@ -385,9 +385,11 @@ public class RectangleShape : DrawableBase
                         }
                     });
 
+                    _currentInteractionMode = InteractionMode.ResizingShape;
+                    _moveStartOffset = currentMousePosition;
                     movingEntireShape = false;
                     resizingShape = true;
-                    closestPoint = points[index];
+                    closestPoint = points[corner];
                     return true;
                 }
             }

@@ -146,6 +146,7 @@ public class DrawableBase : ShapeBase
             if (!IsClickNearShapePoint(currentMousePosition, point)) continue;
             SelectedPointForMoveIndex = index;
             {
+                closestPoint = point;
                 return true;
             }
         }

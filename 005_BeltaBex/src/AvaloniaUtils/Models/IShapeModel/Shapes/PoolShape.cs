@@ -87,6 +87,12 @@ public class PoolShape:ControlsBase
 				eldanixExport = pools.FirstOrDefault(data => data.Name.Equals(eldanixExport.Name, StringComparison.CurrentCultureIgnoreCase));
 			}
 
+			if (eldanixExport == null)
+			{
+				MyLogger.Log(LogLevel.Error, "Error while loading the pool model info. The export file or its pool model was not found!");
+				return null;
+			}
+
 			_width = (double)eldanixExport.Width!;
 			_length = (double)eldanixExport.Length!;
 
@@ -205,10 +211,10 @@ public class PoolShape:ControlsBase
 		var ratioY = DrawingCanvas.Bounds.Height / canvasHeight;
 		MyLogger.Log(LogLevel.Information, $"Pixels per meter height: {ratioY}");
 
-		var height = _width * ratioX * _scale;
+		var height = _width * ratioY * _scale;
 		MyLogger.Log(LogLevel.Information, $"Height: {height}");
 
-		var width = _length * ratioY * _scale;
+		var width = _length * ratioX * _scale;
 		MyLogger.Log(LogLevel.Information, $"Width: {width}");
 
 		poolImage.Width = width;

@@ -123,7 +123,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
       ShapeFillColor = Color.FromArgb(0, 100, 100, 100);
       (CurrentShape as Polygon).StrokeThickness = _strokeThickness;
       (CurrentShape as Polygon).Stroke = new SolidColorBrush(_strokeColor);
-      (CurrentShape as Polygon).Fill = new SolidColorBrush(_backgroundColor);
+      (CurrentShape as Polygon).Fill = new SolidColorBrush(Color.FromArgb(0, _backgroundColor.R, _backgroundColor.G, _backgroundColor.B));
       InitializeCross();
     }
 
@@ -426,9 +426,10 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
                 }
             }
 
+            _currentInteractionMode = InteractionMode.ResizingShape;
             movingEntireShape = false;
             resizingShape = true;
-            closestPoint = shapeListOfPoints[firstPointIndex];
+            closestPoint = shapeListOfPoints[bothPoint];
             return true;
           }
         }

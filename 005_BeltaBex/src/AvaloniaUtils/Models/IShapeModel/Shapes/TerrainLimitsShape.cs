@@ -343,6 +343,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
                 if (!IsClickNearShapePoint(currentMousePosition, polygon.Points[i])) continue;
 
                 SelectedPointForMoveIndex = i;
+                closestPoint = polygon.Points[i];
                 return true;
             }
 

@@ -160,7 +160,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
 
             InitialOffsetFromCursor = new Point(currentMousePosition.X - (Position.X),
                                                 currentMousePosition.Y - (Position.Y));
-            SetPosition(InitialOffsetFromCursor);
+            SetPosition(currentMousePosition);
 
             // The control is added to the canvas only once, so repeated presses never add a
             // duplicate child.
