@@ -262,6 +262,7 @@ namespace iText.Kernel.Font
     {
         public enum EmbeddingStrategy
         {
+            PREFER_EMBEDDED,
             PREFER_NOT_EMBEDDED
         }
 

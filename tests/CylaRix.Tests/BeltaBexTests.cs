@@ -155,6 +155,16 @@ public class BeltaBexTests
     }
 
     [Fact]
+    public async Task PoolData_KeepsAPoolWithAnEmptyCell()
+    {
+        var service = new PoolDataService(new FileDownloader(Path.Combine(AppContext.BaseDirectory, "Data", "pooldata_empty_cell.xlsx")));
+
+        await service.InitializeAsync();
+
+        Assert.Equal([new PoolData("Lagon", 8m, 4m, 1.5m), new PoolData("Ondine", 6m, 3m, null)], service.PoolData!);
+    }
+
+    [Fact]
     public async Task Downloader_TakesAnsweringSourceAndReportsProgress()
     {
         var content = Encoding.UTF8.GetBytes("contenu statique");

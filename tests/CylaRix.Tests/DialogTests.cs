@@ -83,6 +83,62 @@ public class DialogTests
         Assert.False(token.IsAccessTokenExpired());
     }
 
+    [Fact]
+    public async Task DataCallsSentTogether_WithExpiredToken_AllGetTheirData()
+    {
+        var dialog = new AccountDialogViewModel { Username = "demo", Password = "demo1234" };
+        await dialog.LoginCommand.ExecuteAsync(null);
+        var token = Ioc.Default.GetRequiredService<IUserToken>();
+        token.AccessTokenExpirationTime = DateTime.UtcNow.AddMinutes(-1);
+        var dataService = Ioc.Default.GetRequiredService<IDataService>();
+
+        var data = await Task.WhenAll(Enumerable.Range(0, 3).Select(_ => dataService.GetData()));
+
+        Assert.All(data, d => Assert.Contains("demo", d.Value));
+        Assert.False(token.IsAccessTokenExpired());
+    }
+
+    [Fact]
+    public async Task TokensReloadedFromFile_KeepTheirExpiry()
+    {
+        var userSettings = Ioc.Default.GetRequiredService<IUserSettings>();
+        var previous = userSettings.UserTokenSettingsFile;
+        var file = Path.Combine(TestServices.Root, "token-" + Guid.NewGuid().ToString("N") + ".json");
+        var expired = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(
+            new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(expires: DateTime.UtcNow.AddMinutes(-1)));
+        await new JsonOperations().SaveClassToJsonFileAsync(new TokenStore { AccessToken = expired, RefreshToken = "r" }, file);
+
+        try
+        {
+            userSettings.UserTokenSettingsFile = file;
+            Assert.True(new UserToken(userSettings).IsAccessTokenExpired());
+        }
+        finally
+        {
+            userSettings.UserTokenSettingsFile = previous;
+        }
+    }
+
+    [Fact]
+    public async Task RefreshedTokens_AreSavedForTheNextStart()
+    {
+        var dialog = new AccountDialogViewModel { Username = "demo", Password = "demo1234" };
+        await dialog.LoginCommand.ExecuteAsync(null);
+        var token = Ioc.Default.GetRequiredService<IUserToken>();
+        token.AccessTokenExpirationTime = DateTime.UtcNow.AddMinutes(-1);
+
+        await Ioc.Default.GetRequiredService<IDataService>().GetData();
+
+        var file = Ioc.Default.GetRequiredService<IUserSettings>().UserTokenSettingsFile;
+        TokenStore? saved = null;
+        for (var i = 0; i < 50 && saved?.RefreshToken != token.RefreshToken; i++)
+        {
+            await Task.Delay(100);
+            saved = await new JsonOperations().LoadJsonToClass<TokenStore>(file);
+        }
+        Assert.Equal(token.RefreshToken, saved?.RefreshToken);
+    }
+
     [AvaloniaFact]
     public async Task SettingsDialog_SavesAChangedHomeFolderIntoTheUserSettingsFile()
     {

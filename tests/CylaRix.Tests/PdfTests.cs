@@ -77,6 +77,19 @@ public class PdfTests
     }
 
     [AvaloniaFact]
+    public void ParagraphMeasures_WrapAtThePagesColumnWidth()
+    {
+        var helper = Ioc.Default.GetRequiredService<IPdfHelper>();
+        var document = new iText.Layout.Document(new iText.Kernel.Pdf.PdfDocument(
+            new iText.Kernel.Pdf.PdfWriter(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf"))));
+        var sentence = new iText.Layout.Element.Paragraph(NoticeTexts[0]);
+
+        Assert.Equal(helper.GetParagraphHeight(document, new iText.Layout.Element.Paragraph("Piscine")),
+            helper.GetParagraphHeight(document, sentence));
+        Assert.True(helper.GetParagraphWidth(document, sentence) > 200);
+    }
+
+    [AvaloniaFact]
     public void Cerfa_HoldsTheDeclarantsValues()
     {
         OpenProject();
@@ -133,5 +146,30 @@ public class PdfTests
         var page = pdf.GetPage(1);
         Assert.Contains("PLAN DE COUPE", page.Text);
         Assert.Single(page.GetImages());
+    }
+
+    [AvaloniaFact]
+    public async Task Dp678_WithNoImportedImage_EachGetTheirPage()
+    {
+        var project = OpenProject();
+        var template = new PdfDocumentBuilder();
+        template.AddPage(PageSize.A4);
+        File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf"), template.Build());
+        // What the DP7 canvas writes on "Terminé"; DP6 and DP8 have nothing.
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "dp3_view.png"), Path.Combine(project.FolderPath, "DP7.png"));
+
+        await Ioc.Default.GetRequiredService<IPdfGenerator>().GeneratePdf(new PdfGenerationSettings
+        {
+            ShouldPrintFirstPage = false, ShouldPrintCerfa = false, ShouldPrintDp1 = false, ShouldPrintDp2 = false,
+            ShouldPrintDp3 = false, ShouldPrintDp6 = true, ShouldPrintDp7 = true, ShouldPrintDp8 = true,
+            ShouldPrintDescriptiveNotice = false, ShouldPrintSingleDocument = true
+        });
+
+        using var pdf = PdfDocument.Open(Path.Combine(project.FolderPath, $"{project.Name}_CERFA_13703.pdf"));
+        Assert.Equal(3, pdf.NumberOfPages);
+        Assert.Contains("PAYSAGERE", pdf.GetPage(1).Text);
+        Assert.Contains("PROCHE", pdf.GetPage(2).Text);
+        Assert.Single(pdf.GetPage(2).GetImages());
+        Assert.Contains("LOINTAIN", pdf.GetPage(3).Text);
     }
 }

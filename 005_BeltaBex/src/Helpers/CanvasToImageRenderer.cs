@@ -254,7 +254,7 @@ namespace BeltaBex.Helpers
 
             // Pixel size is the container's desired size rounded, at 96 DPI, e.g. 548 × 594 gives
             // a 548 × 594 pixel image.
-            var renderTargetBitmap = new RenderTargetBitmap(
+            using var renderTargetBitmap = new RenderTargetBitmap(
                 new PixelSize(
                     (int)Math.Round(_containerControl.DesiredSize.Width),
                     (int)Math.Round(_containerControl.DesiredSize.Height)

@@ -18,6 +18,11 @@ public class AutoRefreshHttpMessageHandler : DelegatingHandler
     /// </summary>
     private static readonly ILogger<AutoRefreshHttpMessageHandler> MyLogger = Ioc.Default.GetRequiredService<ILogger<AutoRefreshHttpMessageHandler>>();
 
+    /// <summary>
+    /// One refresh at a time for every handler: a refresh token is good for one exchange.
+    /// </summary>
+    private static readonly SemaphoreSlim RefreshLock = new(1, 1);
+
     public AutoRefreshHttpMessageHandler(IRefreshTokenService refreshTokenService, IUserToken userToken)
     {
         UserToken = userToken;
@@ -29,13 +34,21 @@ public class AutoRefreshHttpMessageHandler : DelegatingHandler
 
     /// <summary>
     /// Refreshes before sending so the bearer header always carries the current access token, not
-    /// the expired one.
+    /// the expired one. Requests sent together wait for the one refresh and use its token.
     /// </summary>
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         if (UserToken.IsAccessTokenExpired())
         {
-            await RefreshAccessToken();
+            await RefreshLock.WaitAsync(cancellationToken);
+            try
+            {
+                if (UserToken.IsAccessTokenExpired()) await RefreshAccessToken();
+            }
+            finally
+            {
+                RefreshLock.Release();
+            }
         }
 
         request.Headers.Authorization =
@@ -44,8 +57,8 @@ public class AutoRefreshHttpMessageHandler : DelegatingHandler
     }
 
     /// <summary>
-    /// Swaps in the new access token, refresh token and expiry from the service response; the
-    /// refresh token is assumed non-null here.
+    /// Swaps in (and saves) the new access token, refresh token and expiry from the service
+    /// response; the refresh token is assumed non-null here.
     /// </summary>
     private async Task RefreshAccessToken()
     {
@@ -56,8 +69,6 @@ public class AutoRefreshHttpMessageHandler : DelegatingHandler
             RefreshToken = UserToken.RefreshToken!
         };
         var response = await _refreshTokenService.Refresh(request);
-        UserToken.AccessToken = response.AccessToken;
-        UserToken.RefreshToken = response.RefreshToken;
-        UserToken.AccessTokenExpirationTime = response.AccessTokenExpirationTime;
+        UserToken.Bind(response);
     }
 }

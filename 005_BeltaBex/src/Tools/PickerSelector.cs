@@ -83,9 +83,8 @@ public abstract class PickerSelector
         {
             MyLogger.LogError("Error in FilePickerSelector: {e.Message}", e.Message);
 
-            // Failures return text starting with "Error: " instead of throwing, so callers cannot
-            // tell it from a path by type alone.
-            return $"Error: {e.Message}";
+            // Failures give no path, as cancelling does.
+            return string.Empty;
         }
     }
 }

@@ -219,12 +219,11 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
     /// </summary>
     private async Task<string> CreateCanvasDocumentDp6(string dpNumber, bool isTemporaryPdf = false)
     {
-        // Progress denominator is (DP6 image count - 1) * 2: each non-rentara image is reported
-        // twice (once when rendered, once when copied) and the rentara image once on creation and
-        // once on copy, so the -1 is meant to balance the count. With exactly one DP6 image this
-        // is 0 and percentagePerImage becomes infinity; with none it is -2.
-        double numberOfImages = ((_projectManager.CurrentProject.LorveRelImageList
-                .Where(image => image.CurrentView == dpNumber).Count() -1) * 2);
+        // Progress denominator is DP6 image count * 2: each non-rentara image is reported twice
+        // (once when rendered, once when copied) and the rentara image once on creation and once
+        // on copy. With no DP6 image the rentara page is still made, header only, as one image.
+        double numberOfImages = (Math.Max(_projectManager.CurrentProject.LorveRelImageList
+                .Where(image => image.CurrentView == dpNumber).Count(), 1) * 2);
 
         var percentagePerImage = 1f / numberOfImages;
         var percentage = 0.0;
@@ -238,9 +237,10 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
 
         var outputPdfWithSatelliteImage = string.Empty;
         
-        /* Create PDF for Image A */
+        /* Create PDF for Image A (also when the view has no image, so the document has a page) */
         if (_projectManager.CurrentProject.LorveRelImageList
-            .Where(image => image.CurrentView == dpNumber && image.IsRentaRaImage).ToList().Any())
+            .Where(image => image.CurrentView == dpNumber && image.IsRentaRaImage).ToList().Any()
+            || !_projectManager.CurrentProject.LorveRelImageList.Any(image => image.CurrentView == dpNumber))
         {
             var outputFileName1 = $"{_projectManager.CurrentProject?.Name}_{dpNumber ?? ""}_1.pdf";
             outputPdfWithSatelliteImage = Path.Combine(Path.GetTempPath(), outputFileName1);
@@ -314,14 +314,13 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
         if(_projectManager.CurrentProject == null)
             throw new ArgumentNullException(nameof(_projectManager.CurrentProject));
         
-        // Progress denominator: rentara images count once, other images twice. Example: one
-        // rentara image and three screenshots give 1 + 3*2 = 7 steps, about 0.143 each. The
-        // rentara page is also copied in the merge loop, so the reported total can exceed 1.0.
-        // With no images for this view the division yields infinity.
-        double numberOfImages = _projectManager.CurrentProject.LorveRelImageList
-            .Where(i => i.CurrentView == dpNumber && i.IsRentaRaImage).Count()
+        // Progress denominator: every image counts twice, once when made and once when copied.
+        // Example: one rentara image and three screenshots give 1*2 + 3*2 = 8 steps, 0.125 each.
+        // With no image for this view the page made from the view's canvas counts as one.
+        double numberOfImages = Math.Max(_projectManager.CurrentProject.LorveRelImageList
+            .Where(i => i.CurrentView == dpNumber && i.IsRentaRaImage).Count() * 2
             + (_projectManager.CurrentProject.LorveRelImageList
-                .Where(i => i.CurrentView == dpNumber && !i.IsRentaRaImage).Count() * 2);
+                .Where(i => i.CurrentView == dpNumber && !i.IsRentaRaImage).Count() * 2), 2);
 
         var percentagePerImage = 1f / numberOfImages;
         var percentage = 0.0;
@@ -338,9 +337,10 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
 
         var outputPdfWithSatelliteImage = string.Empty;
         
-        /* Create PDF for Image A */
+        /* Create PDF for Image A (from the view's canvas when the view has no image) */
         if (_projectManager.CurrentProject.LorveRelImageList
-            .Where(image => image.CurrentView == dpNumber && image.IsRentaRaImage).ToList().Any())
+            .Where(image => image.CurrentView == dpNumber && image.IsRentaRaImage).ToList().Any()
+            || !_projectManager.CurrentProject.LorveRelImageList.Any(image => image.CurrentView == dpNumber))
         {
             var outputFileName1 = $"{_projectManager.CurrentProject?.Name}_{dpNumber ?? ""}_1.pdf";
             outputPdfWithSatelliteImage = Path.Combine(Path.GetTempPath(), outputFileName1);

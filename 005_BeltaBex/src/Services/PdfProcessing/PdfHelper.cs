@@ -36,25 +36,25 @@ namespace BeltaBex.Services.PdfProcessing
 
         public float GetParagraphHeight(iText.Layout.Document doc, iText.Layout.Element.Paragraph paragraph)
         {
-            // The paragraph is laid out against a detached 100 by 1000 area on page 1, so the
-            // height reflects wrapping at width 100, not the document's real column width, and
-            // text taller than 1000 is cut off in the measure.
+            // The paragraph is laid out against a detached area on page 1, the A4 page less its
+            // margins, so the height reflects wrapping at the document's column width; text taller
+            // than that area is cut off in the measure.
             return paragraph.CreateRendererSubTree()
                                             .SetParent(doc.GetRenderer())
-                                            .Layout(new LayoutContext(new LayoutArea(1, new Rectangle(100, 1000))))
+                                            .Layout(new LayoutContext(new LayoutArea(1, doc.GetPageEffectiveArea(PageSize.A4))))
                                             .GetOccupiedArea()
                                             .GetBBox()
                                             .GetHeight();
         }
 
         /// <summary>
-        /// The paragraph's own width, measured in the same detached 100 by 1000 area as its height.
+        /// The paragraph's own width, measured in the same detached area as its height.
         /// </summary>
         public float GetParagraphWidth(iText.Layout.Document doc, iText.Layout.Element.Paragraph paragraph)
         {
             return paragraph.CreateRendererSubTree()
                                             .SetParent(doc.GetRenderer())
-                                            .Layout(new LayoutContext(new LayoutArea(1, new Rectangle(100, 1000))))
+                                            .Layout(new LayoutContext(new LayoutArea(1, doc.GetPageEffectiveArea(PageSize.A4))))
                                             .GetOccupiedArea()
                                             .GetBBox()
                                             .GetWidth();
@@ -63,7 +63,7 @@ namespace BeltaBex.Services.PdfProcessing
         public iText.Layout.Element.Paragraph CreateDescription(string text)
         {
             var result = new iText.Layout.Element.Paragraph(text)
-                    .SetFont(PdfFontFactory.CreateFont(FontBoldData, PdfFontFactory.EmbeddingStrategy.PREFER_NOT_EMBEDDED))
+                    .SetFont(PdfFontFactory.CreateFont(FontBoldData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                     .SetFontColor(DefaultFontColor)
                     .SetFontSize(10);
             return result;
@@ -72,7 +72,7 @@ namespace BeltaBex.Services.PdfProcessing
         public iText.Layout.Element.Paragraph CreateFieldLabel(string text, float width = 0)
         {
             var result = new iText.Layout.Element.Paragraph(text)
-                .SetFont(PdfFontFactory.CreateFont(FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_NOT_EMBEDDED))
+                .SetFont(PdfFontFactory.CreateFont(FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                 .SetFontSize(10)
                 .SetHorizontalAlignment(HorizontalAlignment.CENTER);
             // With a width of 150 the label becomes 170 wide, matching the field plus its right
@@ -85,7 +85,7 @@ namespace BeltaBex.Services.PdfProcessing
         {
             var result = new iText.Layout.Element.Paragraph(text)
                 .SetBackgroundColor(new iText.Kernel.Colors.DeviceRgb(61, 86, 163))
-                .SetFont(PdfFontFactory.CreateFont(FontBoldData, PdfFontFactory.EmbeddingStrategy.PREFER_NOT_EMBEDDED))
+                .SetFont(PdfFontFactory.CreateFont(FontBoldData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                 .SetFontColor(iText.Kernel.Colors.ColorConstants.WHITE)
                 .SetFontSize(14)
                 .SetTextAlignment(iText.Layout.Properties.TextAlignment.CENTER);
@@ -95,7 +95,7 @@ namespace BeltaBex.Services.PdfProcessing
         public iText.Layout.Element.Text CreateText(string text, bool isBold = false, iText.Kernel.Colors.DeviceRgb? color = null, int fontSize = 10)
         {
             var result = new iText.Layout.Element.Text(text)
-                .SetFont(PdfFontFactory.CreateFont(isBold ? FontBoldData : FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_NOT_EMBEDDED))
+                .SetFont(PdfFontFactory.CreateFont(isBold ? FontBoldData : FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                 .SetFontColor(color ?? DefaultFontColor)
                 .SetFontSize(fontSize);
             return result;
@@ -104,7 +104,7 @@ namespace BeltaBex.Services.PdfProcessing
         public iText.Layout.Element.Table CreateFormField(string fieldId, float height = 60, float width = 150)
         {
             var field = new TextArea(fieldId)
-                    .SetFont(PdfFontFactory.CreateFont(FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_NOT_EMBEDDED))
+                    .SetFont(PdfFontFactory.CreateFont(FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                     .SetFontSize(10)
                     .SetHeight(height)
                     .SetInteractive(true)

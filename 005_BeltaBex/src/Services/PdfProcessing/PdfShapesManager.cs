@@ -535,7 +535,7 @@ public class PdfShapesManager : IPdfShapesManager
                 width_log * Cm, height_log * Cm, logoPathTmp));
         }
 
-        var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"_pdf{viewName}.png");
+        var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName}.png");
         float canvasWidth = 18.48f;
         var canvasHeight = 19.96f;
         var rentaRaImage =
@@ -572,6 +572,12 @@ public class PdfShapesManager : IPdfShapesManager
                 .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.First().ImageName)?.Text ?? string.Empty;
             pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
                 alignment: TextAlignment.LEFT));
+        }
+        else
+        {
+            // Without a rentara image the page shows the view's canvas as "Terminé" saved it.
+            pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, 92f, canvasWidth * Cm, canvasHeight * Cm,
+                pdfImagePath));
         }
 
         var text = _projectManager.CurrentProject.ShapeList.FirstOrDefault(shape => shape.Name == "Footer-" + viewName)

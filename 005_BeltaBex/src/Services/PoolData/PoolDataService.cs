@@ -60,9 +60,9 @@ public class PoolDataService(IDownloader downloader) : IPoolDataService
                 .Select(row => new PoolData
                 (
                     row.Field<string>(0),
-                    (decimal?)row.Field<double>(1),
-                    (decimal?)row.Field<double>(2),
-                    (decimal?)row.Field<double>(3)
+                    (decimal?)row.Field<double?>(1),
+                    (decimal?)row.Field<double?>(2),
+                    (decimal?)row.Field<double?>(3)
                 ))
                 .ToImmutableArray();
         }

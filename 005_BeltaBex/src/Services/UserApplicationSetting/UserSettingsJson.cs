@@ -35,7 +35,7 @@ public class UserSettingsJson : IUserSettings,IDisposable
     public bool IsUserIsLogged
     { 
         // Every property forwards to _userSettingsModel, so when LoadUserSettingsAsync replaces
-        // that model, all values switch to the loaded file at once, including the settings and
+        // that model, all values switch to the loaded file at once, except the settings and
         // token file paths.
         get => _userSettingsModel.IsUserIsLogged;
         set => _userSettingsModel.IsUserIsLogged = value;
@@ -241,8 +241,10 @@ public class UserSettingsJson : IUserSettings,IDisposable
         }
 
         MyLogger.LogInformation("Loading User settings");
-        // Replaces the whole model, including SettingsFile and TokenSettingsFile as stored in the
-        // JSON, not the paths computed in the constructor.
+        // Replaces the whole model but keeps SettingsFile and TokenSettingsFile as computed in the
+        // constructor, not as stored in the JSON.
+        loadedSettings.SettingsFile = UserSettingsFile;
+        loadedSettings.TokenSettingsFile = UserTokenSettingsFile;
         _userSettingsModel = loadedSettings;
     }
 

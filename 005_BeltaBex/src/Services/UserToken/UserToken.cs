@@ -60,6 +60,8 @@ public class UserToken : IUserToken
                 .GetAwaiter()
                 .GetResult() ??
                       new TokenStore();
+        // The file keeps no expiry: it is the access token's own "exp" claim.
+        if (!string.IsNullOrEmpty(AccessToken)) AccessTokenExpirationTime = GetAccessTokenDateUtc(AccessToken);
     }
 
     private void SaveUserTokenWrapper()
