@@ -218,8 +218,8 @@ public class DrawableBase : ShapeBase
         if (mouseProperties.IsRightButtonPressed)
         {
             // Right-click first appended a trailing point above, so two removals drop that and the
-            // last fixed point; at three or fewer points nothing is removed, leaving at least the
-            // first point and its trailing copy.
+            // last fixed point; at two or fewer points nothing is removed, so at least the first
+            // point is left (the canvas deletes a shape left with one point).
             if (ShapePoints.Count > 2)
             {
                 ShapePoints.RemoveAt(ShapePoints.Count - 1);
