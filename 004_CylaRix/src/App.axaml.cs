@@ -271,6 +271,8 @@ public partial class App : Application
                 catch (IOException ex)
                 {
                     Console.WriteLine(@"Zip IO Exception: " + ex.Message);
+                    // The log is kept, to be zipped again at the next shutdown.
+                    return;
                 }
             }
 

@@ -6,6 +6,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using BeltaBex.Services.AddressLookup;
 using BeltaBex.Services.PdfProcessing;
 using BeltaBex.Services.ProjectManager;
 using BeltaBex.Services.UserApplicationSetting;
@@ -280,6 +281,74 @@ public class AppTests
         Assert.False(Ioc.Default.GetRequiredService<SidebarViewModel>().IsSideBarButtonVisible);
         Assert.Null(Ioc.Default.GetRequiredService<IUserSettings>().OpenedProject);
         Assert.Null(ProjectManager.CurrentProject);
+        window.Close();
+    }
+
+    private static async Task WaitFor(Func<bool> done)
+    {
+        for (var wait = 0; wait < 600 && !done(); wait++) await Task.Delay(50);
+    }
+
+    /// <summary>
+    /// Another map scale picked on the Project page loads the map again, on the UI thread.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ProjectMap_IsLoadedAgainAtAnotherScale()
+    {
+        LocalServices.EnsureStarted();
+        var (window, _) = await OpenNewProjectAsync();
+        PressSidebarButton(window, "Project");
+        var geo = Ioc.Default.GetRequiredService<GeoLocationSearchProjectViewModel>();
+        geo.ParcelPostalCodeInput = "84800";
+        await WaitFor(() => geo.ParcelTownCollection.Count > 0);
+        geo.ParcelTownSelected = geo.ParcelTownCollection.First(t => t.Address.properties.citycode == "84054");
+        geo.ParcelSection = "AB";
+        geo.ParcelNumber = "123";
+        await geo.SearchParcelCommand.ExecuteAsync(null);
+        await WaitFor(() => geo.GeoImage != null && geo.DownloadProgress == null);
+        var first = geo.GeoImage;
+        Assert.NotNull(first);
+        var offUiThread = new List<string?>();
+        System.ComponentModel.PropertyChangedEventHandler record = (_, e) =>
+        {
+            if (!Dispatcher.UIThread.CheckAccess()) lock (offUiThread) offUiThread.Add(e.PropertyName);
+        };
+        geo.PropertyChanged += record;
+
+        geo.SelectedGeoScale = "1/1000";
+        await WaitFor(() => geo.GeoImage != first && geo.DownloadProgress == null);
+        geo.PropertyChanged -= record;
+
+        Assert.NotSame(first, geo.GeoImage);
+        Assert.Empty(offUiThread);
+        Assert.Equal(1000, ProjectManager.CurrentProject.CurrentGeoScale);
+        window.Close();
+    }
+
+    /// <summary>
+    /// The CERFA address page (no opener in the program) loads the map images of a chosen address.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task CerfaAddress_ChangesThePageOnTheUiThreadOnly()
+    {
+        LocalServices.EnsureStarted();
+        var (window, _) = await OpenNewProjectAsync();
+        var cerfa = Ioc.Default.GetRequiredService<CerfaViewModel>();
+        var offUiThread = new List<string?>();
+        System.ComponentModel.PropertyChangedEventHandler record = (_, e) =>
+        {
+            if (!Dispatcher.UIThread.CheckAccess()) lock (offUiThread) offUiThread.Add(e.PropertyName);
+        };
+        cerfa.PropertyChanged += record;
+        cerfa.CurrentAddress = (await Ioc.Default.GetRequiredService<IAddressLookup>()
+            .GetGeoPortalAddressListAsync("12 Avenue des Quatre Otages")).First();
+        await WaitFor(() => cerfa.ProgressBarGeoDownloadIsVisible);
+        cerfa.StopLoadingGeoImage();
+        await WaitFor(() => !cerfa.ProgressBarGeoDownloadIsVisible);
+        cerfa.PropertyChanged -= record;
+
+        Assert.False(cerfa.ProgressBarGeoDownloadIsVisible);
+        Assert.Empty(offUiThread);
         window.Close();
     }
 }

@@ -9,6 +9,9 @@ using BeltaBex.Services.UserApplicationSetting;
 using BeltaBex.Services.UserToken;
 using BeltaBex.Tools;
 using CommunityToolkit.Mvvm.DependencyInjection;
+using LibVLCSharp.Avalonia;
+using LibVLCSharp.Shared;
+using CylaRix.Ui.ViewModels;
 using CylaRix.Ui.ViewModels.Dialogs;
 using CylaRix.Ui.ViewModels.Pages.Account;
 using CylaRix.Ui.ViewModels.Pages.Account.Dialog;
@@ -143,6 +146,19 @@ public class DialogTests
         }
 
         Assert.Equal([("Descriptive notice", 100.0)], shown);
+    }
+
+    [AvaloniaFact]
+    public void VideoPlayer_SeeksAClipWhoseLengthIsNotYetKnown()
+    {
+        var player = Ioc.Default.GetRequiredService<VideoPlayerViewModel>();
+        using var libVlc = new LibVLC();
+        using var mediaPlayer = new MediaPlayer(libVlc);
+        var view = new VideoView { MediaPlayer = mediaPlayer };
+        Assert.Equal(-1, mediaPlayer.Length);
+
+        player.SeekForwardCommand.Execute(view);
+        player.SeekBackwardCommand.Execute(view);
     }
 }
 

@@ -48,6 +48,7 @@ public partial class SidebarViewModel : ViewModelBase, INavigationHintsAware, IN
     [ObservableProperty] private object? _dpMenuItems;
     [ObservableProperty] private bool _isSideBarButtonVisible;
     [ObservableProperty] private Bitmap? _projectThumbnail;
+    partial void OnProjectThumbnailChanged(Bitmap? oldValue, Bitmap? newValue) => oldValue?.Dispose();
     [ObservableProperty] private IDictionary<string, bool>? _completedViewStatuses;
     /// <summary>
     /// Holds the key of the selected sidebar button; "EXPLORER", "CLOSE" and "ExportPdf" leave it

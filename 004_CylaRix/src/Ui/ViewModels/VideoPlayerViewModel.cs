@@ -77,8 +77,10 @@ public partial class VideoPlayerViewModel : ViewModelBase
         var newTimeMilliseconds = videoViewer.MediaPlayer.Time + time.TotalMilliseconds;
         // Keeps the target between 1 ms and one ms before the end, so a jump never lands outside
         // the clip. With Time 5000 and Length 12000, forward gives 15000 and is clamped to 11999;
-        // backward from 3000 gives -7000 and becomes 1.
-        videoViewer.MediaPlayer.SeekTo(TimeSpan.FromMilliseconds(Math.Clamp(newTimeMilliseconds, 1, videoViewer.MediaPlayer.Length - 1)));
+        // backward from 3000 gives -7000 and becomes 1. A length not yet known (-1 or 0) bounds
+        // only the start.
+        var lastMilliseconds = videoViewer.MediaPlayer.Length > 1 ? videoViewer.MediaPlayer.Length - 1 : double.MaxValue;
+        videoViewer.MediaPlayer.SeekTo(TimeSpan.FromMilliseconds(Math.Clamp(newTimeMilliseconds, 1, lastMilliseconds)));
     }
 
     [RelayCommand]
@@ -108,6 +110,9 @@ public partial class VideoPlayerViewModel : ViewModelBase
             return;
         }
 
+        // Stays false until OnVideoParsed sees parsing finish, so controls bound to it wait for
+        // the new clip; reset before the task starts, which may finish parsing first.
+        IsLoaded = false;
         // we don't care about this task result, as it only returns once the video is fully unloaded, and setting the media player doesn't need to wait for unloading because it will automatically be unloaded.
         _ = Task.Run(() =>
         {
@@ -126,9 +131,6 @@ public partial class VideoPlayerViewModel : ViewModelBase
             // no re-layout will be triggered while the video is unloading.
             Dispatcher.UIThread.Invoke(() => videoViewer.MediaPlayer = card);
         });
-        // Stays false until OnVideoParsed sees parsing finish, so controls bound to it wait for
-        // the new clip.
-        IsLoaded = false;
     }
 
     private void OnVideoStateChanged(object? sender, MediaStateChangedEventArgs e)

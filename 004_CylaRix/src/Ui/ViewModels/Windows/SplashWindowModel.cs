@@ -311,7 +311,7 @@ public partial class SplashWindowModel : ViewModelBase
     {
         DownloadBarValue = 0;
 
-        var client = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
+        using var client = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
         var urlTimings = new Dictionary<string, long>();
         // Throws DivideByZeroException when the list is empty, and the step truncates, so with 3
         // servers each adds 33 and the bar stops at 99 rather than 100.
@@ -322,7 +322,7 @@ public partial class SplashWindowModel : ViewModelBase
             try
             {
                 var sw = Stopwatch.StartNew();
-                var response = await client.GetAsync(url);
+                using var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
                     sw.Stop();

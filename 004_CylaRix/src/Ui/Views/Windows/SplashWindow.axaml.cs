@@ -25,8 +25,7 @@ public partial class SplashWindow : Window
         DataContext = _splashWindowModel;
         // Stream an Icon.
         using var stream =
-            System.Reflection.Assembly.GetExecutingAssembly()
-                .GetManifestResourceStream("YourAssemblyName.Assets.Icon.2024_EldanixIconAppApha.ico");
+            Avalonia.Platform.AssetLoader.Open(new Uri("avares://CylaRix/Assets/Icon/2024_EldanixIconAppBeta.ico"));
 
         if (stream == null) return;
 

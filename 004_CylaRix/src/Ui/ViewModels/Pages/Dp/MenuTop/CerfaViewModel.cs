@@ -25,7 +25,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
 {
 	private readonly ILogger<CerfaViewModel> _myLogger = Ioc.Default.GetService<ILogger<CerfaViewModel>>() ?? throw new InvalidOperationException("ILogger service not found.");
 	[ObservableProperty] private string _searchAddress;
-    partial void OnSearchAddressChanging(string value)
+    partial void OnSearchAddressChanged(string value)
     {
         SearchNewAddress(value);
     }
@@ -41,7 +41,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
             IsAddressPanelIsVisible = true;
             ProjectManager.NotifyProjectStateChanged();
         }
-        Task.Run(LoadGeoImageAsync);
+        LoadGeoImageAsync();
     }
     [ObservableProperty] private ObservableCollection<AddressModel> _addressCollection;
     [ObservableProperty] private ObservableCollection<ParcelModel> _parcelCollection;
@@ -55,6 +55,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
     [ObservableProperty] CerfaModel _myCerfa = new CerfaModel();
 
     [ObservableProperty] private Bitmap? _cerfaGeoImage;
+    partial void OnCerfaGeoImageChanged(Bitmap? oldValue, Bitmap? newValue) => oldValue?.Dispose();
     [ObservableProperty] private int _cerfaGeoScale;
     [ObservableProperty] private string _viewGeoImage2Scale = string.Empty;
     [ObservableProperty] private int _geoModelComboBoxIndex;
@@ -89,12 +90,12 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
     private IGeoImage GeoImage { get; } = Ioc.Default.GetService<IGeoImage>();
 
     [RelayCommand]
-    private async Task RefreshGeoImage()
+    private void RefreshGeoImage()
     {
         if (ProjectManager != null && ProjectManager.CurrentProject.Address.Address.geometry.coordinates.Count == 2 &&
             ProjectManager.CurrentProject.Address.Address.geometry.coordinates[0] != 0)
         {
-            await Task.Run(LoadGeoImageAsync);
+            LoadGeoImageAsync();
         }
     }
     [RelayCommand]
@@ -158,7 +159,8 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
         if (cerfaGeoImage == null)
         {
             var uriWhiteImage = new Uri("avares://BeltaBex/Assets/Image/WhiteImage.jpg");
-            CerfaGeoImage = new Bitmap(AssetLoader.Open(uriWhiteImage));
+            using var stream = AssetLoader.Open(uriWhiteImage);
+            CerfaGeoImage = new Bitmap(stream);
         }
         else CerfaGeoImage = cerfaGeoImage;
     }
@@ -228,6 +230,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
             return;
         }
         var geoportalAddressList = await AddressLookup?.GetGeoPortalAddressListAsync(newAddress);
+        if (newAddress != SearchAddress) return;
         AddressCollection = new ObservableCollection<AddressModel>(geoportalAddressList);
     }
 
@@ -238,6 +241,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
         ProgressBarGeoDownloadIsVisible = true;
         RefreshGeoImageButtonIsVisible = !ProgressBarGeoDownloadIsVisible;
 
+        _cancellationTokenSourceGeoImageLoading?.Cancel();
         _cancellationTokenSourceGeoImageLoading = new CancellationTokenSource();
 
         if (Design.IsDesignMode)return;

@@ -273,6 +273,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
             _currentCoordinatesCenter[1]);
         NotificationHelper.ShowNotification("Image", "Telechargement ... ", NotificationType.Information);
 
+        _geoImageCadastre.Dispose();
         _geoImageCadastre = new GeoImageService();
         // Without valid settings no image is requested and the service is released right away.
         if (!_geoImageCadastre.InitSettings())
@@ -451,9 +452,8 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
 
         ParcelCollection = new ObservableCollection<ParcelModel>(_projectManager.CurrentProject.ParcelList);
 
-        // Setting this runs OnSelectedGeoScaleChanged, which does not check the load flag, so it
-        // writes the scale back to the project and starts its own image download next to the one
-        // below.
+        // Setting this runs OnSelectedGeoScaleChanged, which writes the scale back to the project;
+        // while the load flag is set it leaves the image download to the one below.
         SelectedGeoScale = $"1/{_currentGeoScale}";
        // Requires a SelectedParcel. The cadastre key is department code followed by municipality
        // code.
@@ -542,7 +542,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
         _currentGeoScale = int.Parse(value.Split("/")[1]);
         _projectManager.CurrentProject.CurrentGeoScale = _currentGeoScale;
         _projectManager.NotifyProjectStateChanged();
-        Task.Run(async () => { await LoadGeoImageAsync(); });
+        if (!_misLoadViewModelDataInProgress) _ = LoadGeoImage();
     }
 
     partial void OnIsResidencePrincipalChanged(bool value)

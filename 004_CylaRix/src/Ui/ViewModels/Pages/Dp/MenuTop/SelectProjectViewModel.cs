@@ -87,8 +87,8 @@ public partial class SelectProjectViewModel : ViewModelBase, INavigationHintsAwa
                 break;
 
             case ("CREATE"):
-                // This check only catches null or empty, so a name made only of spaces passes it.
-                if (string.IsNullOrEmpty(NewProjectName))
+                // A name that is null, empty or only spaces is refused.
+                if (string.IsNullOrWhiteSpace(NewProjectName))
                 {
                     NotificationHelper.ShowNotification(locale.Word_Project ?? "",
                                                         locale.Text_ProjectNameEmpty ?? "");

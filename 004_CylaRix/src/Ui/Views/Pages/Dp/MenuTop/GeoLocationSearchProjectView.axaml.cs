@@ -113,7 +113,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
 
             // Enregistrer les gestionnaires d'événements pour le redimensionnement de la grille
             ParselGrid.GetObservable(BoundsProperty)
-                .Concat(CanvasViewBox.GetObservable(BoundsProperty))
+                .Merge(CanvasViewBox.GetObservable(BoundsProperty))
                 .Subscribe(rect => ArrangeRightGrid());
 
             // Enregistrer le gestionnaire d'événements pour le redimensionnement de l'image

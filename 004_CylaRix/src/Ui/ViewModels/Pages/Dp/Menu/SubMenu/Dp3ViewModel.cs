@@ -27,6 +27,9 @@ namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu
         [ObservableProperty] private Bitmap? _poolSideImage;
         [ObservableProperty] private Bitmap? _poolFrontImage;
         [ObservableProperty] private Bitmap? _poolTopImage;
+        partial void OnPoolSideImageChanged(Bitmap? oldValue, Bitmap? newValue) => oldValue?.Dispose();
+        partial void OnPoolFrontImageChanged(Bitmap? oldValue, Bitmap? newValue) => oldValue?.Dispose();
+        partial void OnPoolTopImageChanged(Bitmap? oldValue, Bitmap? newValue) => oldValue?.Dispose();
 
         /// <summary>
         /// Holds the two-way Tn bindings of the cut that is currently active.
