@@ -236,6 +236,26 @@ public class CanvasTests
         window.Close();
     }
 
+    [AvaloniaFact]
+    public void Dp2_SurfaceClosedOnItsFirstVertex_KeepsItsLineThicknessOnReopening()
+    {
+        var project = NewProject();
+        var (window, canvasView) = ShowDp2();
+        canvasView.FindControl<ToggleButton>("ToggleButtonShapeSurface")!.IsChecked = true;
+        var drawingCanvas = DrawingCanvas(canvasView);
+        foreach (var corner in new Point[] { new(100, 100), new(300, 100), new(300, 300), new(100, 300), new(100, 100) })
+            Click(window, drawingCanvas, corner);
+        // The closed surface is selected: its thickness slider is the one in the surface panel.
+        canvasView.FindControl<StackPanel>("shapeDetailsSurface")!.Children.OfType<Slider>().First().Value = 7;
+        Dispatcher.UIThread.RunJobs();
+        window.Close();
+
+        Assert.Equal(7, Assert.Single(ReadShapes(project), s => s.ShapeName == "Surface").StrokeThickness);
+        (window, canvasView) = ShowDp2();
+        Assert.Equal(7, DrawingCanvas(canvasView).Children.OfType<Polygon>().Single(p => p.Name == "Surface").StrokeThickness);
+        window.Close();
+    }
+
     private static void AssertNear(Point expected, Point actual)
     {
         Assert.True(Math.Abs(expected.X - actual.X) < 1 && Math.Abs(expected.Y - actual.Y) < 1,

@@ -193,7 +193,7 @@ public partial class CanvasEldaNixView : UserControl
 
         // The bitmap size is the canvas size rounded to whole pixels, for example 776 x 594 in
         // LorveRel mode.
-        var renderDoc = new RenderTargetBitmap(
+        using var renderDoc = new RenderTargetBitmap(
             new PixelSize((int)Math.Round(DrawingCanvas.Width),
                 (int)Math.Round(DrawingCanvas.Height)));
         renderDoc.Render(DrawingCanvas);
@@ -704,9 +704,11 @@ public partial class CanvasEldaNixView : UserControl
         }
 
         var lineThickness = e.NewValue;
+        // The shape keeps the thickness it saves and redraws with; the rendered element follows.
+        _currentShape.StrokeThickness = lineThickness;
+        SaveCanvasShapeIntoProject();
         Dispatcher.UIThread.InvokeAsync(() =>
         {
-            // This sets the stroke on the rendered element only, and no project save follows.
             if (_currentShape.GetDrawableElement() is Shape shp)
             {
                 shp.StrokeThickness = lineThickness;

@@ -390,6 +390,8 @@ public partial class CanvasEldaNixView : UserControl
             .FirstOrDefault();
         if (footerShape == null)
         {
+            // An empty box (as the footer's deletion leaves it) creates no footer.
+            if (string.IsNullOrEmpty(this.txtNewTextBlockFooter.Text)) return;
             footerShape = AttachShape(new TextBlockShape());
             footerShape.Text = this.txtNewTextBlockFooter.Text;
             footerShape.Name = footerShapeName;
@@ -516,7 +518,7 @@ public partial class CanvasEldaNixView : UserControl
 
         var color = (colorTogleButton.Background as ISolidColorBrush).Color;
 
-        if (_currentShape.ShapeFillColor == color) // Pas de changement
+        if (_currentShape.ShapeFillColor == color && (bool)colorTogleButton.IsChecked) // Pas de changement
             return;
 
         // A button being unchecked does not clear the fill. If it holds the colour currently in
@@ -561,7 +563,7 @@ public partial class CanvasEldaNixView : UserControl
 
         var color = (colorTogleButton.Background as ISolidColorBrush).Color;
 
-        if (_currentShape.ShapeStrokeColor == color) // Pas de changement
+        if (_currentShape.ShapeStrokeColor == color && (bool)colorTogleButton.IsChecked) // Pas de changement
             return;
 
         if (!(bool)colorTogleButton.IsChecked)

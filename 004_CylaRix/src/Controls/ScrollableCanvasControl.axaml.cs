@@ -480,8 +480,8 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
         var delta = new Avalonia.Point(position.X - MouseClickedPositionX,
             position.Y - MouseClickedPositionY);
 
-        // A drag with zero movement on either axis ends here without a reload.
-        if (delta.X == 0 || delta.Y == 0)
+        // A drag with no movement ends here without a reload.
+        if (delta.X == 0 && delta.Y == 0)
             return;
 
         UpdateGeoCoordinates(delta);
@@ -560,13 +560,13 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
         var geoX = geoTransform[0] + geoTransform[1] * imageCenterX + geoTransform[2] * imageCenterY;
         var geoY = geoTransform[3] + geoTransform[4] * imageCenterX + geoTransform[5] * imageCenterY;
 
-        var sourceSRS = new SpatialReference(string.Empty);
+        using var sourceSRS = new SpatialReference(string.Empty);
         sourceSRS.ImportFromEPSG(3857);
 
-        var targetSRS = new SpatialReference(string.Empty);
+        using var targetSRS = new SpatialReference(string.Empty);
         targetSRS.ImportFromEPSG(4326);
 
-        var transform = new CoordinateTransformation(sourceSRS, targetSRS);
+        using var transform = new CoordinateTransformation(sourceSRS, targetSRS);
         var point = new[] { geoX ?? 0, geoY ?? 0, 0 };
 
         // With EPSG:4326 imported this way, GDAL returns latitude first and longitude second, so
@@ -688,14 +688,18 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
         NotificationHelper.ShowNotification("Image", "Telechargement ... ",
             Avalonia.Controls.Notifications.NotificationType.Information);
 
-        // Every load uses a new service instance. If its settings fail to initialise, it is
-        // disposed and the current image stays.
-        _geoImageCadastre = new GeoImageService();
-        if (_geoImageCadastre.InitSettings() == false)
+        // Every load uses a new service instance, which replaces and disposes the previous one
+        // (left to its own read while that still downloads, as disposing waits for it). If its
+        // settings fail to initialise, it is disposed and the current image and service stay.
+        var geoImageCadastre = new GeoImageService();
+        if (geoImageCadastre.InitSettings() == false)
         {
-            _geoImageCadastre.Dispose();
+            geoImageCadastre.Dispose();
             return;
         }
+
+        if (!IsDownloadInProgress) _geoImageCadastre.Dispose();
+        _geoImageCadastre = geoImageCadastre;
 
         _geoImageCadastre.GetCadastreXml(_geoMapType, _currentPostalCode, null);
         if (_geoImageCadastre.OpenGeoPortalDatasetSource())
@@ -770,7 +774,7 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
     {
         // This matches the ScrollViewer size in the XAML.
         var canvasSize = new PixelSize(548, 594); // Taille du canvas
-        var renderTarget =
+        using var renderTarget =
             new RenderTargetBitmap(new PixelSize(canvasSize.Width, canvasSize.Height), new Vector(96, 96));
 
         var ecart = (ViewGeoImage.Bounds.Width - GeoImageScrollViewer.Bounds.Width) / 2;
