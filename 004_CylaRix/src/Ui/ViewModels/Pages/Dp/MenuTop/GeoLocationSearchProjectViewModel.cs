@@ -273,7 +273,8 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
             _currentCoordinatesCenter[1]);
         NotificationHelper.ShowNotification("Image", "Telechargement ... ", NotificationType.Information);
 
-        _geoImageCadastre.Dispose();
+        // The previous service is released, unless its download still runs (disposing waits for it).
+        if (DownloadProgress == null) _geoImageCadastre.Dispose();
         _geoImageCadastre = new GeoImageService();
         // Without valid settings no image is requested and the service is released right away.
         if (!_geoImageCadastre.InitSettings())
