@@ -32,6 +32,7 @@ namespace CylaRix.Tests;
 /// through the geocoding stand-in, DP1 map, shapes on DP2, notice, first page), then the GeneratePdf
 /// page's command, as the program joins them on the LocalServices stand-in.
 /// </summary>
+[Collection(nameof(PdfJobTests))]
 public class PdfJobTests
 {
     private const string Notice = "Piscine enterrée de 8 x 4 m, local technique attenant.";

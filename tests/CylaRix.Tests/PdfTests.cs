@@ -17,6 +17,8 @@ namespace CylaRix.Tests;
 /// read back with PdfPig. PdfHelper reads the app's fonts from its Avalonia assets, hence the headless
 /// application. The CERFA template is a small form under Data/ with some of the CERFA's field names.
 /// </summary>
+// One collection with PdfJobTests: both write the PDF templates in the temp folder.
+[Collection(nameof(PdfJobTests))]
 public class PdfTests
 {
     public PdfTests() => TestServices.Ensure();
