@@ -318,9 +318,7 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
         // Example: one rentara image and three screenshots give 1*2 + 3*2 = 8 steps, 0.125 each.
         // With no image for this view the page made from the view's canvas counts as one.
         double numberOfImages = Math.Max(_projectManager.CurrentProject.LorveRelImageList
-            .Where(i => i.CurrentView == dpNumber && i.IsRentaRaImage).Count() * 2
-            + (_projectManager.CurrentProject.LorveRelImageList
-                .Where(i => i.CurrentView == dpNumber && !i.IsRentaRaImage).Count() * 2), 2);
+            .Count(i => i.CurrentView == dpNumber), 1) * 2;
 
         var percentagePerImage = 1f / numberOfImages;
         var percentage = 0.0;
