@@ -284,11 +284,6 @@ public class AppTests
         window.Close();
     }
 
-    private static async Task WaitFor(Func<bool> done)
-    {
-        for (var wait = 0; wait < 600 && !done(); wait++) await Task.Delay(50);
-    }
-
     /// <summary>
     /// Another map scale picked on the Project page loads the map again, on the UI thread.
     /// </summary>
@@ -299,13 +294,8 @@ public class AppTests
         var (window, _) = await OpenNewProjectAsync();
         PressSidebarButton(window, "Project");
         var geo = Ioc.Default.GetRequiredService<GeoLocationSearchProjectViewModel>();
-        geo.ParcelPostalCodeInput = "84800";
-        await WaitFor(() => geo.ParcelTownCollection.Count > 0);
-        geo.ParcelTownSelected = geo.ParcelTownCollection.First(t => t.Address.properties.citycode == "84054");
-        geo.ParcelSection = "AB";
-        geo.ParcelNumber = "123";
-        await geo.SearchParcelCommand.ExecuteAsync(null);
-        await WaitFor(() => geo.GeoImage != null && geo.DownloadProgress == null);
+        await PdfJobTests.SearchParcelAsync(geo);
+        await PdfJobTests.WaitFor(() => geo.GeoImage != null && geo.DownloadProgress == null);
         var first = geo.GeoImage;
         Assert.NotNull(first);
         var offUiThread = new List<string?>();
@@ -316,7 +306,7 @@ public class AppTests
         geo.PropertyChanged += record;
 
         geo.SelectedGeoScale = "1/1000";
-        await WaitFor(() => geo.GeoImage != first && geo.DownloadProgress == null);
+        await PdfJobTests.WaitFor(() => geo.GeoImage != first && geo.DownloadProgress == null);
         geo.PropertyChanged -= record;
 
         Assert.NotSame(first, geo.GeoImage);
@@ -342,9 +332,9 @@ public class AppTests
         cerfa.PropertyChanged += record;
         cerfa.CurrentAddress = (await Ioc.Default.GetRequiredService<IAddressLookup>()
             .GetGeoPortalAddressListAsync("12 Avenue des Quatre Otages")).First();
-        await WaitFor(() => cerfa.ProgressBarGeoDownloadIsVisible);
+        await PdfJobTests.WaitFor(() => cerfa.ProgressBarGeoDownloadIsVisible);
         cerfa.StopLoadingGeoImage();
-        await WaitFor(() => !cerfa.ProgressBarGeoDownloadIsVisible);
+        await PdfJobTests.WaitFor(() => !cerfa.ProgressBarGeoDownloadIsVisible);
         cerfa.PropertyChanged -= record;
 
         Assert.False(cerfa.ProgressBarGeoDownloadIsVisible);

@@ -70,29 +70,44 @@ public class DialogTests
         Assert.StartsWith("Valide jusqu'au", page.ActivationTokenStatus);
     }
 
-    [Fact]
-    public async Task DataCall_WithExpiredToken_RefreshesItFirst()
+    /// <summary>
+    /// Signs in as the stand-in's demo user, then lets the access token expire.
+    /// </summary>
+    private static async Task<IUserToken> SignInWithExpiredTokenAsync()
     {
         var dialog = new AccountDialogViewModel { Username = "demo", Password = "demo1234" };
         await dialog.LoginCommand.ExecuteAsync(null);
         var token = Ioc.Default.GetRequiredService<IUserToken>();
-        var oldAccessToken = token.AccessToken;
         token.AccessTokenExpirationTime = DateTime.UtcNow.AddMinutes(-1);
+        return token;
+    }
+
+    [Fact]
+    public async Task DataCall_WithExpiredToken_RefreshesItFirst_AndSavesTheNewTokens()
+    {
+        var token = await SignInWithExpiredTokenAsync();
+        var oldAccessToken = token.AccessToken;
 
         var data = await Ioc.Default.GetRequiredService<IDataService>().GetData();
 
         Assert.Contains("demo", data.Value);
         Assert.NotEqual(oldAccessToken, token.AccessToken);
         Assert.False(token.IsAccessTokenExpired());
+        // Saved for the next start: the refresh token is good for one exchange.
+        var file = Ioc.Default.GetRequiredService<IUserSettings>().UserTokenSettingsFile;
+        TokenStore? saved = null;
+        for (var i = 0; i < 50 && saved?.RefreshToken != token.RefreshToken; i++)
+        {
+            await Task.Delay(100);
+            saved = await new JsonOperations().LoadJsonToClass<TokenStore>(file);
+        }
+        Assert.Equal(token.RefreshToken, saved?.RefreshToken);
     }
 
     [Fact]
     public async Task DataCallsSentTogether_WithExpiredToken_AllGetTheirData()
     {
-        var dialog = new AccountDialogViewModel { Username = "demo", Password = "demo1234" };
-        await dialog.LoginCommand.ExecuteAsync(null);
-        var token = Ioc.Default.GetRequiredService<IUserToken>();
-        token.AccessTokenExpirationTime = DateTime.UtcNow.AddMinutes(-1);
+        var token = await SignInWithExpiredTokenAsync();
         var dataService = Ioc.Default.GetRequiredService<IDataService>();
 
         var data = await Task.WhenAll(Enumerable.Range(0, 3).Select(_ => dataService.GetData()));
@@ -120,26 +135,6 @@ public class DialogTests
         {
             userSettings.UserTokenSettingsFile = previous;
         }
-    }
-
-    [Fact]
-    public async Task RefreshedTokens_AreSavedForTheNextStart()
-    {
-        var dialog = new AccountDialogViewModel { Username = "demo", Password = "demo1234" };
-        await dialog.LoginCommand.ExecuteAsync(null);
-        var token = Ioc.Default.GetRequiredService<IUserToken>();
-        token.AccessTokenExpirationTime = DateTime.UtcNow.AddMinutes(-1);
-
-        await Ioc.Default.GetRequiredService<IDataService>().GetData();
-
-        var file = Ioc.Default.GetRequiredService<IUserSettings>().UserTokenSettingsFile;
-        TokenStore? saved = null;
-        for (var i = 0; i < 50 && saved?.RefreshToken != token.RefreshToken; i++)
-        {
-            await Task.Delay(100);
-            saved = await new JsonOperations().LoadJsonToClass<TokenStore>(file);
-        }
-        Assert.Equal(token.RefreshToken, saved?.RefreshToken);
     }
 
     [AvaloniaFact]

@@ -56,7 +56,7 @@ public class PdfJobTests
         Dispatcher.UIThread.RunJobs();
     }
 
-    private static async Task WaitFor(Func<bool> condition)
+    internal static async Task WaitFor(Func<bool> condition)
     {
         for (var i = 0; i < 300 && !condition(); i++)
         {
@@ -65,6 +65,19 @@ public class PdfJobTests
         }
 
         Assert.True(condition());
+    }
+
+    /// <summary>
+    /// Project page: the parcel 84054 AB 0123 from the geocoding stand-in.
+    /// </summary>
+    internal static async Task SearchParcelAsync(GeoLocationSearchProjectViewModel geoLocation)
+    {
+        geoLocation.ParcelPostalCodeInput = "84800";
+        await WaitFor(() => geoLocation.ParcelTownCollection.Count > 0);
+        geoLocation.ParcelTownSelected = geoLocation.ParcelTownCollection.First(t => t.Address.properties.citycode == "84054");
+        geoLocation.ParcelSection = "AB";
+        geoLocation.ParcelNumber = "123";
+        await geoLocation.SearchParcelCommand.ExecuteAsync(null);
     }
 
     [AvaloniaFact]
@@ -92,14 +105,7 @@ public class PdfJobTests
         PressFinished(window);
         window.Close();
 
-        // Project page: the parcel 84054 AB 0123 from the geocoding stand-in.
-        var geoLocation = Ioc.Default.GetRequiredService<GeoLocationSearchProjectViewModel>();
-        geoLocation.ParcelPostalCodeInput = "84800";
-        await WaitFor(() => geoLocation.ParcelTownCollection.Count > 0);
-        geoLocation.ParcelTownSelected = geoLocation.ParcelTownCollection.First(t => t.Address.properties.citycode == "84054");
-        geoLocation.ParcelSection = "AB";
-        geoLocation.ParcelNumber = "123";
-        await geoLocation.SearchParcelCommand.ExecuteAsync(null);
+        await SearchParcelAsync(Ioc.Default.GetRequiredService<GeoLocationSearchProjectViewModel>());
         Assert.Equal("0123", project.SelectedParcel.Parcel.properties.number);
 
         // DP1 shows (and keeps) the map at its scale; DP2 gets a line and a rectangle.

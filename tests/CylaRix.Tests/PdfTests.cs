@@ -51,6 +51,16 @@ public class PdfTests
         return project;
     }
 
+    /// <summary>
+    /// A blank A4 page as the DP frame template that the generator reads from the temp folder.
+    /// </summary>
+    private static void WriteBlankDpTemplate()
+    {
+        var template = new PdfDocumentBuilder();
+        template.AddPage(PageSize.A4);
+        File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf"), template.Build());
+    }
+
     private static Dictionary<string, AcroFieldBase> Fields(PdfDocument pdf)
     {
         Assert.True(pdf.TryGetForm(out var form));
@@ -130,9 +140,7 @@ public class PdfTests
     public async Task Dp3_CompletedInItsView_IsPrintedWithTheViewsImage()
     {
         var project = OpenProject();
-        var template = new PdfDocumentBuilder();
-        template.AddPage(PageSize.A4);
-        File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf"), template.Build());
+        WriteBlankDpTemplate();
         // What the DP3 canvas writes on "Terminé".
         project.CompletedViewStatuses["DP3"] = true;
         File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "dp3_view.png"), Path.Combine(project.FolderPath, "DP3.png"));
@@ -154,9 +162,7 @@ public class PdfTests
     public async Task Dp678_WithNoImportedImage_EachGetTheirPage()
     {
         var project = OpenProject();
-        var template = new PdfDocumentBuilder();
-        template.AddPage(PageSize.A4);
-        File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf"), template.Build());
+        WriteBlankDpTemplate();
         // What the DP7 canvas writes on "Terminé"; DP6 and DP8 have nothing.
         File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "dp3_view.png"), Path.Combine(project.FolderPath, "DP7.png"));
 
