@@ -64,10 +64,8 @@ namespace CylaRix
     source.AppendLine("    {");
     // The map is keyed by view-model type and gives the view type for screen lookup.
     source.AppendLine("		public static System.Collections.Generic.Dictionary<System.Type, System.Type> ViewModelToViewTypeMap = new()\n		{");
-    foreach (var i in views)
+    foreach (var (viewModel, view) in views)
     {
-		var viewModel = i.Item1;
-		var view = i.Item2;
 	    source.AppendLine($"			{{ typeof({viewModel.ToDisplayString()}), typeof({view.ToDisplayString()}) }},");
     }
 	source.AppendLine("		};");
