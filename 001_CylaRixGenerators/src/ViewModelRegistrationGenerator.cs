@@ -25,7 +25,7 @@ namespace CylaRix.Generators
             if (context.SyntaxContextReceiver is not SyntaxReceiver receiver)
                 return;
 
-            var fileContent = GenerateRegistrationCode(receiver.ViewModels, receiver.Views);
+            var fileContent = GenerateRegistrationCode(receiver.ViewModels, receiver.ViewModelViewPairs);
             context.AddSource("ViewModelRegistrations.g.cs", 
                 Microsoft.CodeAnalysis.Text.SourceText.From(fileContent, Encoding.UTF8));
         }
@@ -52,7 +52,7 @@ namespace CylaRix
 }}";
         }
 
-       private string GenerateRegistrationCode(List<(ISymbol, ServiceLifetime)> viewModels, List<(ISymbol,ISymbol)> views)
+       private string GenerateRegistrationCode(List<(ISymbol, ServiceLifetime)> viewModels, List<(ISymbol,ISymbol)> viewModelViewPairs)
 {
     var source = new StringBuilder();
     source.AppendLine("using Microsoft.Extensions.DependencyInjection;");
@@ -64,7 +64,7 @@ namespace CylaRix
     source.AppendLine("    {");
     // The map is keyed by view-model type and gives the view type for screen lookup.
     source.AppendLine("		public static System.Collections.Generic.Dictionary<System.Type, System.Type> ViewModelToViewTypeMap = new()\n		{");
-    foreach (var (viewModel, view) in views)
+    foreach (var (viewModel, view) in viewModelViewPairs)
     {
 	    source.AppendLine($"			{{ typeof({viewModel.ToDisplayString()}), typeof({view.ToDisplayString()}) }},");
     }
@@ -93,7 +93,7 @@ namespace CylaRix
             // A view is paired once every class has been visited, so the order in which classes are
             // visited does not matter. The first registered view model whose name starts with the
             // view's name wins; for example, MainView matches MainViewModel.
-            public List<(ISymbol, ISymbol)> Views => ViewTypes
+            public List<(ISymbol, ISymbol)> ViewModelViewPairs => ViewTypes
                 .Select(view => (ViewModels.FirstOrDefault(x => x.Item1.Name.StartsWith(view.Name)).Item1, view))
                 .Where(pair => pair.Item1 != null).ToList();
 
