@@ -274,13 +274,13 @@ public abstract class NavigationManagerBase : ObservableObject, INavigationManag
     /// </summary>
     private void InvokeNavigatedFrom()
     {
-        // This is the current view taken from the frame, despite the variable name.
-        var viewModel = _viewInteractionStrategy.GetContent(_frameControl);
-        if (viewModel == null) return;
+        // This is the current view taken from the frame.
+        var view = _viewInteractionStrategy.GetContent(_frameControl);
+        if (view == null) return;
 
         // This is the view's DataContext, which is the previous page's view model.
-        var view = _viewInteractionStrategy.GetDataContext(viewModel);
-        if (view is not INavigatingFromAware cViewModel) return;
+        var viewModel = _viewInteractionStrategy.GetDataContext(view);
+        if (viewModel is not INavigatingFromAware cViewModel) return;
 
         cViewModel.OnNavigatingFrom();
     }
