@@ -219,8 +219,7 @@ public abstract class NavigationManagerBase : ObservableObject, INavigationManag
 
         // A key can be registered only once; re-registering throws instead of replacing the
         // factories.
-        bool isExist = _dataStorage.IsExist(navigationKey);
-        if (isExist)
+        if (_dataStorage.IsExist(navigationKey))
             throw new InvalidOperationException("Can Not Register Key Twice");
 
         NavigationData navigationData = new(getViewModel, getView);
