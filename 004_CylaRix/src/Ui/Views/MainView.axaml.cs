@@ -24,7 +24,7 @@ public partial class MainView : UserControl
     /// <summary>
     /// Main View ViewModel used for MainView.
     /// </summary>
-    private readonly MainViewModel _mainView = Ioc.Default.GetService<MainViewModel>() ?? throw new InvalidOperationException("Main View service not found.");
+    private readonly MainViewModel _mainViewModel = Ioc.Default.GetService<MainViewModel>() ?? throw new InvalidOperationException("Main View service not found.");
 
     /// <summary>
     /// Initializes a new instance of the <see cref="MainView"/> class.
@@ -48,7 +48,7 @@ public partial class MainView : UserControl
     private void OnUnloadedMainWindowView(object sender, RoutedEventArgs e)
     {
         // Gets called once the View got unloaded/destroyed
-        _mainView.OnNavigatingFrom(); // Prepare closing down and cleanup ...
+        _mainViewModel.OnNavigatingFrom(); // Prepare closing down and cleanup ...
     }
 
     private void OnLoadedMainWindowView(object sender, RoutedEventArgs e)
