@@ -7,7 +7,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu;
 
 public partial class Dp2View : UserControl
 {
-    private readonly Dp2ViewModel _dp1ViewModel;
+    private readonly Dp2ViewModel _dp2ViewModel;
     private readonly CylaRix.Controls.CanvasEldaNixView _dp2CanvasEldaNixView;
     
     public Dp2View()
@@ -17,7 +17,7 @@ public partial class Dp2View : UserControl
         // inside a handler.
         DataContext = CommunityToolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<Dp2ViewModel>() ??
                       throw new InvalidOperationException("DP1 View service not found.");
-		_dp1ViewModel = DataContext as Dp2ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
+		_dp2ViewModel = DataContext as Dp2ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
 
         // Création et ajout du contrôle CanvasEldaNixView au panel
         var canvasEldaNixCanvasViewModel = new Controls.CanvasEldaNixViewModel
@@ -52,7 +52,7 @@ public partial class Dp2View : UserControl
 	{
 		// Handlers detach here, so a later reload of this same instance no longer calls
 		// OnNavigatedTo or OnNavigatedFrom.
-		_dp1ViewModel.OnNavigatedFrom();
+		_dp2ViewModel.OnNavigatedFrom();
 
 		// Désabonnement d'evenement.
 		Loaded -= OnLoadedDp2View;
@@ -62,6 +62,6 @@ public partial class Dp2View : UserControl
 	private void OnLoadedDp2View(object? sender, RoutedEventArgs e)
 	{
 		// A Loaded event carries no navigation parameter, so null is passed.
-		_dp1ViewModel.OnNavigatedTo(null);
+		_dp2ViewModel.OnNavigatedTo(null);
 	}
 }
