@@ -12,7 +12,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 	public partial class Dp7View : UserControl
 	{
 		private IProjectManager ProjectManager { get; }
-		private readonly Dp7ViewModel _Dp7ViewModel;
+		private readonly Dp7ViewModel _dp7ViewModel;
 		/// <summary>
 		/// Unlike DP6, this page restores no saved toggle state. The canvas opens directly in
 		/// GeoMap mode.
@@ -23,7 +23,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 			InitializeComponent();
 
 			DataContext = Ioc.Default.GetService<Dp7ViewModel>() ?? throw new InvalidOperationException("DP1 View service not found.");
-			_Dp7ViewModel = DataContext as Dp7ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
+			_dp7ViewModel = DataContext as Dp7ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
 
 			// Scale 300, on the same map type as DP8. The two pages differ only in scale and view
 			// name.
@@ -50,7 +50,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 		/// </summary>
 		private void OnUnloadedDp7View(object sender, RoutedEventArgs e)
 		{
-			_Dp7ViewModel.OnNavigatedFrom();
+			_dp7ViewModel.OnNavigatedFrom();
 
 	        Loaded -= OnLoadedDp7View;
 		    Unloaded -= OnUnloadedDp7View;
@@ -58,7 +58,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 
 		private void OnLoadedDp7View(object sender, RoutedEventArgs e)
 		{
-			_Dp7ViewModel.OnNavigatedTo();
+			_dp7ViewModel.OnNavigatedTo();
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 {
 	public partial class Dp8View : UserControl
 	{
-		private readonly Dp8ViewModel _Dp8ViewModel;
+		private readonly Dp8ViewModel _dp8ViewModel;
 		/// <summary>
 		/// No project manager is needed, since nothing from the current project is restored here.
 		/// </summary>
@@ -19,7 +19,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 			InitializeComponent();
 
 			DataContext = Ioc.Default.GetService<Dp8ViewModel>() ?? throw new InvalidOperationException("DP1 View service not found.");
-			_Dp8ViewModel = DataContext as Dp8ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
+			_dp8ViewModel = DataContext as Dp8ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
 
 			// Scale 1500, five times DP7's 300, on the same map type.
 			var canvasEldaNixViewModel = new CanvasEldaNixViewModel
@@ -44,7 +44,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 		/// </summary>
 		private void OnUnloadedDp8View(object sender, RoutedEventArgs e)
 		{
-			_Dp8ViewModel.OnNavigatedFrom();
+			_dp8ViewModel.OnNavigatedFrom();
 
 	        Loaded -= OnLoadedDp8View;
 		    Unloaded -= OnUnloadedDp8View;
@@ -52,7 +52,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 
 		private void OnLoadedDp8View(object sender, RoutedEventArgs e)
 		{
-			_Dp8ViewModel.OnNavigatedTo();
+			_dp8ViewModel.OnNavigatedTo();
 		}
 	}
 }
