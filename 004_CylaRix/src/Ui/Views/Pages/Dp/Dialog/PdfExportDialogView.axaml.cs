@@ -16,7 +16,7 @@ public partial class PdfExportDialogView : Window
         DataContext = Ioc.Default.GetService<PdfExportDialogViewModel>();
 
         Loaded += OnPdfExportDialogViewLoaded;
-        Unloaded += OnPdfExporDialogViewUnloaded;
+        Unloaded += OnPdfExportDialogViewUnloaded;
     }
 
     private void OnPdfExportDialogViewLoaded(object? sender, RoutedEventArgs e)
@@ -29,7 +29,7 @@ public partial class PdfExportDialogView : Window
         viewModel.OnPdfExportDialogViewModelLoaded();
     }
 
-    private void OnPdfExporDialogViewUnloaded(object? sender, EventArgs e)
+    private void OnPdfExportDialogViewUnloaded(object? sender, EventArgs e)
     {
         if (DataContext is not PdfExportDialogViewModel viewModel)
             return;
@@ -38,6 +38,6 @@ public partial class PdfExportDialogView : Window
 
         // Detached after the first unload, so a later Loaded no longer notifies the view model.
         Loaded -= OnPdfExportDialogViewLoaded;
-        Unloaded -= OnPdfExporDialogViewUnloaded;
+        Unloaded -= OnPdfExportDialogViewUnloaded;
     }
 }
