@@ -28,17 +28,17 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 
 			// Defaults to checked when the current project has no saved state under this key. The
 			// saved value is read once, at construction.
-			bool isImageLorveRelToggleSwitchVisible = true;
+			bool isImageLorveRelToggleSwitchChecked = true;
 
 			if (ProjectManager.CurrentProject.RentaRaImageToggleSwitchStates.ContainsKey("DP6 Image RentaRa 3D"))
 			{
-				isImageLorveRelToggleSwitchVisible = ProjectManager.CurrentProject.RentaRaImageToggleSwitchStates["DP6 Image RentaRa 3D"];
+				isImageLorveRelToggleSwitchChecked = ProjectManager.CurrentProject.RentaRaImageToggleSwitchStates["DP6 Image RentaRa 3D"];
 			}
 
 	    var canvasEldaNixViewModel = new CanvasEldaNixViewModel
             {
 				IsToggleSwitchImageLorveRelIsVisible = true,
-                IsToggleSwitchImageLorveRelIsChecked = isImageLorveRelToggleSwitchVisible,
+                IsToggleSwitchImageLorveRelIsChecked = isImageLorveRelToggleSwitchChecked,
 				IsButtonImportLorveRelImageIsVisible = true,
 				IsImageListLorveRelIsVisible = true,
 				InitialCanvasMode = "LorveRel",
