@@ -19,7 +19,7 @@ public partial class Dp1View : UserControl
         _dp1ViewModel = DataContext as Dp1ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
 
         // Création et ajout du contrôle CanvasEldaNixView au panel
-        var canvasEldaNixCanvasViewModel = new Controls.CanvasEldaNixViewModel
+        var canvasEldaNixViewModel = new Controls.CanvasEldaNixViewModel
         {
             IsComboBoxGeoScaleIsVisible = true,
             IsComboBoxGeoMapTypeIsVisible = true,
@@ -32,7 +32,7 @@ public partial class Dp1View : UserControl
             CurrentView = "DP1"
         };
         // Assignation propriétés normales
-        var dp1CanvasEldaNixView = new Controls.CanvasEldaNixView(canvasEldaNixCanvasViewModel)
+        var dp1CanvasEldaNixView = new Controls.CanvasEldaNixView(canvasEldaNixViewModel)
         {
             InitialGeoScale = "1/1500"
         };

@@ -20,7 +20,7 @@ public partial class Dp2View : UserControl
 		_dp2ViewModel = DataContext as Dp2ViewModel ?? throw new InvalidOperationException("DP1 View Model service not found.");
 
         // Création et ajout du contrôle CanvasEldaNixView au panel
-        var canvasEldaNixCanvasViewModel = new Controls.CanvasEldaNixViewModel
+        var canvasEldaNixViewModel = new Controls.CanvasEldaNixViewModel
         {
 			IsComboBoxGeoScaleIsVisible = true,
 			IsButtonPoolIsVisible = true,
@@ -38,7 +38,7 @@ public partial class Dp2View : UserControl
 		};
 		// The canvas receives its settings through its constructor, so it is built in code and
 		// added to the XAML panel.
-		_dp2CanvasEldaNixView = new Controls.CanvasEldaNixView(canvasEldaNixCanvasViewModel)
+		_dp2CanvasEldaNixView = new Controls.CanvasEldaNixView(canvasEldaNixViewModel)
         {
         };
 		Dp2RootPanel.Children.Add(_dp2CanvasEldaNixView);
