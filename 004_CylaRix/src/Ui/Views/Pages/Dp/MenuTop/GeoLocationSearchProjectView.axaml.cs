@@ -112,7 +112,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
             this.Unloaded += OnUnLoadedGeoLocationSearchProjectView;
 
             // Enregistrer les gestionnaires d'événements pour le redimensionnement de la grille
-            ParselGrid.GetObservable(BoundsProperty)
+            ParcelGrid.GetObservable(BoundsProperty)
                 .Merge(CanvasViewBox.GetObservable(BoundsProperty))
                 .Subscribe(rect => ArrangeRightGrid());
 
@@ -326,7 +326,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
         {
             // calc right margin
             var rightMargin = Math.Max(CanvasViewBox.Bounds.X + CanvasViewBox.Bounds.Width,
-                                        ParselGrid.Bounds.X + ParselGrid.Bounds.Width);
+                                        ParcelGrid.Bounds.X + ParcelGrid.Bounds.Width);
 
             // Apply margin
             RightGrid.Margin = new Thickness(rightMargin + 100, 0, 0, 0);
