@@ -76,7 +76,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
         /// <summary>
         /// The project view name.
         /// </summary>
-        private const string ProjectViewname = "Project";
+        private const string ProjectViewName = "Project";
 
         #endregion Constants
 
@@ -304,16 +304,16 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
         private void ButtonComplete_OnClick(object? sender, RoutedEventArgs e)
         {
             // Compare statuses
-            var status = _projectManager.CurrentProject.CompletedViewStatuses.TryGetValue(ProjectViewname, out var isCompleted) && isCompleted;
+            var status = _projectManager.CurrentProject.CompletedViewStatuses.TryGetValue(ProjectViewName, out var isCompleted) && isCompleted;
 
             // Inverse status
             status = !status;
 
             // Publish a signal to launch the animation.
-            _eventAggregator.Publish(new TermineButtonClickedEvent(ProjectViewname, status));
+            _eventAggregator.Publish(new TermineButtonClickedEvent(ProjectViewName, status));
 
             // update usermanager status
-            _projectManager.CurrentProject.CompletedViewStatuses[ProjectViewname] = status;
+            _projectManager.CurrentProject.CompletedViewStatuses[ProjectViewName] = status;
 
             // Signal changing the status
             _projectManager.NotifyProjectStateChanged();
