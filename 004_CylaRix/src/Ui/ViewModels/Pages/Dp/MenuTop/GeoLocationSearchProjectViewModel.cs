@@ -103,7 +103,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
 
     [ObservableProperty] private IObservable<double> _surfaceTotal;
     
-    private bool _misLoadViewModelDataInProgress;
+    private bool _isLoadViewModelDataInProgress;
 
     private IEnumerable<double> _lastCurrentCoordinatesCenter;
     private int? _lastGeoScale;
@@ -136,7 +136,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
     [RelayCommand]
     private async Task SearchParcel()
     {
-        if(_misLoadViewModelDataInProgress) return; // Need to stop ! Selectors should not be used !
+        if(_isLoadViewModelDataInProgress) return; // Need to stop ! Selectors should not be used !
         if (ParcelPostalCodeInput.Length < 5)
         {
             _myLogger.LogInformation("Parcel Search wrong Postal Code: {code}", ParcelPostalCodeInput);
@@ -415,7 +415,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
     {
         // While true, the postal-code and town change handlers and SearchParcel return at once.
         // Otherwise restoring the saved fields would clear them again and start new town lookups.
-        _misLoadViewModelDataInProgress = true; // Need this otherwise property set before having the availability of the data to display make a feedback loop
+        _isLoadViewModelDataInProgress = true; // Need this otherwise property set before having the availability of the data to display make a feedback loop
         _myLogger.LogInformation("Loading View Data");
 
         ParcelPostalCodeInput = string.Empty;
@@ -466,7 +466,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
 
         await LoadGeoImage();
         
-        _misLoadViewModelDataInProgress = false;
+        _isLoadViewModelDataInProgress = false;
     }
 
     public void OnNavigatedFrom()
@@ -485,7 +485,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
     /// </summary>
     partial void OnParcelPostalCodeInputChanged(string value) // Code Postal !
     {
-        if(_misLoadViewModelDataInProgress) return; // Need to stop ! Selectors should not be used !
+        if(_isLoadViewModelDataInProgress) return; // Need to stop ! Selectors should not be used !
         
         // Only the minimum length is checked; anything from five characters up starts the lookup.
         if (value.Length < 5) return;
@@ -506,7 +506,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
 
     partial void OnParcelTownSelectedChanged(AddressModel value) // Commune !
     {
-        if(_misLoadViewModelDataInProgress) return; 
+        if(_isLoadViewModelDataInProgress) return; 
         
         if (value == null) return;
         
@@ -543,7 +543,7 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
         _currentGeoScale = int.Parse(value.Split("/")[1]);
         _projectManager.CurrentProject.CurrentGeoScale = _currentGeoScale;
         _projectManager.NotifyProjectStateChanged();
-        if (!_misLoadViewModelDataInProgress) _ = LoadGeoImage();
+        if (!_isLoadViewModelDataInProgress) _ = LoadGeoImage();
     }
 
     partial void OnIsResidencePrincipalChanged(bool value)
