@@ -229,12 +229,12 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
             _projectManager.CurrentProject.ShapeList.Add(zoneCouverture);
         }
 
-        var collectionGeoPosition1 = new Dictionary<string, double>
+        var geoPosition = new Dictionary<string, double>
         {
             { "Lat", _projectManager.CurrentProject.CurrentGeoPosition[1] },
             { "Long", _projectManager.CurrentProject.CurrentGeoPosition[0] }
         };
-        zoneCouverture.GeoPosition = collectionGeoPosition1;
+        zoneCouverture.GeoPosition = geoPosition;
 
         _projectManager.NotifyProjectStateChanged();
 
@@ -514,8 +514,8 @@ public partial class GeoLocationSearchProjectViewModel : ViewModelBase, IHeadere
         // least two characters or Substring throws.
         DepartmentCode = value.Address.properties.citycode.Substring(0, 2);
         
-        var tCode = value.Address.properties.citycode;
-        MunicipalityCode = tCode.Substring(2, tCode.Length - 2);
+        var cityCode = value.Address.properties.citycode;
+        MunicipalityCode = cityCode.Substring(2, cityCode.Length - 2);
 
         // Joining them back gives the full citycode. This is the value passed to GetCadastreXml,
         // not a postal code.
