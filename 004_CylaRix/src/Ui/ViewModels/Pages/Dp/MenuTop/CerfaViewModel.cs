@@ -61,8 +61,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
     [ObservableProperty] private int _geoModelComboBoxIndex;
     partial void OnGeoModelComboBoxIndexChanged(int value)
     {
-        var tmp = _myLogger as ILogger<CerfaViewModel>;
-        tmp?.LogInformation("Selected Geo Type: {Index}", value);
+        _myLogger.LogInformation("Selected Geo Type: {Index}", value);
         if (!_geoTypeComboIndexToTagMap.TryGetValue(value, out var newGeoType)) return;
         _currentGeoTypeImage = newGeoType;
         UpdateGeoImageInsideView();
@@ -72,8 +71,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
     partial void OnGeoScaleComboBoxIndexChanged(int value)
     {
         if (!_scaleComboIndexToTagMap.TryGetValue(value, out var newGeoScale)) return;
-        var tmp = _myLogger as ILogger<CerfaViewModel>;
-        tmp?.LogInformation("Selected Geo Scale: 1/{Scale}", newGeoScale);
+        _myLogger.LogInformation("Selected Geo Scale: 1/{Scale}", newGeoScale);
         _currentGeoScaleImage = newGeoScale;
         UpdateGeoImageInsideView();
     }
@@ -131,8 +129,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
     private void OnMyCerfaPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
         if (ProjectManager == null) return;
-        var tmp = _myLogger as ILogger<CerfaViewModel>;
-        tmp?.LogInformation("PROPERTY changed: {e.PropertyName}", e.PropertyName);
+        _myLogger.LogInformation("PROPERTY changed: {e.PropertyName}", e.PropertyName);
         ProjectManager.CurrentProject.Cerfa = MyCerfa;
         ProjectManager.NotifyProjectStateChanged();
     }
@@ -180,8 +177,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
 
     public void OnNavigatedTo(object? arg = null)
     {
-        var tmp = _myLogger as ILogger<CerfaViewModel>;
-        tmp?.LogInformation("Loaded View");
+        _myLogger.LogInformation("Loaded View");
         if (ProjectManager != null)
         {
             MyCerfa = ProjectManager.CurrentProject.Cerfa;
@@ -263,8 +259,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
         }
         catch (OperationCanceledException)
         {
-            var tmp = _myLogger as ILogger<CerfaViewModel>;
-            tmp?.LogWarning("Geo Image process cancelled");
+            _myLogger.LogWarning("Geo Image process cancelled");
             GeoImage?.CloseGeoPortalDatasetSource();
         }
 
@@ -290,8 +285,7 @@ public partial class CerfaViewModel : ViewModelBase, INavigationHintsAware
         if (checkedParcels == null) return null;
         foreach (var parcel in checkedParcels)
         {
-            var tmp = _myLogger as ILogger<CerfaViewModel>;
-            tmp?.LogInformation("Parcel ID: {parcel.Parcel.properties.id} - Sheet: {parcel.Parcel.properties.sheet} - Number: {parcel.Parcel.properties.number}", parcel.Parcel.properties.id, parcel.Parcel.properties.sheet, parcel.Parcel.properties.number);
+            _myLogger.LogInformation("Parcel ID: {parcel.Parcel.properties.id} - Sheet: {parcel.Parcel.properties.sheet} - Number: {parcel.Parcel.properties.number}", parcel.Parcel.properties.id, parcel.Parcel.properties.sheet, parcel.Parcel.properties.number);
         }
 
         return checkedParcels;
