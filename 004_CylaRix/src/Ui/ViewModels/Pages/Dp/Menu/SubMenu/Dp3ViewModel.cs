@@ -55,12 +55,12 @@ namespace CylaRix.Ui.ViewModels.Pages.Dp.Menu.SubMenu
         /// Binds Tn1/Tn2 two-way to the pair of the active cut, so edits go only to that cut and
         /// each cut keeps its own values.
         /// </summary>
-        private void BindTn(bool isLongitudenale)
+        private void BindTn(bool isLongitudinal)
         {
             // Dropping the old bindings first stops edits from writing into both cuts' pairs.
             _tnSubscription?.Dispose();
 
-            if (isLongitudenale)
+            if (isLongitudinal)
             {
                 // The cut-to-Tn bindings are subscribed first, so on a toggle Tn1/Tn2 take the
                 // stored values of the new cut. Reversed, the values shown for the old cut would
