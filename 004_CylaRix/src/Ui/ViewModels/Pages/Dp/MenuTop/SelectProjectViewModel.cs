@@ -119,9 +119,9 @@ public partial class SelectProjectViewModel : ViewModelBase, INavigationHintsAwa
 
     //-----------------------
 
-    private void DeleteProject(ProjectModel projectName)
+    private void DeleteProject(ProjectModel project)
     {
-        ProjectManager.DeleteProject(projectName);
+        ProjectManager.DeleteProject(project);
     }
 
     public async void OpenProject(ProjectModel project)
