@@ -119,17 +119,17 @@ public partial class VideoPlayerViewModel : ViewModelBase
             // Disposed when this task body ends, which is after Play has been handed the media.
             using var media = new Media(_vlc, uri);
             // Caching values are in milliseconds.
-            var card = new MediaPlayer(media) { FileCaching = 2048, NetworkCaching = 2048 };
+            var mediaPlayer = new MediaPlayer(media) { FileCaching = 2048, NetworkCaching = 2048 };
             media.ParsedChanged += OnVideoParsed;
             media.StateChanged += OnVideoStateChanged;
-            card.Paused += OnVideoPaused;
-            card.Stopped += OnVideoStopped;
-            card.Playing += OnVideoPlaying;
-            card.Play(media);
+            mediaPlayer.Paused += OnVideoPaused;
+            mediaPlayer.Stopped += OnVideoStopped;
+            mediaPlayer.Playing += OnVideoPlaying;
+            mediaPlayer.Play(media);
 
             // only set the new media player after it has started playing, so that if the previously loaded video has not yet been unloaded, it'll still run, but as we set mediaPlayer in the UI thread,
             // no re-layout will be triggered while the video is unloading.
-            Dispatcher.UIThread.Invoke(() => videoViewer.MediaPlayer = card);
+            Dispatcher.UIThread.Invoke(() => videoViewer.MediaPlayer = mediaPlayer);
         });
     }
 
