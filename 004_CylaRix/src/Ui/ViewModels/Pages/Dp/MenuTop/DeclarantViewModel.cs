@@ -27,7 +27,7 @@ public partial class DeclarantViewModel : ViewModelBase, IHeaderedViewModel
     /// <summary>
     /// Valid email address regex
     /// </summary>
-    [GeneratedRegex(@"^[\w-]+(\.[\w-]+)*@([\w-]+\.)+[a-zA-Z]{2,7}$")]
+    [GeneratedRegex(EmailRegex)]
     private static partial Regex ValidEmailRegex();
 
     public string Header => "Déclarant";
