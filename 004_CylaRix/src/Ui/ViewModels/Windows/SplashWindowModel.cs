@@ -159,8 +159,8 @@ public partial class SplashWindowModel : ViewModelBase
 
         // Never throws: failures come back as the words "connection problem", "timeout" or
         // "unknown" instead of an address.
-        var getPublicIp = await GetPublicIp();
-        _myLogger.LogInformation("Public IP: {ip}", getPublicIp);
+        var publicIp = await GetPublicIp();
+        _myLogger.LogInformation("Public IP: {ip}", publicIp);
     }
 
     /// <summary>
