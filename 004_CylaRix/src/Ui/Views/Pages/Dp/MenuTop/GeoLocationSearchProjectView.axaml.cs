@@ -76,7 +76,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
         /// <summary>
         /// The project view name.
         /// </summary>
-        private const string ProjectViewname = "Project";
+        private const string ProjectViewName = "Project";
 
         #endregion Constants
 
@@ -112,7 +112,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
             this.Unloaded += OnUnLoadedGeoLocationSearchProjectView;
 
             // Enregistrer les gestionnaires d'événements pour le redimensionnement de la grille
-            ParselGrid.GetObservable(BoundsProperty)
+            ParcelGrid.GetObservable(BoundsProperty)
                 .Merge(CanvasViewBox.GetObservable(BoundsProperty))
                 .Subscribe(rect => ArrangeRightGrid());
 
@@ -304,16 +304,16 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
         private void ButtonComplete_OnClick(object? sender, RoutedEventArgs e)
         {
             // Compare statuses
-            var status = _projectManager.CurrentProject.CompletedViewStatuses.TryGetValue(ProjectViewname, out var isCompleted) && isCompleted;
+            var status = _projectManager.CurrentProject.CompletedViewStatuses.TryGetValue(ProjectViewName, out var isCompleted) && isCompleted;
 
             // Inverse status
             status = !status;
 
             // Publish a signal to launch the animation.
-            _eventAggregator.Publish(new TermineButtonClickedEvent(ProjectViewname, status));
+            _eventAggregator.Publish(new TermineButtonClickedEvent(ProjectViewName, status));
 
             // update usermanager status
-            _projectManager.CurrentProject.CompletedViewStatuses[ProjectViewname] = status;
+            _projectManager.CurrentProject.CompletedViewStatuses[ProjectViewName] = status;
 
             // Signal changing the status
             _projectManager.NotifyProjectStateChanged();
@@ -326,7 +326,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.MenuTop
         {
             // calc right margin
             var rightMargin = Math.Max(CanvasViewBox.Bounds.X + CanvasViewBox.Bounds.Width,
-                                        ParselGrid.Bounds.X + ParselGrid.Bounds.Width);
+                                        ParcelGrid.Bounds.X + ParcelGrid.Bounds.Width);
 
             // Apply margin
             RightGrid.Margin = new Thickness(rightMargin + 100, 0, 0, 0);
