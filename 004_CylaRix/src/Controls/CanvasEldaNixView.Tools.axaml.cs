@@ -386,7 +386,7 @@ public partial class CanvasEldaNixView : UserControl
         // In LorveRel mode the background comes from the project's default image for the view. A
         // LorveRel image is created only when the file exists, the switch is on and this view has
         // no LorveRel image yet; otherwise the background is cleared.
-        if(_canvasEldaNixViewModel.InitialCanvasMode == "LorveRel")
+        if(_canvasEldaNixViewModel.InitialCanvasMode == CanvasModes.LORVEREL)
         {
             string geoPicturePath;
             try
@@ -471,16 +471,16 @@ public partial class CanvasEldaNixView : UserControl
     {
         // Size is fixed per mode every time layout updates, so any other size set elsewhere is
         // overwritten.
-        if (_canvasEldaNixViewModel.InitialCanvasMode == "LorveRel")
+        if (_canvasEldaNixViewModel.InitialCanvasMode == CanvasModes.LORVEREL)
         {
-            _canvasEldaNixViewModel.CanvasSizeWidth = 776;
-            _canvasEldaNixViewModel.CanvasSizeHeight = 594;
+            _canvasEldaNixViewModel.CanvasSizeWidth = CanvasModes.LORVEREL_WIDTH;
+            _canvasEldaNixViewModel.CanvasSizeHeight = CanvasModes.LORVEREL_HEIGHT;
         }
 
         else
         {
-            _canvasEldaNixViewModel.CanvasSizeWidth = 548;
-            _canvasEldaNixViewModel.CanvasSizeHeight = 594;
+            _canvasEldaNixViewModel.CanvasSizeWidth = CanvasModes.GEOMAP_WIDTH;
+            _canvasEldaNixViewModel.CanvasSizeHeight = CanvasModes.GEOMAP_HEIGHT;
         }
     }
 
