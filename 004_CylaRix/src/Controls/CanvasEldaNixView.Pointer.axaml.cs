@@ -434,7 +434,7 @@ public partial class CanvasEldaNixView : UserControl
                     if (_currentShape.GetListOfShapePoints().Count >3)
                     {
                         // detect if the mouse is near the first point of the Polygon shape
-                        bool isNearFirstPoint = IsNearFirstPointOfPolygon(CurrentMousePosition, _currentShape);
+                        IsNearFirstPointOfPolygon(CurrentMousePosition, _currentShape);
                     }
 
                     _currentShape.HandlePointerMoved(CurrentMousePosition);
@@ -518,12 +518,10 @@ public partial class CanvasEldaNixView : UserControl
     {
         bool isCursorKeepIntact = false;
 
-        string currentView = _canvasEldaNixViewModel.CurrentView;
-
         // Shapes are tested from the highest ZIndex down, so the topmost shape under the pointer
         // wins.
         IEnumerable<IShapes?> reversedShapeList = _shapeList.Where(s => s != null).OrderByDescending(s => s.ZIndex).ToList();
-        foreach (IShapes? shape in reversedShapeList.ToList())
+        foreach (IShapes? shape in reversedShapeList)
         {
             // Check shape is not null
             if (shape is null)

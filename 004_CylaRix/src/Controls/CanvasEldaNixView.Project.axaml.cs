@@ -50,7 +50,7 @@ public partial class CanvasEldaNixView : UserControl
 		}
 		else if (newPercentageOpacity <= 0)
 		{
-			toByteOpacity = (byte)0;
+			toByteOpacity = 0;
 		}
 		else
 		{

@@ -33,14 +33,14 @@ public partial class CanvasEldaNixView : UserControl
         ShapeDto shapeDto;
         switch (shape)
         {
-            case PoolShape shape1:shapeDto = shape.ConvertToDTO(); break;
-            case LineShape lineShape:shapeDto = shape.ConvertToDTO(); break;
-            case PolygonShape polygonShape:shapeDto = shape.ConvertToDTO(); break;
-            case RectangleShape rectangleShape:shapeDto = shape.ConvertToDTO(); break;
-            case TerrainLimitsShape terrainLimitsShape:shapeDto = shape.ConvertToDTO(); break;
-            case PointOfViewShape pointOfViewShape:shapeDto = shape.ConvertToDTO(); break;
-            case RoseDesVentsShape roseDesVentsShape:shapeDto = shape.ConvertToDTO(); break;
-            case TextBlockShape textBlockShape:shapeDto = shape.ConvertToDTO(); break;
+            case PoolShape:shapeDto = shape.ConvertToDTO(); break;
+            case LineShape:shapeDto = shape.ConvertToDTO(); break;
+            case PolygonShape:shapeDto = shape.ConvertToDTO(); break;
+            case RectangleShape:shapeDto = shape.ConvertToDTO(); break;
+            case TerrainLimitsShape:shapeDto = shape.ConvertToDTO(); break;
+            case PointOfViewShape:shapeDto = shape.ConvertToDTO(); break;
+            case RoseDesVentsShape:shapeDto = shape.ConvertToDTO(); break;
+            case TextBlockShape:shapeDto = shape.ConvertToDTO(); break;
             default:
                 {
                     // Called only for its side effect of refreshing the shape's point dictionary.
@@ -307,8 +307,6 @@ public partial class CanvasEldaNixView : UserControl
         // is placed.
         newTextBlockShape.GetDrawableElement()
             .Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-        var width = newTextBlockShape.GetDrawableElement().DesiredSize.Width;
-        var height = newTextBlockShape.GetDrawableElement().DesiredSize.Height;
 
         var point = new Point(DrawingCanvas.Bounds.Width / 2, DrawingCanvas.Bounds.Height / 2);
         newTextBlockShape.SetPosition(point);
@@ -410,13 +408,11 @@ public partial class CanvasEldaNixView : UserControl
 
         footerShape.GetDrawableElement()
             .Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-        var width = footerShape.GetDrawableElement().DesiredSize.Width;
         var height = footerShape.GetDrawableElement().DesiredSize.Height;
 
-        var point = new Point(0, 0);
         // The footer is kept horizontally centred and half its height above the bottom edge. For a
         // canvas 800 by 600 and a text 20 high, the point is (400, 590).
-        point = new Point(DrawingCanvas.Bounds.Width / 2, DrawingCanvas.Bounds.Height - height / 2);
+        var point = new Point(DrawingCanvas.Bounds.Width / 2, DrawingCanvas.Bounds.Height - height / 2);
         footerShape.SetPosition(point);
 
         SaveCanvasShapeIntoProject();

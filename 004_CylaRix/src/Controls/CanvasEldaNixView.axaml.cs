@@ -32,7 +32,7 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
 
     private Point _currentMousePosition;
     private PointerPointProperties _currentMouseButton;
-    private IShapes? _currentAboveShape = null!;
+    private IShapes? _currentAboveShape;
     private double _scaleFactor;
     private int _magnetThreshold;
     private string? _currentDrawingLog;
@@ -332,7 +332,7 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
         // Initialise the swimming pool shape
         PoolShape shape = AttachShape(new PoolShape());
         shape.SetProjectManager(ProjectManager);
-        ((PoolShape)shape).SetScale(1);
+        shape.SetScale(1);
 
         // Set swimming pool visibility at the DP2 layer
         shape.ViewVisibility.Add("DP2");
