@@ -344,7 +344,7 @@ public partial class CanvasEldaNixView : UserControl
 		CurrentDrawingLog = "Shape edit points updated";
 	}
 
-	private bool IsCurrentDP678()
+	private bool IsCurrentDP6()
 	{
 		return _canvasEldaNixViewModel.CurrentView == "DP6";
 	}
@@ -440,7 +440,7 @@ public partial class CanvasEldaNixView : UserControl
 		LoadLorveRelImagesFromProject();
 		LoadTermineButtonStatus();
 
-		if (IsCurrentDP678() || _canvasEldaNixViewModel.CurrentView == "DP7" || _canvasEldaNixViewModel.CurrentView == "DP8")
+		if (IsCurrentDP6() || _canvasEldaNixViewModel.CurrentView == "DP7" || _canvasEldaNixViewModel.CurrentView == "DP8")
 		{
 			UpdateShapeDetailsPanel("TextBlockShape");
 		}
@@ -477,7 +477,7 @@ public partial class CanvasEldaNixView : UserControl
 		}
 
 		string footerShapeName;
-		if (IsCurrentDP678())
+		if (IsCurrentDP6())
 		{
 			if (_canvasEldaNixViewModel.SelectedRentaRaImage == null)
 			{
@@ -530,7 +530,7 @@ public partial class CanvasEldaNixView : UserControl
 		List<ShapeDto>? shapeDtoList = ProjectManager.CurrentProject.ShapeList;
 		_shapeList.Clear();
 
-		if (IsCurrentDP678())
+		if (IsCurrentDP6())
 		{
 			// Keeps the first two canvas children and removes everything after them, so shapes
 			// from the previously selected image are not stacked on top of the new ones when this
@@ -565,7 +565,7 @@ public partial class CanvasEldaNixView : UserControl
 			// list.
 			if (shapeDto.ViewVisibility.Contains(_canvasEldaNixViewModel.CurrentView) ||
 			    !shapeDto.ViewVisibility.Any() ||
-			    (IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage != null &&
+			    (IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage != null &&
 			     shapeDto.ViewVisibility.Contains(_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName)))
 			{
 				shape.SetVisibility(true);

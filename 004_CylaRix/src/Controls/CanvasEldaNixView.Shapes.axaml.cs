@@ -284,7 +284,7 @@ public partial class CanvasEldaNixView : UserControl
 
     /// <summary>
     /// Adds a free text shape at the centre of the canvas. Empty or whitespace-only text is
-    /// ignored. In DP678 mode an image must be selected, because the text is tied to that image's
+    /// ignored. On DP6 an image must be selected, because the text is tied to that image's
     /// footer name rather than to the current view.
     /// </summary>
     private void ButtonNewTextShape_OnClick(object sender, RoutedEventArgs e)
@@ -292,13 +292,13 @@ public partial class CanvasEldaNixView : UserControl
         string textValue = this.txtNewTextBlock.Text;
         if (string.IsNullOrEmpty(textValue)) return;
         if(string.IsNullOrEmpty(textValue.Trim())) return;
-        if(IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
+        if(IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
 
         var newTextBlockShape = AttachShape(new TextBlockShape());
         newTextBlockShape.Text = textValue;
         newTextBlockShape.GeoScaleFactor = this.GeoScaleFactor;
 
-        if (IsCurrentDP678())
+        if (IsCurrentDP6())
             newTextBlockShape.ViewVisibility.Add(_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName);
         else newTextBlockShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
 
@@ -369,7 +369,7 @@ public partial class CanvasEldaNixView : UserControl
     }
 
     /// <summary>
-    /// Each view, or each image in DP678 mode, has at most one footer. The footer is found by the
+    /// Each view, or each image on DP6, has at most one footer. The footer is found by the
     /// name "Footer-" followed by that key, and is created the first time text is typed.
     /// </summary>
     private void NewTextFooter_OnTextChanged(object? sender, TextChangedEventArgs e)
@@ -377,10 +377,10 @@ public partial class CanvasEldaNixView : UserControl
         if (sender is not TextBox)
             return;
 
-        if(IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
+        if(IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
 
         string footerShapeName;
-        if(IsCurrentDP678())
+        if(IsCurrentDP6())
             footerShapeName = $"Footer-{_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName}";
         else footerShapeName = $"Footer-{_canvasEldaNixViewModel.CurrentView}";
 
@@ -399,7 +399,7 @@ public partial class CanvasEldaNixView : UserControl
             // position is always recomputed here.
             footerShape.GetDrawableElement().IsEnabled = false;
 
-            if (IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage != null)
+            if (IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage != null)
                 footerShape.ViewVisibility.Add(_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName);
             else footerShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
         }
@@ -422,7 +422,7 @@ public partial class CanvasEldaNixView : UserControl
     private void ButtonDeleteFooter_OnClick(object sender, RoutedEventArgs e)
     {
         string footerShapeName;
-        if (IsCurrentDP678())
+        if (IsCurrentDP6())
         {
             if (_canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
             footerShapeName = $"Footer-{_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName}";

@@ -154,9 +154,9 @@ public partial class CanvasEldaNixView : UserControl
     private void SaveCanvasIntoImage()
     {
         string footerShapeName;
-        // DP6, DP7 and DP8 views name their footer after the selected image; other views, or a DP
-        // view with no selected image, use the view name.
-        if (IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage is not null)
+        // The DP6 view names its footer after the selected image; other views, or DP6 with no
+        // selected image, use the view name.
+        if (IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage is not null)
         {
             footerShapeName = $"Footer-{_canvasEldaNixViewModel.SelectedRentaRaImage?.FooterImageName}";
         }
