@@ -402,7 +402,7 @@ public partial class CanvasEldaNixView : UserControl
 		_canvasEldaNixViewModel.IsMouseRClicked = CurrentMouseButton.IsRightButtonPressed;
 	}
 
-	private void OnLoadedMainWindowView(object? sender, RoutedEventArgs e)
+	private void CanvasEldaNixView_Loaded(object? sender, RoutedEventArgs e)
 	{
 		// A per-view scale stored in the project wins; otherwise the default scale is used.
 		if (ProjectManager.CurrentProject.ViewGeoScales != null &&
@@ -505,14 +505,14 @@ public partial class CanvasEldaNixView : UserControl
 		CurrentDrawingLog = "Footer text set to : " + footerShape.Text;
 	}
 
-	private void OnUnloadedMainWindowView(object? sender, EventArgs e)
+	private void CanvasEldaNixView_Unloaded(object? sender, EventArgs e)
 	{
 		_canvasEldaNixViewModel.OnNavigatedFrom();
 
 		// Handlers are detached so an unloaded control no longer receives canvas or layout events;
 		// after this the media player is disposed and cannot be reused.
-		Loaded -= OnLoadedMainWindowView;
-		Unloaded -= OnUnloadedMainWindowView;
+		Loaded -= CanvasEldaNixView_Loaded;
+		Unloaded -= CanvasEldaNixView_Unloaded;
 		LayoutUpdated -= OnCanvasLayoutUpdated;
 
 		DrawingCanvas.PointerPressed -= Canvas_PointerPressed;

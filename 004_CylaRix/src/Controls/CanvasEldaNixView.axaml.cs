@@ -239,8 +239,8 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
         InitializeComponent();
         InitializeCanvas();
 
-        Loaded += OnLoadedMainWindowView;
-        Unloaded += OnUnloadedMainWindowView;
+        Loaded += CanvasEldaNixView_Loaded;
+        Unloaded += CanvasEldaNixView_Unloaded;
         LayoutUpdated += OnCanvasLayoutUpdated;
     }
 
