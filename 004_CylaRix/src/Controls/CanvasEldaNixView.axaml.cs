@@ -42,13 +42,13 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
 
     private static Action<object>? ObjectActionCallback;
 
-    private static readonly StyledProperty<string?> InitGeoScale = AvaloniaProperty.Register<CanvasEldaNixView, string?>(
+    private static readonly StyledProperty<string?> InitialGeoScaleProperty = AvaloniaProperty.Register<CanvasEldaNixView, string?>(
         nameof(InitialGeoScale));
 
     public string? InitialGeoScale
     {
-        get => GetValue(InitGeoScale);
-        set => SetValue(InitGeoScale, value);
+        get => GetValue(InitialGeoScaleProperty);
+        set => SetValue(InitialGeoScaleProperty, value);
     }
 
     #endregion
