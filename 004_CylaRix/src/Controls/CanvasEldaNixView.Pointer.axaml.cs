@@ -212,21 +212,21 @@ public partial class CanvasEldaNixView : UserControl
                                 ShowClosedIndicatorForPolygon(isVisible: false, position: CurrentMousePosition);
 
                                 // creé un nouveau shape et efface l'ancien sur le canvas.
-                                PolygonShape polygondShape = AttachShape(new PolygonShape());
-                                polygondShape.SetProjectManager(ProjectManager);   // Add ProjectManager to shape
-                                polygondShape.SetMagnetTreshold(_magnetThreshold); // Add MagnetTreshold to shape
+                                PolygonShape polygonShape = AttachShape(new PolygonShape());
+                                polygonShape.SetProjectManager(ProjectManager);   // Add ProjectManager to shape
+                                polygonShape.SetMagnetTreshold(_magnetThreshold); // Add MagnetTreshold to shape
                                 List<Point> myShapePoints = _currentShape.GetListOfShapePoints();
                                 // The last point is dropped because it was added by the moving
                                 // pointer and duplicates the closing click, so the polygon keeps
                                 // only the vertices the user placed.
                                 myShapePoints.Remove(myShapePoints.Last());
-                                polygondShape.AddPoint(myShapePoints);
+                                polygonShape.AddPoint(myShapePoints);
                                 // saveChanges: true is passed on every delete made while drawing. The
                                 // replacement polygon is added to the list afterwards, so the old
                                 // polyline and the new shape never sit in the list together.
                                 DeleteShape(_currentShape, saveChanges: true);
-                                polygondShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
-                                _shapeList.Add(polygondShape);
+                                polygonShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
+                                _shapeList.Add(polygonShape);
                                 CurrentShapeMode = ShapeMode.Ended;
                                 // Desactivate selection indicator
                                 _selectionIndicator.IsVisible = false;
@@ -234,7 +234,7 @@ public partial class CanvasEldaNixView : UserControl
                                 // never reaches the save in PointerReleased's normal path for a
                                 // finished shape.
                                 SaveCanvasShapeIntoProject();
-                                SetSelectedShape(polygondShape);
+                                SetSelectedShape(polygonShape);
                                 return;
                             }
                             else

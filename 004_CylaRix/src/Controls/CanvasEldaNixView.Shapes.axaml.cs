@@ -178,9 +178,9 @@ public partial class CanvasEldaNixView : UserControl
 
             // Scale and Size are not part of the common property set, so they are applied per type
             // after the common properties.
-            if (shape is PoolShape pooolShape)
+            if (shape is PoolShape poolShape)
             {
-                pooolShape.SetScale(dto.Scale);
+                poolShape.SetScale(dto.Scale);
             }
 
             if (shape is PointOfViewShape pointOfViewShape)
@@ -211,10 +211,10 @@ public partial class CanvasEldaNixView : UserControl
         if (!ProjectManager.CurrentProject.CurrentGeoPosition.Any())
             return;
 
-        var Shape = _shapeList.Where(s => s is ZoneShape).FirstOrDefault();
-        if (Shape != null)
+        var existingZone = _shapeList.Where(s => s is ZoneShape).FirstOrDefault();
+        if (existingZone != null)
         {
-            SetSelectedShape(Shape);
+            SetSelectedShape(existingZone);
             return;
         }
 
@@ -254,10 +254,10 @@ public partial class CanvasEldaNixView : UserControl
     {
         var toggleButton = sender as ToggleButton;
 
-        var Shape = _shapeList.Where(s => s is RoseDesVentsShape).FirstOrDefault();
-        if (Shape != null)
+        var existingRose = _shapeList.Where(s => s is RoseDesVentsShape).FirstOrDefault();
+        if (existingRose != null)
         {
-            SetSelectedShape(Shape);
+            SetSelectedShape(existingRose);
             return;
         }
 
@@ -501,31 +501,31 @@ public partial class CanvasEldaNixView : UserControl
     /// </summary>
     private void Shape_OnSelectedColorChanged(object? sender, RoutedEventArgs e)
     {
-        var colorTogleButton = sender as ToggleButton;
+        var colorToggleButton = sender as ToggleButton;
 
-        if (colorTogleButton == null || colorTogleButton.IsChecked == null)
+        if (colorToggleButton == null || colorToggleButton.IsChecked == null)
             return;
 
         if (_currentShape == null)
             return;
 
-        if (colorTogleButton.Background == null)
+        if (colorToggleButton.Background == null)
             return;
 
-        var color = (colorTogleButton.Background as ISolidColorBrush).Color;
+        var color = (colorToggleButton.Background as ISolidColorBrush).Color;
 
-        if (_currentShape.ShapeFillColor == color && (bool)colorTogleButton.IsChecked) // Pas de changement
+        if (_currentShape.ShapeFillColor == color && (bool)colorToggleButton.IsChecked) // Pas de changement
             return;
 
         // A button being unchecked does not clear the fill. If it holds the colour currently in
         // use, it is checked again so the active colour always stays shown as selected.
-        if (!(bool)colorTogleButton.IsChecked)
+        if (!(bool)colorToggleButton.IsChecked)
         {
             e.Handled = true;
-            var this_Color = (colorTogleButton.Background as ISolidColorBrush).Color;
-            var current_Color = _canvasEldaNixViewModel.ShapeFillColor;
-            if (this_Color == current_Color)
-                colorTogleButton.IsChecked = true;
+            var thisColor = (colorToggleButton.Background as ISolidColorBrush).Color;
+            var currentColor = _canvasEldaNixViewModel.ShapeFillColor;
+            if (thisColor == currentColor)
+                colorToggleButton.IsChecked = true;
         }
         else
         {
@@ -546,29 +546,29 @@ public partial class CanvasEldaNixView : UserControl
     /// </summary>
     private void Shape_OnSelectedStrokeColorChanged(object? sender, RoutedEventArgs e)
     {
-        var colorTogleButton = sender as ToggleButton;
+        var colorToggleButton = sender as ToggleButton;
 
-        if (colorTogleButton == null || colorTogleButton.IsChecked == null)
+        if (colorToggleButton == null || colorToggleButton.IsChecked == null)
             return;
 
         if (_currentShape == null)
             return;
 
-        if (colorTogleButton.Background == null)
+        if (colorToggleButton.Background == null)
             return;
 
-        var color = (colorTogleButton.Background as ISolidColorBrush).Color;
+        var color = (colorToggleButton.Background as ISolidColorBrush).Color;
 
-        if (_currentShape.ShapeStrokeColor == color && (bool)colorTogleButton.IsChecked) // Pas de changement
+        if (_currentShape.ShapeStrokeColor == color && (bool)colorToggleButton.IsChecked) // Pas de changement
             return;
 
-        if (!(bool)colorTogleButton.IsChecked)
+        if (!(bool)colorToggleButton.IsChecked)
         {
             e.Handled = true;
-            var this_Color = (colorTogleButton.Background as ISolidColorBrush).Color;
-            var current_Color = _canvasEldaNixViewModel.ShapeStrokeColor;
-            if (this_Color == current_Color)
-                colorTogleButton.IsChecked = true;
+            var thisColor = (colorToggleButton.Background as ISolidColorBrush).Color;
+            var currentColor = _canvasEldaNixViewModel.ShapeStrokeColor;
+            if (thisColor == currentColor)
+                colorToggleButton.IsChecked = true;
         }
         else
         {
