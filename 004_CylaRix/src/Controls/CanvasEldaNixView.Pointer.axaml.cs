@@ -619,7 +619,7 @@ public partial class CanvasEldaNixView : UserControl
             // is only notified of the change.
             if (path.Any() && System.IO.File.Exists(path))
             {
-                _canvasEldaNixViewModel.CreateNewLorveRelImage(path, default_image: true);
+                _canvasEldaNixViewModel.CreateNewLorveRelImage(path, isDefaultImage: true);
             }
             else
             {

@@ -162,16 +162,16 @@ public partial class CanvasEldaNixViewModel : ObservableObject
     /// Adds an image of the current view to the list and to the project, and selects it. The
     /// default image (the RentaRa 3D render) is named after the view, others after their file.
     /// </summary>
-    public void CreateNewLorveRelImage(string imagePath, bool default_image)
+    public void CreateNewLorveRelImage(string imagePath, bool isDefaultImage)
     {
         var image = new RentaRaImageModel
         {
             Id = Guid.NewGuid().ToString(),
             CurrentView = CurrentView,
-            FooterImageName = default_image ? CurrentView + " Image RentaRa 3D" : Path.GetFileNameWithoutExtension(imagePath),
+            FooterImageName = isDefaultImage ? CurrentView + " Image RentaRa 3D" : Path.GetFileNameWithoutExtension(imagePath),
             FooterImage = ImageHelper.MagickImageToAvaloniaBitmap(imagePath),
             ImageFilepath = imagePath,
-            IsRentaRaImage = default_image
+            IsRentaRaImage = isDefaultImage
         };
         RentaRaImages.Add(image);
         ProjectManager.CurrentProject.LorveRelImageList.Add(new RentaRaImageDTO
@@ -209,7 +209,7 @@ public partial class CanvasEldaNixViewModel : ObservableObject
     {
         var imagePath = await PickerSelector.FileImagePickerSelector().ConfigureAwait(true);
         if (File.Exists(imagePath))
-            CreateNewLorveRelImage(imagePath, default_image: false);
+            CreateNewLorveRelImage(imagePath, isDefaultImage: false);
     }
 
     partial void OnSelectedRentaRaImageChanged(RentaRaImageModel? value)
