@@ -429,7 +429,7 @@ public partial class CanvasEldaNixView : UserControl
 			// The stored map type index is one-based, so 1 selects the first entry of GeoMapTypes;
 			// a value of 0 would index out of range.
 			_canvasEldaNixViewModel.SetGeoMapType(
-				_canvasEldaNixViewModel.GeoMapTypes[_canvasEldaNixViewModel._currentGeoMapType - 1]);
+				_canvasEldaNixViewModel.GeoMapTypes[_canvasEldaNixViewModel.CurrentGeoMapType - 1]);
 		}
 
 		// Background, shapes, images and completion state load in this order; RefreshFooter needs

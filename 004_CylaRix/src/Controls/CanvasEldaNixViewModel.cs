@@ -31,7 +31,7 @@ public partial class CanvasEldaNixViewModel : ObservableObject
     /// <summary>
     /// One-based index into GeoMapTypes, set by the DP pages that draw on a given map type.
     /// </summary>
-    public int _currentGeoMapType = 1;
+    public int CurrentGeoMapType = 1;
 
     // Tools shown by each DP page
     [ObservableProperty] private bool _isComboBoxGeoScaleIsVisible;

@@ -33,7 +33,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 				InitialCanvasMode = "GeoMap",
 				CurrentView = "DP7",
 				CurrentGeoScale = 300,
-				_currentGeoMapType = 2
+				CurrentGeoMapType = 2
             };
 
 			var canvasEldaNixViewPage = new CanvasEldaNixView(canvasEldaNixViewModel);

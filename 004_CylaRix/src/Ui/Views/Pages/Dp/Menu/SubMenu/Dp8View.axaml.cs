@@ -27,7 +27,7 @@ namespace CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu
 				InitialCanvasMode = "GeoMap",
 				CurrentView = "DP8",
 				CurrentGeoScale = 1500,
-				_currentGeoMapType = 2
+				CurrentGeoMapType = 2
             };
 
 			var canvasEldaNixViewPage = new CanvasEldaNixView(canvasEldaNixViewModel);
