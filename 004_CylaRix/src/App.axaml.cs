@@ -46,7 +46,6 @@ namespace CylaRix;
 
 public partial class App : Application
 {
-    private bool _isAppIsClosing;
     private string _logFile = string.Empty;
 
     [RelayCommand]

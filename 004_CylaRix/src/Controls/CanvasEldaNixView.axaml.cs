@@ -40,8 +40,6 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
     private readonly List<string> _currentDrawingLogList;
     private bool _isShowShapePointsAreVisible;
 
-    private static Action<object>? ObjectActionCallback;
-
     private static readonly StyledProperty<string?> InitialGeoScaleProperty = AvaloniaProperty.Register<CanvasEldaNixView, string?>(
         nameof(InitialGeoScale));
 

@@ -110,8 +110,6 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
 
     private double MouseClickedPositionY;
 
-    private Bitmap? _geoImage;
-
     private double? _lastGeoScale;
 
     private IEnumerable<double>? _lastCurrentCoordinatesCenter;
