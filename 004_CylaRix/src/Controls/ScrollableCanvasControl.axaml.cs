@@ -251,71 +251,71 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
     private async void ScrollableCanvasControl_Initialized(object sender, EventArgs e)
     {
         // Set up event handlers
-        CanvasBackgroundImageProperty.Changed.Subscribe(a =>
+        CanvasBackgroundImageProperty.Changed.Subscribe(change =>
         {
             // Changed on a static property fires for every instance, so only this control's
             // changes are handled.
-            if (!ReferenceEquals(a.Sender, this))
+            if (!ReferenceEquals(change.Sender, this))
                 return;
 
-            if (a.NewValue.HasValue)
-                IsBackgroundImageSet = a.NewValue.Value != null;
+            if (change.NewValue.HasValue)
+                IsBackgroundImageSet = change.NewValue.Value != null;
         });
 
-        IsMapVisibleProperty.Changed.Subscribe(c =>
+        IsMapVisibleProperty.Changed.Subscribe(change =>
         {
-            if (!ReferenceEquals(c.Sender, this))
+            if (!ReferenceEquals(change.Sender, this))
                 return;
 
-            if (c.NewValue.HasValue)
+            if (change.NewValue.HasValue)
             {
-                ViewGeoImage.IsVisible = c.NewValue.Value;
+                ViewGeoImage.IsVisible = change.NewValue.Value;
             }
         });
 
-        GeoImageTypeProperty.Changed.Subscribe(i =>
+        GeoImageTypeProperty.Changed.Subscribe(change =>
         {
-            if (!ReferenceEquals(i.Sender, this))
+            if (!ReferenceEquals(change.Sender, this))
                 return;
 
-            if (!i.NewValue.HasValue)
+            if (!change.NewValue.HasValue)
                 return;
 
             // The map is reloaded only when the type actually changes and the map is shown.
-            if (i.NewValue.Value == i.OldValue.Value)
+            if (change.NewValue.Value == change.OldValue.Value)
                 return;
 
             if (IsMapVisible)
             {
-                SetGeoMapType(i.NewValue.Value);
+                SetGeoMapType(change.NewValue.Value);
                 _ = LoadGeoImage();
             }
         });
 
-        GeoImageScaleProperty.Changed.Subscribe(j =>
+        GeoImageScaleProperty.Changed.Subscribe(change =>
         {
-            if (!ReferenceEquals(j.Sender, this))
+            if (!ReferenceEquals(change.Sender, this))
                 return;
 
-            if (j.NewValue.HasValue)
+            if (change.NewValue.HasValue)
             {
-                SetGeoMapScale(j.NewValue.Value);
+                SetGeoMapScale(change.NewValue.Value);
             }
         });
 
-        IsCanvasPanOnProperty.Changed.Subscribe(l =>
+        IsCanvasPanOnProperty.Changed.Subscribe(change =>
         {
-            if (!l.NewValue.HasValue)
+            if (!change.NewValue.HasValue)
                 return;
         });
 
-        IsCanvasPanEnabledProperty.Changed.Subscribe(o =>
+        IsCanvasPanEnabledProperty.Changed.Subscribe(change =>
         {
-            if (!ReferenceEquals(o.Sender, this))
+            if (!ReferenceEquals(change.Sender, this))
                 return;
 
             // When panning is turned off, the container returns to the viewport size.
-            if (o.NewValue.HasValue && o.NewValue == false)
+            if (change.NewValue.HasValue && change.NewValue == false)
             {
                 canvasContainer.Width = 548;
                 canvasContainer.Height = 594;
