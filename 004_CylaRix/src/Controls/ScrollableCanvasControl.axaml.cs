@@ -586,9 +586,6 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
         if (sender is not Avalonia.Controls.Image || ViewGeoImage.Source == null)
             return;
 
-        var ecart = (ViewGeoImage.Bounds.Width - GeoImageScrollViewer.Bounds.Width) / 2;
-        var ecart2 = (ViewGeoImage.Bounds.Height - GeoImageScrollViewer.Bounds.Height) / 2;
-
         ResetImageTranslate();
 
         _isViewGeoImageCentered = true;
@@ -773,7 +770,7 @@ public partial class ScrollableCanvasControl : UserControl, ICanvasControl
         // This matches the ScrollViewer size in the XAML.
         var canvasSize = new PixelSize(548, 594); // Taille du canvas
         using var renderTarget =
-            new RenderTargetBitmap(new PixelSize(canvasSize.Width, canvasSize.Height), new Vector(96, 96));
+            new RenderTargetBitmap(canvasSize, new Vector(96, 96));
 
         var ecart = (ViewGeoImage.Bounds.Width - GeoImageScrollViewer.Bounds.Width) / 2;
         var ecart2 = (ViewGeoImage.Bounds.Height - GeoImageScrollViewer.Bounds.Height) / 2;
