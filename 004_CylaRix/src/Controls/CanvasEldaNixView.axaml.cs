@@ -295,10 +295,10 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
     {
         // Runs on every layout pass, not only on size changes, so the scale and container width
         // stay in step with the current bounds.
-        ScrollViewer_OnSizeChanged(null, null);
+        ScaleCanvasToContainer();
     }
 
-    private void ScrollViewer_OnSizeChanged(object? sender, SizeChangedEventArgs? e)
+    private void ScaleCanvasToContainer()
     {
         // A zero height would make the scale zero and collapse the canvas to nothing, so the
         // resize waits until the container has been laid out.
