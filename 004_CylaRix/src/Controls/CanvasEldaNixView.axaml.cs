@@ -32,7 +32,7 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
 
     private Point _currentMousePosition;
     private PointerPointProperties _currentMouseButton;
-    private IShapes? _currentAboveShape = null!;
+    private IShapes? _currentAboveShape;
     private double _scaleFactor;
     private int _magnetThreshold;
     private string? _currentDrawingLog;
@@ -40,15 +40,13 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
     private readonly List<string> _currentDrawingLogList;
     private bool _isShowShapePointsAreVisible;
 
-    private static Action<object>? ObjectActionCallback;
-
-    private static readonly StyledProperty<string?> InitGeoScale = AvaloniaProperty.Register<CanvasEldaNixView, string?>(
+    private static readonly StyledProperty<string?> InitialGeoScaleProperty = AvaloniaProperty.Register<CanvasEldaNixView, string?>(
         nameof(InitialGeoScale));
 
     public string? InitialGeoScale
     {
-        get => GetValue(InitGeoScale);
-        set => SetValue(InitGeoScale, value);
+        get => GetValue(InitialGeoScaleProperty);
+        set => SetValue(InitialGeoScaleProperty, value);
     }
 
     #endregion
@@ -239,8 +237,8 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
         InitializeComponent();
         InitializeCanvas();
 
-        Loaded += OnLoadedMainWindowView;
-        Unloaded += OnUnloadedMainWindowView;
+        Loaded += CanvasEldaNixView_Loaded;
+        Unloaded += CanvasEldaNixView_Unloaded;
         LayoutUpdated += OnCanvasLayoutUpdated;
     }
 
@@ -297,10 +295,10 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
     {
         // Runs on every layout pass, not only on size changes, so the scale and container width
         // stay in step with the current bounds.
-        ScrollViewer_OnSizeChanged(null, null);
+        ScaleCanvasToContainer();
     }
 
-    private void ScrollViewer_OnSizeChanged(object? sender, SizeChangedEventArgs? e)
+    private void ScaleCanvasToContainer()
     {
         // A zero height would make the scale zero and collapse the canvas to nothing, so the
         // resize waits until the container has been laid out.
@@ -332,7 +330,7 @@ public partial class CanvasEldaNixView : UserControl, ICanvasControl
         // Initialise the swimming pool shape
         PoolShape shape = AttachShape(new PoolShape());
         shape.SetProjectManager(ProjectManager);
-        ((PoolShape)shape).SetScale(1);
+        shape.SetScale(1);
 
         // Set swimming pool visibility at the DP2 layer
         shape.ViewVisibility.Add("DP2");

@@ -33,14 +33,14 @@ public partial class CanvasEldaNixView : UserControl
         ShapeDto shapeDto;
         switch (shape)
         {
-            case PoolShape shape1:shapeDto = shape.ConvertToDTO(); break;
-            case LineShape lineShape:shapeDto = shape.ConvertToDTO(); break;
-            case PolygonShape polygonShape:shapeDto = shape.ConvertToDTO(); break;
-            case RectangleShape rectangleShape:shapeDto = shape.ConvertToDTO(); break;
-            case TerrainLimitsShape terrainLimitsShape:shapeDto = shape.ConvertToDTO(); break;
-            case PointOfViewShape pointOfViewShape:shapeDto = shape.ConvertToDTO(); break;
-            case RoseDesVentsShape roseDesVentsShape:shapeDto = shape.ConvertToDTO(); break;
-            case TextBlockShape textBlockShape:shapeDto = shape.ConvertToDTO(); break;
+            case PoolShape:shapeDto = shape.ConvertToDTO(); break;
+            case LineShape:shapeDto = shape.ConvertToDTO(); break;
+            case PolygonShape:shapeDto = shape.ConvertToDTO(); break;
+            case RectangleShape:shapeDto = shape.ConvertToDTO(); break;
+            case TerrainLimitsShape:shapeDto = shape.ConvertToDTO(); break;
+            case PointOfViewShape:shapeDto = shape.ConvertToDTO(); break;
+            case RoseDesVentsShape:shapeDto = shape.ConvertToDTO(); break;
+            case TextBlockShape:shapeDto = shape.ConvertToDTO(); break;
             default:
                 {
                     // Called only for its side effect of refreshing the shape's point dictionary.
@@ -178,9 +178,9 @@ public partial class CanvasEldaNixView : UserControl
 
             // Scale and Size are not part of the common property set, so they are applied per type
             // after the common properties.
-            if (shape is PoolShape pooolShape)
+            if (shape is PoolShape poolShape)
             {
-                pooolShape.SetScale(dto.Scale);
+                poolShape.SetScale(dto.Scale);
             }
 
             if (shape is PointOfViewShape pointOfViewShape)
@@ -211,10 +211,10 @@ public partial class CanvasEldaNixView : UserControl
         if (!ProjectManager.CurrentProject.CurrentGeoPosition.Any())
             return;
 
-        var Shape = _shapeList.Where(s => s is ZoneShape).FirstOrDefault();
-        if (Shape != null)
+        var existingZone = _shapeList.Where(s => s is ZoneShape).FirstOrDefault();
+        if (existingZone != null)
         {
-            SetSelectedShape(Shape);
+            SetSelectedShape(existingZone);
             return;
         }
 
@@ -254,10 +254,10 @@ public partial class CanvasEldaNixView : UserControl
     {
         var toggleButton = sender as ToggleButton;
 
-        var Shape = _shapeList.Where(s => s is RoseDesVentsShape).FirstOrDefault();
-        if (Shape != null)
+        var existingRose = _shapeList.Where(s => s is RoseDesVentsShape).FirstOrDefault();
+        if (existingRose != null)
         {
-            SetSelectedShape(Shape);
+            SetSelectedShape(existingRose);
             return;
         }
 
@@ -284,7 +284,7 @@ public partial class CanvasEldaNixView : UserControl
 
     /// <summary>
     /// Adds a free text shape at the centre of the canvas. Empty or whitespace-only text is
-    /// ignored. In DP678 mode an image must be selected, because the text is tied to that image's
+    /// ignored. On DP6 an image must be selected, because the text is tied to that image's
     /// footer name rather than to the current view.
     /// </summary>
     private void ButtonNewTextShape_OnClick(object sender, RoutedEventArgs e)
@@ -292,13 +292,13 @@ public partial class CanvasEldaNixView : UserControl
         string textValue = this.txtNewTextBlock.Text;
         if (string.IsNullOrEmpty(textValue)) return;
         if(string.IsNullOrEmpty(textValue.Trim())) return;
-        if(IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
+        if(IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
 
         var newTextBlockShape = AttachShape(new TextBlockShape());
         newTextBlockShape.Text = textValue;
         newTextBlockShape.GeoScaleFactor = this.GeoScaleFactor;
 
-        if (IsCurrentDP678())
+        if (IsCurrentDP6())
             newTextBlockShape.ViewVisibility.Add(_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName);
         else newTextBlockShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
 
@@ -307,8 +307,6 @@ public partial class CanvasEldaNixView : UserControl
         // is placed.
         newTextBlockShape.GetDrawableElement()
             .Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-        var width = newTextBlockShape.GetDrawableElement().DesiredSize.Width;
-        var height = newTextBlockShape.GetDrawableElement().DesiredSize.Height;
 
         var point = new Point(DrawingCanvas.Bounds.Width / 2, DrawingCanvas.Bounds.Height / 2);
         newTextBlockShape.SetPosition(point);
@@ -371,7 +369,7 @@ public partial class CanvasEldaNixView : UserControl
     }
 
     /// <summary>
-    /// Each view, or each image in DP678 mode, has at most one footer. The footer is found by the
+    /// Each view, or each image on DP6, has at most one footer. The footer is found by the
     /// name "Footer-" followed by that key, and is created the first time text is typed.
     /// </summary>
     private void NewTextFooter_OnTextChanged(object? sender, TextChangedEventArgs e)
@@ -379,10 +377,10 @@ public partial class CanvasEldaNixView : UserControl
         if (sender is not TextBox)
             return;
 
-        if(IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
+        if(IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
 
         string footerShapeName;
-        if(IsCurrentDP678())
+        if(IsCurrentDP6())
             footerShapeName = $"Footer-{_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName}";
         else footerShapeName = $"Footer-{_canvasEldaNixViewModel.CurrentView}";
 
@@ -401,7 +399,7 @@ public partial class CanvasEldaNixView : UserControl
             // position is always recomputed here.
             footerShape.GetDrawableElement().IsEnabled = false;
 
-            if (IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage != null)
+            if (IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage != null)
                 footerShape.ViewVisibility.Add(_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName);
             else footerShape.ViewVisibility.Add(_canvasEldaNixViewModel.CurrentView);
         }
@@ -410,13 +408,11 @@ public partial class CanvasEldaNixView : UserControl
 
         footerShape.GetDrawableElement()
             .Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-        var width = footerShape.GetDrawableElement().DesiredSize.Width;
         var height = footerShape.GetDrawableElement().DesiredSize.Height;
 
-        var point = new Point(0, 0);
         // The footer is kept horizontally centred and half its height above the bottom edge. For a
         // canvas 800 by 600 and a text 20 high, the point is (400, 590).
-        point = new Point(DrawingCanvas.Bounds.Width / 2, DrawingCanvas.Bounds.Height - height / 2);
+        var point = new Point(DrawingCanvas.Bounds.Width / 2, DrawingCanvas.Bounds.Height - height / 2);
         footerShape.SetPosition(point);
 
         SaveCanvasShapeIntoProject();
@@ -426,7 +422,7 @@ public partial class CanvasEldaNixView : UserControl
     private void ButtonDeleteFooter_OnClick(object sender, RoutedEventArgs e)
     {
         string footerShapeName;
-        if (IsCurrentDP678())
+        if (IsCurrentDP6())
         {
             if (_canvasEldaNixViewModel.SelectedRentaRaImage == null) return;
             footerShapeName = $"Footer-{_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName}";
@@ -505,31 +501,31 @@ public partial class CanvasEldaNixView : UserControl
     /// </summary>
     private void Shape_OnSelectedColorChanged(object? sender, RoutedEventArgs e)
     {
-        var colorTogleButton = sender as ToggleButton;
+        var colorToggleButton = sender as ToggleButton;
 
-        if (colorTogleButton == null || colorTogleButton.IsChecked == null)
+        if (colorToggleButton == null || colorToggleButton.IsChecked == null)
             return;
 
         if (_currentShape == null)
             return;
 
-        if (colorTogleButton.Background == null)
+        if (colorToggleButton.Background == null)
             return;
 
-        var color = (colorTogleButton.Background as ISolidColorBrush).Color;
+        var color = (colorToggleButton.Background as ISolidColorBrush).Color;
 
-        if (_currentShape.ShapeFillColor == color && (bool)colorTogleButton.IsChecked) // Pas de changement
+        if (_currentShape.ShapeFillColor == color && (bool)colorToggleButton.IsChecked) // Pas de changement
             return;
 
         // A button being unchecked does not clear the fill. If it holds the colour currently in
         // use, it is checked again so the active colour always stays shown as selected.
-        if (!(bool)colorTogleButton.IsChecked)
+        if (!(bool)colorToggleButton.IsChecked)
         {
             e.Handled = true;
-            var this_Color = (colorTogleButton.Background as ISolidColorBrush).Color;
-            var current_Color = _canvasEldaNixViewModel.ShapeFillColor;
-            if (this_Color == current_Color)
-                colorTogleButton.IsChecked = true;
+            var thisColor = (colorToggleButton.Background as ISolidColorBrush).Color;
+            var currentColor = _canvasEldaNixViewModel.ShapeFillColor;
+            if (thisColor == currentColor)
+                colorToggleButton.IsChecked = true;
         }
         else
         {
@@ -550,29 +546,29 @@ public partial class CanvasEldaNixView : UserControl
     /// </summary>
     private void Shape_OnSelectedStrokeColorChanged(object? sender, RoutedEventArgs e)
     {
-        var colorTogleButton = sender as ToggleButton;
+        var colorToggleButton = sender as ToggleButton;
 
-        if (colorTogleButton == null || colorTogleButton.IsChecked == null)
+        if (colorToggleButton == null || colorToggleButton.IsChecked == null)
             return;
 
         if (_currentShape == null)
             return;
 
-        if (colorTogleButton.Background == null)
+        if (colorToggleButton.Background == null)
             return;
 
-        var color = (colorTogleButton.Background as ISolidColorBrush).Color;
+        var color = (colorToggleButton.Background as ISolidColorBrush).Color;
 
-        if (_currentShape.ShapeStrokeColor == color && (bool)colorTogleButton.IsChecked) // Pas de changement
+        if (_currentShape.ShapeStrokeColor == color && (bool)colorToggleButton.IsChecked) // Pas de changement
             return;
 
-        if (!(bool)colorTogleButton.IsChecked)
+        if (!(bool)colorToggleButton.IsChecked)
         {
             e.Handled = true;
-            var this_Color = (colorTogleButton.Background as ISolidColorBrush).Color;
-            var current_Color = _canvasEldaNixViewModel.ShapeStrokeColor;
-            if (this_Color == current_Color)
-                colorTogleButton.IsChecked = true;
+            var thisColor = (colorToggleButton.Background as ISolidColorBrush).Color;
+            var currentColor = _canvasEldaNixViewModel.ShapeStrokeColor;
+            if (thisColor == currentColor)
+                colorToggleButton.IsChecked = true;
         }
         else
         {

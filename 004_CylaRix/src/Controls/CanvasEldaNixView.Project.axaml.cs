@@ -50,7 +50,7 @@ public partial class CanvasEldaNixView : UserControl
 		}
 		else if (newPercentageOpacity <= 0)
 		{
-			toByteOpacity = (byte)0;
+			toByteOpacity = 0;
 		}
 		else
 		{
@@ -344,7 +344,7 @@ public partial class CanvasEldaNixView : UserControl
 		CurrentDrawingLog = "Shape edit points updated";
 	}
 
-	private bool IsCurrentDP678()
+	private bool IsCurrentDP6()
 	{
 		return _canvasEldaNixViewModel.CurrentView == "DP6";
 	}
@@ -402,7 +402,7 @@ public partial class CanvasEldaNixView : UserControl
 		_canvasEldaNixViewModel.IsMouseRClicked = CurrentMouseButton.IsRightButtonPressed;
 	}
 
-	private void OnLoadedMainWindowView(object? sender, RoutedEventArgs e)
+	private void CanvasEldaNixView_Loaded(object? sender, RoutedEventArgs e)
 	{
 		// A per-view scale stored in the project wins; otherwise the default scale is used.
 		if (ProjectManager.CurrentProject.ViewGeoScales != null &&
@@ -429,7 +429,7 @@ public partial class CanvasEldaNixView : UserControl
 			// The stored map type index is one-based, so 1 selects the first entry of GeoMapTypes;
 			// a value of 0 would index out of range.
 			_canvasEldaNixViewModel.SetGeoMapType(
-				_canvasEldaNixViewModel.GeoMapTypes[_canvasEldaNixViewModel._currentGeoMapType - 1]);
+				_canvasEldaNixViewModel.GeoMapTypes[_canvasEldaNixViewModel.CurrentGeoMapType - 1]);
 		}
 
 		// Background, shapes, images and completion state load in this order; RefreshFooter needs
@@ -440,7 +440,7 @@ public partial class CanvasEldaNixView : UserControl
 		LoadLorveRelImagesFromProject();
 		LoadTermineButtonStatus();
 
-		if (IsCurrentDP678() || _canvasEldaNixViewModel.CurrentView == "DP7" || _canvasEldaNixViewModel.CurrentView == "DP8")
+		if (IsCurrentDP6() || _canvasEldaNixViewModel.CurrentView == "DP7" || _canvasEldaNixViewModel.CurrentView == "DP8")
 		{
 			UpdateShapeDetailsPanel("TextBlockShape");
 		}
@@ -477,7 +477,7 @@ public partial class CanvasEldaNixView : UserControl
 		}
 
 		string footerShapeName;
-		if (IsCurrentDP678())
+		if (IsCurrentDP6())
 		{
 			if (_canvasEldaNixViewModel.SelectedRentaRaImage == null)
 			{
@@ -505,14 +505,14 @@ public partial class CanvasEldaNixView : UserControl
 		CurrentDrawingLog = "Footer text set to : " + footerShape.Text;
 	}
 
-	private void OnUnloadedMainWindowView(object? sender, EventArgs e)
+	private void CanvasEldaNixView_Unloaded(object? sender, EventArgs e)
 	{
 		_canvasEldaNixViewModel.OnNavigatedFrom();
 
 		// Handlers are detached so an unloaded control no longer receives canvas or layout events;
 		// after this the media player is disposed and cannot be reused.
-		Loaded -= OnLoadedMainWindowView;
-		Unloaded -= OnUnloadedMainWindowView;
+		Loaded -= CanvasEldaNixView_Loaded;
+		Unloaded -= CanvasEldaNixView_Unloaded;
 		LayoutUpdated -= OnCanvasLayoutUpdated;
 
 		DrawingCanvas.PointerPressed -= Canvas_PointerPressed;
@@ -530,7 +530,7 @@ public partial class CanvasEldaNixView : UserControl
 		List<ShapeDto>? shapeDtoList = ProjectManager.CurrentProject.ShapeList;
 		_shapeList.Clear();
 
-		if (IsCurrentDP678())
+		if (IsCurrentDP6())
 		{
 			// Keeps the first two canvas children and removes everything after them, so shapes
 			// from the previously selected image are not stacked on top of the new ones when this
@@ -565,7 +565,7 @@ public partial class CanvasEldaNixView : UserControl
 			// list.
 			if (shapeDto.ViewVisibility.Contains(_canvasEldaNixViewModel.CurrentView) ||
 			    !shapeDto.ViewVisibility.Any() ||
-			    (IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage != null &&
+			    (IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage != null &&
 			     shapeDto.ViewVisibility.Contains(_canvasEldaNixViewModel.SelectedRentaRaImage.FooterImageName)))
 			{
 				shape.SetVisibility(true);

@@ -154,9 +154,9 @@ public partial class CanvasEldaNixView : UserControl
     private void SaveCanvasIntoImage()
     {
         string footerShapeName;
-        // DP6, DP7 and DP8 views name their footer after the selected image; other views, or a DP
-        // view with no selected image, use the view name.
-        if (IsCurrentDP678() && _canvasEldaNixViewModel.SelectedRentaRaImage is not null)
+        // The DP6 view names its footer after the selected image; other views, or DP6 with no
+        // selected image, use the view name.
+        if (IsCurrentDP6() && _canvasEldaNixViewModel.SelectedRentaRaImage is not null)
         {
             footerShapeName = $"Footer-{_canvasEldaNixViewModel.SelectedRentaRaImage?.FooterImageName}";
         }
@@ -386,7 +386,7 @@ public partial class CanvasEldaNixView : UserControl
         // In LorveRel mode the background comes from the project's default image for the view. A
         // LorveRel image is created only when the file exists, the switch is on and this view has
         // no LorveRel image yet; otherwise the background is cleared.
-        if(_canvasEldaNixViewModel.InitialCanvasMode == "LorveRel")
+        if(_canvasEldaNixViewModel.InitialCanvasMode == CanvasModes.LORVEREL)
         {
             string geoPicturePath;
             try
@@ -471,16 +471,16 @@ public partial class CanvasEldaNixView : UserControl
     {
         // Size is fixed per mode every time layout updates, so any other size set elsewhere is
         // overwritten.
-        if (_canvasEldaNixViewModel.InitialCanvasMode == "LorveRel")
+        if (_canvasEldaNixViewModel.InitialCanvasMode == CanvasModes.LORVEREL)
         {
-            _canvasEldaNixViewModel.CanvasSizeWidth = 776;
-            _canvasEldaNixViewModel.CanvasSizeHeight = 594;
+            _canvasEldaNixViewModel.CanvasSizeWidth = CanvasModes.LORVEREL_WIDTH;
+            _canvasEldaNixViewModel.CanvasSizeHeight = CanvasModes.LORVEREL_HEIGHT;
         }
 
         else
         {
-            _canvasEldaNixViewModel.CanvasSizeWidth = 548;
-            _canvasEldaNixViewModel.CanvasSizeHeight = 594;
+            _canvasEldaNixViewModel.CanvasSizeWidth = CanvasModes.GEOMAP_WIDTH;
+            _canvasEldaNixViewModel.CanvasSizeHeight = CanvasModes.GEOMAP_HEIGHT;
         }
     }
 
