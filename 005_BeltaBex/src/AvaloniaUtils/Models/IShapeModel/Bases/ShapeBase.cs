@@ -5,7 +5,6 @@ using Avalonia.Controls.Shapes;
 using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Input;
 using Avalonia.Media;
-using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
@@ -242,9 +241,6 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
 
         public virtual Dictionary<string, double> GetGeoPosition()
         {
-            var scrollViewer = DrawingCanvas.FindAncestorOfType<ScrollViewer>();
-            var point = DrawingCanvas.TranslatePoint(Position, scrollViewer);
-
             return ConvertPointToGeoDegrees(Position);
         }
         protected virtual void UpdateShape() { }
