@@ -598,9 +598,7 @@ public class LineShape : ControlsBase
     ///<inheritdoc/>
     public override ShapeDto? ConvertToDTO()
     {
-        var listOfShapePoints = GetListOfShapePoints();
-        // Only the geographic endpoints are exported. The screen points fetched above are not
-        // used.
+        // Only the geographic endpoints are exported.
         var points = new List<Dictionary<string, double>>
         {
             _startPointGeoMeter,

@@ -271,7 +271,6 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
             var labelPointY = Math.Sin(Rotation * Math.PI / 180) *
                               -(_size + _label.DesiredSize.Height / 2) +
                               Position.Y;
-            var labelPoint = new Point(labelPointX, labelPointY);
             Canvas.SetLeft(_label, labelPointX); // Adjust X by half the width of the label
             Canvas.SetTop(_label, labelPointY);// Adjust Y by half the height of the label
 
@@ -484,8 +483,6 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
             var labelPointY = Math.Sin(Rotation * Math.PI / 180) *
                               -(_size + _label.DesiredSize.Height / 2) +
                               Position.Y;
-
-            var labelPoint = new Point(labelPointX, labelPointY);
 
             Canvas.SetLeft(_label, labelPointX);
             Canvas.SetTop(_label, labelPointY);

@@ -139,8 +139,6 @@ public class PolygonShape : DrawableBase
     /// <returns>A ShapeDto object representing the shape.</returns>
     public override ShapeDto ConvertToDTO()
     {
-        List<Point> shapePoints = [.. (CurrentShape as Polygon).Points];
-
         return new ShapeDto
         {
             ShapeName = ShapeName,

@@ -66,9 +66,6 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
 
         private void CurrentControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var width = CurrentControl.DesiredSize.Width;
-            var height = CurrentControl.DesiredSize.Height;
-
             Matrix transformMatrix = Matrix.Identity;
             // Shifts the control left and up by half its size so the anchor sits at its centre; a
             // 100 by 20 label moves by (-50, -10).
@@ -155,8 +152,6 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
             // Measuring with unlimited space gives the text's natural single-line size, since
             // wrapping is off.
             CurrentControl.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            var width = CurrentControl.DesiredSize.Width;
-            var height = CurrentControl.DesiredSize.Height;
 
             InitialOffsetFromCursor = new Point(currentMousePosition.X - (Position.X),
                                                 currentMousePosition.Y - (Position.Y));
