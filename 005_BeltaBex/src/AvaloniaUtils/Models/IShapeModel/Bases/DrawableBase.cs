@@ -363,7 +363,7 @@ public class DrawableBase : ShapeBase
         else
         {
             // Create a new TextBlock to display the area of the polygon
-            TextBlock textBlock = new()
+            tb = new TextBlock
             {
                 Tag = ShapeId,
                 Text = labelText,
@@ -375,7 +375,6 @@ public class DrawableBase : ShapeBase
             };
 
             // Measure the size of the TextBlock
-            tb = textBlock;
             // Infinite bounds let the text report its natural size, which is used to center it on
             // the shape.
             tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));

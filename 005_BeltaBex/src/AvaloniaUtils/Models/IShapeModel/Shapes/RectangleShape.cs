@@ -121,9 +121,9 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
       CurrentShape = p;
       // Fill colour with alpha 0, which makes it fully transparent.
       ShapeFillColor = Color.FromArgb(0, 100, 100, 100);
-      (CurrentShape as Polygon).StrokeThickness = _strokeThickness;
-      (CurrentShape as Polygon).Stroke = new SolidColorBrush(_strokeColor);
-      (CurrentShape as Polygon).Fill = new SolidColorBrush(Color.FromArgb(0, _backgroundColor.R, _backgroundColor.G, _backgroundColor.B));
+      p.StrokeThickness = _strokeThickness;
+      p.Stroke = new SolidColorBrush(_strokeColor);
+      p.Fill = new SolidColorBrush(Color.FromArgb(0, _backgroundColor.R, _backgroundColor.G, _backgroundColor.B));
       InitializeCross();
     }
 

@@ -76,7 +76,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
                 ZIndex = ZIndex  // Assurez-vous que l'image est visible au-dessus d'autres éléments si nécessaire
             };
 
-            ((Border)CurrentControl).Child = image;
+            border.Child = image;
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
 
             CurrentShape = polygon;
             if (points != null)
-                ((Polygon)CurrentShape).Points = points;
+                polygon.Points = points;
         }
 
         public override bool HandlePointerPressed(Point currentMousePosition, PointerPointProperties mouseProperties)
