@@ -22,7 +22,7 @@ public class PolyLineShape : DrawableBase
 		ShapeName = "Polyline";
 		ZIndex = 1;
 
-		var polygon = new Polyline
+		CurrentShape = new Polyline
 		{
 			Fill = new SolidColorBrush(ShapeFillColor),
 			Name = DisplayName,
@@ -33,7 +33,6 @@ public class PolyLineShape : DrawableBase
 			ZIndex = ZIndex,
 		};
 
-		CurrentShape = polygon;
 		CurrentShape.Fill = new SolidColorBrush(
 			Avalonia.Media.Color.FromArgb(255, (CurrentShape.Fill as SolidColorBrush).Color.R, (CurrentShape.Fill as SolidColorBrush).Color.G, (CurrentShape.Fill as SolidColorBrush).Color.B));
 

@@ -127,13 +127,12 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Shapes
                     DrawingCanvas.Children.First(child => child.Name == "PointIndicator").IsVisible = false;
 
                     // Create the final shape
-                    var canvas = DrawingCanvas;
                     DrawingCanvas.Children.Remove(CurrentShape);
 
                     // ShapePoints is passed by reference, so the polygon and ShapePoints share one
                     // list until Redraw or AddGeoPoint copy it.
                     InitNewPolygonShape(ShapePoints);
-                    canvas.Children.Add(CurrentShape);
+                    DrawingCanvas.Children.Add(CurrentShape);
 
                     UpdateShape();
                     hasFinishedInsertingParcelles = true;
