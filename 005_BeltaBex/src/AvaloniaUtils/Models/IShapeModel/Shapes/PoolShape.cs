@@ -188,15 +188,15 @@ public class PoolShape:ControlsBase
 		var bbox = geoImageModel.ComputeBBox(false, GeoScaleFactor,
 			ProjectManager!.CurrentProject.CurrentGeoPosition!.ToArray());
 
-		var geoOffsetX = bbox["BoundingBox"][0];
+		var x1 = bbox["BoundingBox"][0];
 		var y1 = bbox["BoundingBox"][1];
 		var x2 = bbox["BoundingBox"][2];
-		var geoOffsetY = bbox["BoundingBox"][3];
+		var y2 = bbox["BoundingBox"][3];
 
-		MyLogger.Log(LogLevel.Information, $"Geo offset X: {geoOffsetX}, Y: {y1}, X2: {x2}, Y2: {geoOffsetY}");
+		MyLogger.Log(LogLevel.Information, $"Geo offset X: {x1}, Y: {y1}, X2: {x2}, Y2: {y2}");
 
 		//Distance in meters width
-		var canvasWidth = ComputeDistance.VincentyDistance(y1, geoOffsetX, y1, x2);
+		var canvasWidth = ComputeDistance.VincentyDistance(y1, x1, y1, x2);
 
 		MyLogger.Log(LogLevel.Information, $"Canvas width in meters: {canvasWidth}");
 
@@ -204,7 +204,7 @@ public class PoolShape:ControlsBase
 		MyLogger.Log(LogLevel.Information, $"Pixels per meter width: {ratioX}");
 
 		//Distance in meters height
-		var canvasHeight = ComputeDistance.VincentyDistance(y1, geoOffsetX, geoOffsetY, geoOffsetX);
+		var canvasHeight = ComputeDistance.VincentyDistance(y1, x1, y2, x1);
 
 		MyLogger.Log(LogLevel.Information, $"Canvas height in meters: {canvasHeight}");
 
