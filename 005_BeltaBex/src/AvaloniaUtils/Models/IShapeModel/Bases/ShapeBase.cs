@@ -341,8 +341,8 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
                 this.geoPositionCenter = ProjectManager.CurrentProject.CurrentGeoPosition;
             }
 
-            var geoI = new GeoImageModel();
-            var bboxProperties = geoI.ComputeBBox(
+            var geoImageModel = new GeoImageModel();
+            var bboxProperties = geoImageModel.ComputeBBox(
                 false,
                 geoImageScaleFactor: GeoScaleFactor,
                 geoPositionArray: this.geoPositionCenter.ToArray()
@@ -358,11 +358,11 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
             // Long = 100 + 10*4*0.5 = 120 and Lat = 50 - 4*4*0.5 = 42.
             double currentLongitude = GeoOffsetX + (linePoint.X * 4 * GeoPixelRatioX);
             double currentLatitude = GeoOffsetY - (linePoint.Y * 4 * GeoPixelRatioY);
-            var pointDMS = new Dictionary<string, double>() {
+            var geoPoint = new Dictionary<string, double>() {
                 { "Lat", currentLatitude },
                 { "Long", currentLongitude },
             };
-            return pointDMS;
+            return geoPoint;
         }
         /// <summary>
         /// Convert a geopoint in DD format to canvas picture point
@@ -382,8 +382,8 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
                 this.geoPositionCenter = ProjectManager.CurrentProject.CurrentGeoPosition;
             }
 
-            var geoI = new GeoImageModel();
-            var bboxProperties = geoI.ComputeBBox(
+            var geoImageModel = new GeoImageModel();
+            var bboxProperties = geoImageModel.ComputeBBox(
                 false,
                 geoImageScaleFactor: GeoScaleFactor,
                 this.geoPositionCenter.ToArray()

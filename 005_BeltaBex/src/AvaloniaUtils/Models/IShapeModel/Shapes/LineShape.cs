@@ -470,14 +470,14 @@ public class LineShape : ControlsBase
         // Only one label is created, and later calls reuse it.
         if (AssociatedTextBlocks.Count == 0)
         {
-            var textBlockSecondLength = new TextBlock
+            var lengthTextBlock = new TextBlock
             {
                 ZIndex = ZIndex,
                 FontSize = 12
             };
 
-            DrawingCanvas.Children.Add(textBlockSecondLength);
-            AssociatedTextBlocks.Add(textBlockSecondLength);
+            DrawingCanvas.Children.Add(lengthTextBlock);
+            AssociatedTextBlocks.Add(lengthTextBlock);
         }
 
         foreach (var textBlock in AssociatedTextBlocks)
