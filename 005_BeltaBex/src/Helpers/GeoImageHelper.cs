@@ -16,7 +16,7 @@ namespace BeltaBex.Helpers
     public static class GeoImageHelper
     {
         private const int DefaultDpi = 96;
-        private static readonly int[] Bands = { 1, 2, 3 };
+        private static readonly int[] Bands = { RedChannel, GreenChannel, BlueChannel };
 
         private const int RedChannel = 1;
         private const int GreenChannel = 2;
@@ -27,7 +27,7 @@ namespace BeltaBex.Helpers
         {
             // At least three bands are needed because bands 1, 2 and 3 are read as red, green and
             // blue.
-            if (dataset.RasterCount < 3) // RGB 
+            if (dataset.RasterCount < Bands.Length) // RGB 
                 throw new Exception("The provided dataset does not have the necessary number of bands for RGBA display.");
 
             var width = dataset.RasterXSize;
