@@ -348,16 +348,16 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
                 geoPositionArray: this.geoPositionCenter.ToArray()
             );
 
-            var GeoOffsetX = bboxProperties["BoundingBox"][0];
-            var GeoOffsetY = bboxProperties["BoundingBox"][1];
-            var GeoPixelRatioX = bboxProperties["PixelRatio"][0];
-            var GeoPixelRatioY = bboxProperties["PixelRatio"][1];
+            var geoOffsetX = bboxProperties["BoundingBox"][0];
+            var geoOffsetY = bboxProperties["BoundingBox"][1];
+            var geoPixelRatioX = bboxProperties["PixelRatio"][0];
+            var geoPixelRatioY = bboxProperties["PixelRatio"][1];
 
             // Canvas X grows to the east and canvas Y grows downward while latitude grows north,
             // so Y is subtracted. With offsets 100 and 50, pixel ratios 0.5 and point (10, 4):
             // Long = 100 + 10*4*0.5 = 120 and Lat = 50 - 4*4*0.5 = 42.
-            double currentLongitude = GeoOffsetX + (linePoint.X * 4 * GeoPixelRatioX);
-            double currentLatitude = GeoOffsetY - (linePoint.Y * 4 * GeoPixelRatioY);
+            double currentLongitude = geoOffsetX + (linePoint.X * 4 * geoPixelRatioX);
+            double currentLatitude = geoOffsetY - (linePoint.Y * 4 * geoPixelRatioY);
             var geoPoint = new Dictionary<string, double>() {
                 { "Lat", currentLatitude },
                 { "Long", currentLongitude },
@@ -389,16 +389,16 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
                 this.geoPositionCenter.ToArray()
             );
 
-            var GeoOffsetX = bboxProperties["BoundingBox"][0];
-            var GeoOffsetY = bboxProperties["BoundingBox"][1];
-            var GeoPixelRatioX = bboxProperties["PixelRatio"][0];
-            var GeoPixelRatioY = bboxProperties["PixelRatio"][1];
+            var geoOffsetX = bboxProperties["BoundingBox"][0];
+            var geoOffsetY = bboxProperties["BoundingBox"][1];
+            var geoPixelRatioX = bboxProperties["PixelRatio"][0];
+            var geoPixelRatioY = bboxProperties["PixelRatio"][1];
 
             // This is the inverse of ConvertPointToGeoDegrees. With the same numbers, Long 120
             // gives (120-100)/(4*0.5) = 10 and Lat 42 gives (50-42)/(4*0.5) = 4, so a round trip
             // returns the same point.
-            var canvasX = (point["Long"] - GeoOffsetX) / (4 * GeoPixelRatioX);
-            var canvasY = (GeoOffsetY - point["Lat"]) / (4 * GeoPixelRatioY);
+            var canvasX = (point["Long"] - geoOffsetX) / (4 * geoPixelRatioX);
+            var canvasY = (geoOffsetY - point["Lat"]) / (4 * geoPixelRatioY);
             return new(canvasX, canvasY);
         }
 
