@@ -5,7 +5,6 @@ using Avalonia.Controls.Shapes;
 using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Input;
 using Avalonia.Media;
-using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using BeltaBex.AvaloniaUtils.Models.IShapeModel.DTO;
@@ -242,9 +241,6 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
 
         public virtual Dictionary<string, double> GetGeoPosition()
         {
-            var scrollViewer = DrawingCanvas.FindAncestorOfType<ScrollViewer>();
-            var point = DrawingCanvas.TranslatePoint(Position, scrollViewer);
-
             return ConvertPointToGeoDegrees(Position);
         }
         protected virtual void UpdateShape() { }
@@ -345,28 +341,28 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
                 this.geoPositionCenter = ProjectManager.CurrentProject.CurrentGeoPosition;
             }
 
-            var geoI = new GeoImageModel();
-            var bboxProperties = geoI.ComputeBBox(
+            var geoImageModel = new GeoImageModel();
+            var bboxProperties = geoImageModel.ComputeBBox(
                 false,
                 geoImageScaleFactor: GeoScaleFactor,
                 geoPositionArray: this.geoPositionCenter.ToArray()
             );
 
-            var GeoOffsetX = bboxProperties["BoundingBox"][0];
-            var GeoOffsetY = bboxProperties["BoundingBox"][1];
-            var GeoPixelRatioX = bboxProperties["PixelRatio"][0];
-            var GeoPixelRatioY = bboxProperties["PixelRatio"][1];
+            var geoOffsetX = bboxProperties["BoundingBox"][0];
+            var geoOffsetY = bboxProperties["BoundingBox"][1];
+            var geoPixelRatioX = bboxProperties["PixelRatio"][0];
+            var geoPixelRatioY = bboxProperties["PixelRatio"][1];
 
             // Canvas X grows to the east and canvas Y grows downward while latitude grows north,
             // so Y is subtracted. With offsets 100 and 50, pixel ratios 0.5 and point (10, 4):
             // Long = 100 + 10*4*0.5 = 120 and Lat = 50 - 4*4*0.5 = 42.
-            double currentLongitude = GeoOffsetX + (linePoint.X * 4 * GeoPixelRatioX);
-            double currentLatitude = GeoOffsetY - (linePoint.Y * 4 * GeoPixelRatioY);
-            var pointDMS = new Dictionary<string, double>() {
+            double currentLongitude = geoOffsetX + (linePoint.X * 4 * geoPixelRatioX);
+            double currentLatitude = geoOffsetY - (linePoint.Y * 4 * geoPixelRatioY);
+            var geoPoint = new Dictionary<string, double>() {
                 { "Lat", currentLatitude },
                 { "Long", currentLongitude },
             };
-            return pointDMS;
+            return geoPoint;
         }
         /// <summary>
         /// Convert a geopoint in DD format to canvas picture point
@@ -386,23 +382,23 @@ namespace BeltaBex.AvaloniaUtils.Models.IShapeModel.Bases
                 this.geoPositionCenter = ProjectManager.CurrentProject.CurrentGeoPosition;
             }
 
-            var geoI = new GeoImageModel();
-            var bboxProperties = geoI.ComputeBBox(
+            var geoImageModel = new GeoImageModel();
+            var bboxProperties = geoImageModel.ComputeBBox(
                 false,
                 geoImageScaleFactor: GeoScaleFactor,
                 this.geoPositionCenter.ToArray()
             );
 
-            var GeoOffsetX = bboxProperties["BoundingBox"][0];
-            var GeoOffsetY = bboxProperties["BoundingBox"][1];
-            var GeoPixelRatioX = bboxProperties["PixelRatio"][0];
-            var GeoPixelRatioY = bboxProperties["PixelRatio"][1];
+            var geoOffsetX = bboxProperties["BoundingBox"][0];
+            var geoOffsetY = bboxProperties["BoundingBox"][1];
+            var geoPixelRatioX = bboxProperties["PixelRatio"][0];
+            var geoPixelRatioY = bboxProperties["PixelRatio"][1];
 
             // This is the inverse of ConvertPointToGeoDegrees. With the same numbers, Long 120
             // gives (120-100)/(4*0.5) = 10 and Lat 42 gives (50-42)/(4*0.5) = 4, so a round trip
             // returns the same point.
-            var canvasX = (point["Long"] - GeoOffsetX) / (4 * GeoPixelRatioX);
-            var canvasY = (GeoOffsetY - point["Lat"]) / (4 * GeoPixelRatioY);
+            var canvasX = (point["Long"] - geoOffsetX) / (4 * geoPixelRatioX);
+            var canvasY = (geoOffsetY - point["Lat"]) / (4 * geoPixelRatioY);
             return new(canvasX, canvasY);
         }
 

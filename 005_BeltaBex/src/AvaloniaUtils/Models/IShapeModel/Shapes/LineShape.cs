@@ -470,14 +470,14 @@ public class LineShape : ControlsBase
         // Only one label is created, and later calls reuse it.
         if (AssociatedTextBlocks.Count == 0)
         {
-            var textBlockSecondLength = new TextBlock
+            var lengthTextBlock = new TextBlock
             {
                 ZIndex = ZIndex,
                 FontSize = 12
             };
 
-            DrawingCanvas.Children.Add(textBlockSecondLength);
-            AssociatedTextBlocks.Add(textBlockSecondLength);
+            DrawingCanvas.Children.Add(lengthTextBlock);
+            AssociatedTextBlocks.Add(lengthTextBlock);
         }
 
         foreach (var textBlock in AssociatedTextBlocks)
@@ -598,9 +598,7 @@ public class LineShape : ControlsBase
     ///<inheritdoc/>
     public override ShapeDto? ConvertToDTO()
     {
-        var listOfShapePoints = GetListOfShapePoints();
-        // Only the geographic endpoints are exported. The screen points fetched above are not
-        // used.
+        // Only the geographic endpoints are exported.
         var points = new List<Dictionary<string, double>>
         {
             _startPointGeoMeter,
