@@ -6,7 +6,7 @@ namespace BeltaBex.Services.PdfProcessing
 {
     public interface IPdfDocumentsCreator
     {
-        void SerProgressReporter(IProgress<Tuple<string, double>> progressReporter);
+        void SetProgressReporter(IProgress<Tuple<string, double>> progressReporter);
         /// <summary>
         /// Each Create method returns a string, and isTemporaryPdf defaults to false.
         /// </summary>

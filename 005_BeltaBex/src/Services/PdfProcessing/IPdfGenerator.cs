@@ -11,6 +11,6 @@ namespace BeltaBex.Services.PdfProcessing
         /// result.
         /// </summary>
         Task<bool> GeneratePdf(PdfGenerationSettings pdfGenerationSettings);
-        void SerProgressReporter(IProgress<Tuple<string, double>> progressReporter);
+        void SetProgressReporter(IProgress<Tuple<string, double>> progressReporter);
     }
 }

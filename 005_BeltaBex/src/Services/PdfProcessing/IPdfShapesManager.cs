@@ -18,6 +18,6 @@ namespace BeltaBex.Services.PdfProcessing
         /// Takes an image path as well as the view name.
         /// </summary>
         Task<PdfShapesDTO> GetPdfShapesForImageList(string viewName, string imagePath);
-        void SerProgressReporter(IProgress<Tuple<string, double>> progressReporter);
+        void SetProgressReporter(IProgress<Tuple<string, double>> progressReporter);
     }
 }

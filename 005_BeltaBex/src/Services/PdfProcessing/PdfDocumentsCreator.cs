@@ -37,9 +37,9 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
     /// The same reporter is forwarded to the shapes manager so that its own steps report through
     /// the same channel as this class.
     /// </summary>
-    public void SerProgressReporter(IProgress<Tuple<string, double>> progressReporter)
+    public void SetProgressReporter(IProgress<Tuple<string, double>> progressReporter)
     {
-        _pdfShapesManager?.SerProgressReporter(progressReporter);
+        _pdfShapesManager?.SetProgressReporter(progressReporter);
         _progressReporter = progressReporter;
     }
     

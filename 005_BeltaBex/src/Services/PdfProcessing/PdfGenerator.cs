@@ -22,7 +22,7 @@ public class PdfGenerator : IPdfGenerator
     /// The reporter must be set before GeneratePdf to receive progress; without it, progress is
     /// computed but not passed on.
     /// </summary>
-    public void SerProgressReporter(IProgress<Tuple<string, double>> progressReporter)
+    public void SetProgressReporter(IProgress<Tuple<string, double>> progressReporter)
     {
         _progressReporter = progressReporter;
     }
@@ -115,7 +115,7 @@ public class PdfGenerator : IPdfGenerator
             });
             // Hands the same per-file scaling reporter to the document creator so that progress
             // inside each document is mapped into the overall range.
-            _pdfDocumentsCreator.SerProgressReporter(localProgressReporter);
+            _pdfDocumentsCreator.SetProgressReporter(localProgressReporter);
 
 
             // Generate selected pdf

@@ -47,7 +47,7 @@ public class PdfShapesManager : IPdfShapesManager
     private readonly int FontSize_M = 14;
     private readonly int FontSize_L = 22;
 
-    public void SerProgressReporter(IProgress<Tuple<string, double>> progressReporter)
+    public void SetProgressReporter(IProgress<Tuple<string, double>> progressReporter)
     {
         _progressReporter = progressReporter;
     }
@@ -332,7 +332,7 @@ public class PdfShapesManager : IPdfShapesManager
 
         float canvasWidth = 18.48f;
         float canvasHeight = 19.96f;
-        // Download progress is forwarded under the "DP2" label. SerProgressReporter must be called
+        // Download progress is forwarded under the "DP2" label. SetProgressReporter must be called
         // first, or Report hits a null reporter.
         var progressReporter = new Progress<double>(value => { _progressReporter.Report(new Tuple<string, double>("DP2", value)); });
 

@@ -40,7 +40,7 @@ public partial class PdfExportDialogViewModel : ViewModelBase
     public void OnPdfExportDialogViewModelLoaded()
     {
         _myLogger.LogInformation("Loaded Pdf Export Dialog View");
-        PdfGenerator.SerProgressReporter(new Progress<Tuple<string, double>>(value =>
+        PdfGenerator.SetProgressReporter(new Progress<Tuple<string, double>>(value =>
         {
             StatusMessage = value.Item1;
             Progress = value.Item2 * 100;
