@@ -176,7 +176,7 @@ public class UserSettingsJson : IUserSettings,IDisposable
     /// Creates default user settings and initializes the user settings model with default values.
     /// </summary>
     /// <seealso cref="SaveUserSettingsAsync"/>
-    private void CreateDefaultUserSettingsAsync()
+    private void CreateDefaultUserSettings()
     {
         MyLogger.LogWarning("Creating new User Settings");
         UserDocumentHomeFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
@@ -220,7 +220,7 @@ public class UserSettingsJson : IUserSettings,IDisposable
     {
         if (!File.Exists(UserSettingsFile))
         {
-            CreateDefaultUserSettingsAsync();
+            CreateDefaultUserSettings();
             return;
         }
 
@@ -236,7 +236,7 @@ public class UserSettingsJson : IUserSettings,IDisposable
 
         if (loadedSettings is null)
         {
-            CreateDefaultUserSettingsAsync();
+            CreateDefaultUserSettings();
             return;
         }
 
