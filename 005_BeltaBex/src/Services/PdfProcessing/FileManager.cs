@@ -1,8 +1,5 @@
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.DependencyInjection;
-using IOFile = System.IO.File;
-using IOIOException = System.IO.IOException;
-using IOUnauthorizedAccessException = System.UnauthorizedAccessException;
 using Microsoft.Extensions.Logging;
 
 namespace BeltaBex.Services.PdfProcessing;
@@ -24,20 +21,20 @@ public class FileManager : IFileManager
         
         // At most two delete attempts; the loop also exits as soon as the file no longer exists,
         // including a successful delete or a path that never existed.
-        while (IOFile.Exists(filePath) && attempts < 2)
+        while (File.Exists(filePath) && attempts < 2)
         {
             try
             {
-                IOFile.Delete(filePath);
+                File.Delete(filePath);
             }
-            catch (IOIOException ex)
+            catch (IOException ex)
             {
                 MyLogger.LogError("Failed to delete file: {ErrorMessage}", ex.Message);
                 // The one-second pause gives another process time to release its handle before the
                 // retry.
                 await Task.Delay(1000);
             }
-            catch (IOUnauthorizedAccessException ex)
+            catch (UnauthorizedAccessException ex)
             {
                 MyLogger.LogError("File is being used by another process: {ErrorMessage}", ex.Message);
                 await Task.Delay(1000);
@@ -48,7 +45,7 @@ public class FileManager : IFileManager
 
         // A missing file counts as success whether this call deleted it or it was already absent;
         // the failure message states three attempts, but the loop allows only two.
-        if (IOFile.Exists(filePath))
+        if (File.Exists(filePath))
         {
             MyLogger.LogError("Failed to delete file after 3 attempts");
             return false;
