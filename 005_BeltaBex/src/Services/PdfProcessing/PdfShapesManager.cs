@@ -54,8 +54,8 @@ public class PdfShapesManager : IPdfShapesManager
 
     public PdfShapesDTO GetPdfShapesForFirstPage()
     {
-        var po = _projectManager.CurrentProject.ProjectOwner;
-        var i = _projectManager.CurrentProject.FirstPage;
+        var projectOwner = _projectManager.CurrentProject.ProjectOwner;
+        var firstPage = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 51.03f,
@@ -63,37 +63,37 @@ public class PdfShapesManager : IPdfShapesManager
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 102.06f, "CERFA 13703-13", FontSize_L));
 
-        var po_FullName = po.FirstName + " " + po.LastName;
+        var projectOwnerFullName = projectOwner.FirstName + " " + projectOwner.LastName;
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 255.15f, "Maîtrise d'ouvrage", FontSize_L,
             bold: false, underline: true));
-        pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 320.355f, po_FullName, FontSize_L, bold: true));
+        pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 320.355f, projectOwnerFullName, FontSize_L, bold: true));
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 473.445f, "Maîtrise d'oeuvre :", FontSize_L,
             bold: false, underline: true));
 
         var x = PdfWidth / 2 + 1.3f * Cm;
-        var builder_companyName = i.Builder.CompanyName ?? string.Empty;
+        var builder_companyName = firstPage.Builder.CompanyName ?? string.Empty;
         // A missing street number or street name still leaves the ", " separator in the output.
-        var builder_streetAndName = i.Builder.StreetNumber + ", " + i.Builder.StreetName;
-        var builder_placeName = i.Builder.PlaceName ?? "";
-        var builder_municipality = i.Builder.Cp + " " + i.Builder.Municipality;
-        var builder_country = i.Builder.Country ?? "";
-        var builder_sb = builder_streetAndName + "\n" + builder_municipality + "\n" + builder_country;
+        var builder_streetAndName = firstPage.Builder.StreetNumber + ", " + firstPage.Builder.StreetName;
+        var builder_placeName = firstPage.Builder.PlaceName ?? "";
+        var builder_municipality = firstPage.Builder.Cp + " " + firstPage.Builder.Municipality;
+        var builder_country = firstPage.Builder.Country ?? "";
+        var builder_address = builder_streetAndName + "\n" + builder_municipality + "\n" + builder_country;
         // The place name line is added only when one is set. A null place name has already been
         // turned into "" above, so it is skipped too.
         if (builder_placeName != string.Empty)
-            builder_sb = builder_streetAndName + "\n" + builder_placeName + "\n" + builder_municipality + "\n" +
+            builder_address = builder_streetAndName + "\n" + builder_placeName + "\n" + builder_municipality + "\n" +
                          builder_country;
         pdfShapes.TextShapes.Add(new PdfTextShape(x, PdfHeight - 586.845f, builder_companyName, FontSize_M,
             alignment: TextAlignment.LEFT, bold: true));
-        pdfShapes.TextShapes.Add(new PdfTextShape(x, PdfHeight - 606.69f, builder_sb, FontSize_M,
+        pdfShapes.TextShapes.Add(new PdfTextShape(x, PdfHeight - 606.69f, builder_address, FontSize_M,
             alignment: TextAlignment.LEFT));
 
-        float width_log = 6.0f;
-        float height_log = 5.0f;
+        float logoWidth = 6.0f;
+        float logoHeight = 5.0f;
 
-        if (!string.IsNullOrEmpty(i.LogoPath))
+        if (!string.IsNullOrEmpty(firstPage.LogoPath))
         {
             // Each call writes a new scaled copy under a GUID name in the temp folder. The
             // original extension is kept so the image format is detected from it. Repeated exports
@@ -102,10 +102,10 @@ public class PdfShapesManager : IPdfShapesManager
                                                                Path.GetExtension(_projectManager.CurrentProject.FirstPage.LogoPath!));
             // The logo is fitted into a 6 x 5 cm box (about 170 x 142 pt). It is placed to the
             // left of centre, mirroring the builder text that starts 1.3 cm right of centre.
-            ImageHelper.CopyImageToFitPdfExport(_projectManager.CurrentProject.FirstPage.LogoPath, logoPathTmp, width_log * Cm,
-                height_log * Cm);
-            pdfShapes.ImageShapes.Add(new PdfImageShape(PdfWidth / 2 - (1.3f + width_log) * Cm, PdfHeight - 694.575f,
-                width_log * Cm, height_log * Cm, logoPathTmp));
+            ImageHelper.CopyImageToFitPdfExport(_projectManager.CurrentProject.FirstPage.LogoPath, logoPathTmp, logoWidth * Cm,
+                logoHeight * Cm);
+            pdfShapes.ImageShapes.Add(new PdfImageShape(PdfWidth / 2 - (1.3f + logoWidth) * Cm, PdfHeight - 694.575f,
+                logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 788.13f,
@@ -135,23 +135,23 @@ public class PdfShapesManager : IPdfShapesManager
         float canvasHeight = 19.96f;
 
         var pdfShapes = new PdfShapesDTO();
-        var i = _projectManager.CurrentProject.FirstPage;
+        var firstPage = _projectManager.CurrentProject.FirstPage;
 
 
         // Add text shape for declaration lable
         float firstLineX = 4.3f;
         float firstLineY = 1.8f;
-        var dec = _projectManager.CurrentProject.Declarant;
-        var land = dec.LandAndProject;
+        var declarant = _projectManager.CurrentProject.Declarant;
+        var land = declarant.LandAndProject;
         // If the project owner has no first name, the declarant's name is used instead. The
         // owner's last name alone is not enough to select the owner.
-        var fname2 = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
-            ? dec.Individual.FirstName + "\n" + dec.Individual.LastName
+        var contactName = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
+            ? declarant.Individual.FirstName + "\n" + declarant.Individual.LastName
             : _projectManager.CurrentProject.ProjectOwner.FirstName + "\n" + _projectManager.CurrentProject.ProjectOwner.LastName;
-        var phone2 = dec.Individual.PhoneNumber ?? string.Empty;
-        var fullName2 = fname2 + "\n" + phone2;
+        var contactPhone = declarant.Individual.PhoneNumber ?? string.Empty;
+        var contact = contactName + "\n" + contactPhone;
         // The address block always ends with "France", whatever the address holds.
-        var declarationText = $"{fullName2}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
+        var declarationText = $"{contact}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
 
         pdfShapes.TextShapes.Add(new PdfTextShape(firstLineX * Cm, PdfHeight - (firstLineY * Cm), declarationText,
             FontSize_S, bold: false));
@@ -161,16 +161,16 @@ public class PdfShapesManager : IPdfShapesManager
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 79.38f, pdfName, FontSize_S, bold: true));
 
 
-        float width_log = 5.84f;
-        float height_log = 4.27f;
-        if (!string.IsNullOrEmpty(i.LogoPath))
+        float logoWidth = 5.84f;
+        float logoHeight = 4.27f;
+        if (!string.IsNullOrEmpty(firstPage.LogoPath))
         {
             var logoPathTmp = Path.Combine(Path.GetTempPath(), "scaled_logo_" + Guid.NewGuid() +
-                                                               Path.GetExtension(i.LogoPath));
-            ImageHelper.CopyImageToFitPdfExport(i.LogoPath, logoPathTmp, width_log * Cm,
-                height_log * Cm);
+                                                               Path.GetExtension(firstPage.LogoPath));
+            ImageHelper.CopyImageToFitPdfExport(firstPage.LogoPath, logoPathTmp, logoWidth * Cm,
+                logoHeight * Cm);
             pdfShapes.ImageShapes.Add(new PdfImageShape(13.88f * Cm, PdfHeight - 152.523f,
-                width_log * Cm, height_log * Cm, logoPathTmp));
+                logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
         var rentaRaImage = _projectManager.CurrentProject.LorveRelImageList
@@ -216,19 +216,19 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp1(string viewName)
     {
-        var i = _projectManager.CurrentProject.FirstPage;
+        var firstPage = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
         var firstLineY = 1.8f;
-        var dec = _projectManager.CurrentProject.Declarant;
-        var land = dec.LandAndProject;
-        var fname2 = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
-            ? dec.Individual.FirstName + "\n" + dec.Individual.LastName
+        var declarant = _projectManager.CurrentProject.Declarant;
+        var land = declarant.LandAndProject;
+        var contactName = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
+            ? declarant.Individual.FirstName + "\n" + declarant.Individual.LastName
             : _projectManager.CurrentProject.ProjectOwner.FirstName + "\n" + _projectManager.CurrentProject.ProjectOwner.LastName;
-        var phone2 = dec.Individual.PhoneNumber ?? string.Empty;
-        var fullName2 = fname2 + "\n" + phone2;
-        var declarationText = $"{fullName2}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
+        var contactPhone = declarant.Individual.PhoneNumber ?? string.Empty;
+        var contact = contactName + "\n" + contactPhone;
+        var declarationText = $"{contact}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
 
         pdfShapes.TextShapes.Add(new PdfTextShape(firstLineX * Cm, PdfHeight - (firstLineY * Cm), declarationText,
             FontSize_S, bold: false));
@@ -245,23 +245,23 @@ public class PdfShapesManager : IPdfShapesManager
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 121.905f, zoomText, FontSize_S));
 
 
-        float width_log = 5.84f;
-        float height_log = 4.27f;
-        if (!string.IsNullOrEmpty(i.LogoPath))
+        float logoWidth = 5.84f;
+        float logoHeight = 4.27f;
+        if (!string.IsNullOrEmpty(firstPage.LogoPath))
         {
             var logoPathTmp = Path.Combine(Path.GetTempPath(), "scaled_logo_" + Guid.NewGuid() +
-                                                               Path.GetExtension(i.LogoPath));
-            ImageHelper.CopyImageToFitPdfExport(i.LogoPath, logoPathTmp, width_log * Cm,
-                height_log * Cm);
+                                                               Path.GetExtension(firstPage.LogoPath));
+            ImageHelper.CopyImageToFitPdfExport(firstPage.LogoPath, logoPathTmp, logoWidth * Cm,
+                logoHeight * Cm);
             pdfShapes.ImageShapes.Add(new PdfImageShape(13.88f * Cm, PdfHeight - 152.523f,
-                width_log * Cm, height_log * Cm, logoPathTmp));
+                logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
         float canvasWidth = 18.48f;
         float canvasHeight = 19.96f;
         // The map background is the view's canvas map "<project>_WmsFR_<scale>.jpg" in the project
         // folder, saved when the view showed it at that scale.
-        var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath,
+        var backgroundImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath,
             $"{_projectManager.CurrentProject.Name}_WmsFR_{_projectManager.CurrentProject.ViewGeoScales[viewName]}.jpg");
         var snapshotImagePath =
             Path.Combine(Path.GetTempPath(),
@@ -271,7 +271,7 @@ public class PdfShapesManager : IPdfShapesManager
             var canvasRenderer = new CanvasToImageRenderer();
             canvasRenderer.SetProjectManager(_projectManager);
             canvasRenderer.SetCanvasSize(2192, 2376);
-            canvasRenderer.SetBackgroundImage(path0);
+            canvasRenderer.SetBackgroundImage(backgroundImagePath);
             canvasRenderer.SetGeoScale(_projectManager.CurrentProject.ViewGeoScales[viewName]);
             canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
                     s.ViewVisibility.Contains(viewName)
@@ -292,19 +292,19 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp2(string viewName)
     {
-        var i = _projectManager.CurrentProject.FirstPage;
+        var firstPage = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
         var firstLineY = 1.8f;
-        var dec = _projectManager.CurrentProject.Declarant;
-        var land = dec.LandAndProject;
-        var fname2 = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
-            ? dec.Individual.FirstName + "\n" + dec.Individual.LastName
+        var declarant = _projectManager.CurrentProject.Declarant;
+        var land = declarant.LandAndProject;
+        var contactName = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
+            ? declarant.Individual.FirstName + "\n" + declarant.Individual.LastName
             : _projectManager.CurrentProject.ProjectOwner.FirstName + "\n" + _projectManager.CurrentProject.ProjectOwner.LastName;
-        var phone2 = dec.Individual.PhoneNumber ?? string.Empty;
-        var fullName2 = fname2 + "\n" + phone2;
-        var declarationText = $"{fullName2}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
+        var contactPhone = declarant.Individual.PhoneNumber ?? string.Empty;
+        var contact = contactName + "\n" + contactPhone;
+        var declarationText = $"{contact}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
 
         pdfShapes.TextShapes.Add(new PdfTextShape(firstLineX * Cm, PdfHeight - (firstLineY * Cm), declarationText,
             FontSize_S, bold: false));
@@ -318,16 +318,16 @@ public class PdfShapesManager : IPdfShapesManager
 
         pdfShapes.TextShapes.Add(new PdfTextShape(PdfWidth / 2, PdfHeight - 121.905f, zoomText, FontSize_S));
 
-        float width_log = 5.84f;
-        float height_log = 4.27f;
-        if (!string.IsNullOrEmpty(i.LogoPath))
+        float logoWidth = 5.84f;
+        float logoHeight = 4.27f;
+        if (!string.IsNullOrEmpty(firstPage.LogoPath))
         {
             var logoPathTmp = Path.Combine(Path.GetTempPath(), "scaled_logo_" + Guid.NewGuid() +
-                                                               Path.GetExtension(i.LogoPath));
-            ImageHelper.CopyImageToFitPdfExport(i.LogoPath, logoPathTmp, width_log * Cm,
-                height_log * Cm);
+                                                               Path.GetExtension(firstPage.LogoPath));
+            ImageHelper.CopyImageToFitPdfExport(firstPage.LogoPath, logoPathTmp, logoWidth * Cm,
+                logoHeight * Cm);
             pdfShapes.ImageShapes.Add(new PdfImageShape(13.88f * Cm, PdfHeight - 152.523f,
-                width_log * Cm, height_log * Cm, logoPathTmp));
+                logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
         float canvasWidth = 18.48f;
@@ -386,19 +386,19 @@ public class PdfShapesManager : IPdfShapesManager
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp36(string viewName)
     {
-        var i = _projectManager.CurrentProject.FirstPage;
+        var firstPage = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
         var firstLineY = 1.8f;
-        var dec = _projectManager.CurrentProject.Declarant;
-        var land = dec.LandAndProject;
-        var fname2 = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
-            ? dec.Individual.FirstName + "\n" + dec.Individual.LastName
+        var declarant = _projectManager.CurrentProject.Declarant;
+        var land = declarant.LandAndProject;
+        var contactName = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
+            ? declarant.Individual.FirstName + "\n" + declarant.Individual.LastName
             : _projectManager.CurrentProject.ProjectOwner.FirstName + "\n" + _projectManager.CurrentProject.ProjectOwner.LastName;
-        var phone2 = dec.Individual.PhoneNumber ?? string.Empty;
-        var fullName2 = fname2 + "\n" + phone2;
-        var declarationText = $"{fullName2}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
+        var contactPhone = declarant.Individual.PhoneNumber ?? string.Empty;
+        var contact = contactName + "\n" + contactPhone;
+        var declarationText = $"{contact}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
 
         pdfShapes.TextShapes.Add(new PdfTextShape(firstLineX * Cm, PdfHeight - (firstLineY * Cm), declarationText,
             FontSize_S, bold: false));
@@ -410,16 +410,16 @@ public class PdfShapesManager : IPdfShapesManager
         var files = Directory.GetFiles(_projectManager.CurrentProject.FolderPath);
 
 
-        float width_log = 5.84f;
-        float height_log = 4.27f;
-        if (!string.IsNullOrEmpty(i.LogoPath))
+        float logoWidth = 5.84f;
+        float logoHeight = 4.27f;
+        if (!string.IsNullOrEmpty(firstPage.LogoPath))
         {
             var logoPathTmp = Path.Combine(Path.GetTempPath(), "scaled_logo_" + Guid.NewGuid() +
-                                                               Path.GetExtension(i.LogoPath));
-            ImageHelper.CopyImageToFitPdfExport(i.LogoPath, logoPathTmp, width_log * Cm,
-                height_log * Cm);
+                                                               Path.GetExtension(firstPage.LogoPath));
+            ImageHelper.CopyImageToFitPdfExport(firstPage.LogoPath, logoPathTmp, logoWidth * Cm,
+                logoHeight * Cm);
             pdfShapes.ImageShapes.Add(new PdfImageShape(13.88f * Cm, PdfHeight - 152.523f,
-                width_log * Cm, height_log * Cm, logoPathTmp));
+                logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
         var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName.Split('-')[0]}.png");
@@ -430,7 +430,7 @@ public class PdfShapesManager : IPdfShapesManager
         if (viewName == "DP6")
         {
             canvasHeight = 13.4f;
-            var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath, "DP6.png");
+            var backgroundImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, "DP6.png");
             var rentaRaImage =
                 _projectManager.CurrentProject.LorveRelImageList.Where(i => i.CurrentView == "DP6");
             // Without a DP6 rentara image the page keeps only its header, title and logo. It
@@ -449,7 +449,7 @@ public class PdfShapesManager : IPdfShapesManager
                 canvasRenderer.SetGeoScale(500);
                 canvasRenderer.SetCanvasSize(548, 594);
 
-                canvasRenderer.SetBackgroundImage(path0);
+                canvasRenderer.SetBackgroundImage(backgroundImagePath);
 
                 canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
                         s.ViewVisibility.Contains(rentaRaImage.First().ImageName)
@@ -459,21 +459,21 @@ public class PdfShapesManager : IPdfShapesManager
             });
             var image = Path.Combine(_projectManager.CurrentProject.FolderPath, snapshotImagePath);
 
-            var resizedPath3 =
+            var resizedImagePath =
                 Path.Combine(Path.GetTempPath(), $"apres_{Guid.NewGuid().ToString()}{".png"}");
             // The image is refitted to 18.48 cm by 360 pt (about 12.7 cm) to match the shape added
             // below.
-            ImageHelper.CopyImageToFitPdfExport(image, resizedPath3, canvasWidth * Cm, 360);
+            ImageHelper.CopyImageToFitPdfExport(image, resizedImagePath, canvasWidth * Cm, 360);
             pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, PdfHeight - 560.196f,
-                canvasWidth * Cm, 360, resizedPath3));
+                canvasWidth * Cm, 360, resizedImagePath));
             var titleText = "AVANT";
             pdfShapes.TextShapes.Add(new PdfTextShape(4.6f * Cm, PdfHeight - 654.885f, titleText,
                 FontSize_M, bold: true));
-            var imagePath5 = Path.Combine(_projectManager.CurrentProject.FolderPath, "DP7.png");
-            float width_log2 = 7.83f;
-            float height_log2 = 5.60f;
-            pdfShapes.ImageShapes.Add(new PdfImageShape(9.06f * Cm, PdfHeight - 733.98152f, width_log2 * Cm,
-                height_log2 * Cm, imagePath5));
+            var dp7ImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, "DP7.png");
+            float dp7ImageWidth = 7.83f;
+            float dp7ImageHeight = 5.60f;
+            pdfShapes.ImageShapes.Add(new PdfImageShape(9.06f * Cm, PdfHeight - 733.98152f, dp7ImageWidth * Cm,
+                dp7ImageHeight * Cm, dp7ImagePath));
             // On DP6 this footer and the view-name footer added after the if block are both drawn
             // at the same position, so the two texts can overlap.
             var text = _projectManager.CurrentProject.ShapeList
@@ -489,29 +489,29 @@ public class PdfShapesManager : IPdfShapesManager
         }
 
 
-        var text2 = _projectManager.CurrentProject.ShapeList.FirstOrDefault(shape => shape.Name == "Footer-" + viewName)
+        var viewFooterText = _projectManager.CurrentProject.ShapeList.FirstOrDefault(shape => shape.Name == "Footer-" + viewName)
                         ?.Text ??
                     string.Empty;
-        pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, text2, FontSize_S,
+        pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, viewFooterText, FontSize_S,
             alignment: TextAlignment.LEFT));
         return pdfShapes;
     }
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp78(string viewName)
     {
-        var i = _projectManager.CurrentProject.FirstPage;
+        var firstPage = _projectManager.CurrentProject.FirstPage;
         var pdfShapes = new PdfShapesDTO();
 
         var firstLineX = 4.3f;
         var firstLineY = 1.8f;
-        var dec = _projectManager.CurrentProject.Declarant;
-        var land = dec.LandAndProject;
-        var fname2 = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
-            ? dec.Individual.FirstName + "\n" + dec.Individual.LastName
+        var declarant = _projectManager.CurrentProject.Declarant;
+        var land = declarant.LandAndProject;
+        var contactName = string.IsNullOrEmpty(_projectManager.CurrentProject.ProjectOwner.FirstName)
+            ? declarant.Individual.FirstName + "\n" + declarant.Individual.LastName
             : _projectManager.CurrentProject.ProjectOwner.FirstName + "\n" + _projectManager.CurrentProject.ProjectOwner.LastName;
-        var phone2 = dec.Individual.PhoneNumber ?? string.Empty;
-        var fullName2 = fname2 + "\n" + phone2;
-        var declarationText = $"{fullName2}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
+        var contactPhone = declarant.Individual.PhoneNumber ?? string.Empty;
+        var contact = contactName + "\n" + contactPhone;
+        var declarationText = $"{contact}\n\n{land.Number} {land.Street}\n{land.PostalCode} {land.Town}\nFrance";
 
         pdfShapes.TextShapes.Add(new PdfTextShape(firstLineX * Cm, PdfHeight - (firstLineY * Cm), declarationText,
             FontSize_S, bold: false));
@@ -523,16 +523,16 @@ public class PdfShapesManager : IPdfShapesManager
         var files = Directory.GetFiles(_projectManager.CurrentProject.FolderPath);
 
 
-        float width_log = 5.84f;
-        float height_log = 4.27f;
-        if (!string.IsNullOrEmpty(i.LogoPath))
+        float logoWidth = 5.84f;
+        float logoHeight = 4.27f;
+        if (!string.IsNullOrEmpty(firstPage.LogoPath))
         {
             var logoPathTmp = Path.Combine(Path.GetTempPath(), "scaled_logo_" + Guid.NewGuid() +
-                                                               Path.GetExtension(i.LogoPath));
-            ImageHelper.CopyImageToFitPdfExport(i.LogoPath, logoPathTmp, width_log * Cm,
-                height_log * Cm);
+                                                               Path.GetExtension(firstPage.LogoPath));
+            ImageHelper.CopyImageToFitPdfExport(firstPage.LogoPath, logoPathTmp, logoWidth * Cm,
+                logoHeight * Cm);
             pdfShapes.ImageShapes.Add(new PdfImageShape(13.88f * Cm, PdfHeight - 152.523f,
-                width_log * Cm, height_log * Cm, logoPathTmp));
+                logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
         var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName}.png");
@@ -542,7 +542,7 @@ public class PdfShapesManager : IPdfShapesManager
             _projectManager.CurrentProject.LorveRelImageList.Where(i => i.CurrentView == viewName && i.IsRentaRaImage);
         if (rentaRaImage.Any())
         {
-            var path0 = Path.Combine(_projectManager.CurrentProject.FolderPath,
+            var backgroundImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath,
                 $"{_projectManager.CurrentProject.Name}_WmsFR_{_projectManager.CurrentProject.ViewGeoScales[viewName]}.jpg");
             var snapshotImagePath =
                 Path.Combine(Path.GetTempPath(),
@@ -554,7 +554,7 @@ public class PdfShapesManager : IPdfShapesManager
                     var canvasRenderer = new CanvasToImageRenderer();
                     canvasRenderer.SetProjectManager(_projectManager);
                     canvasRenderer.SetCanvasSize(548, 594);
-                    canvasRenderer.SetBackgroundImage(path0);
+                    canvasRenderer.SetBackgroundImage(backgroundImagePath);
 
                     canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
                             s.ViewVisibility.Contains(rentaRaImage.First().ImageName)
