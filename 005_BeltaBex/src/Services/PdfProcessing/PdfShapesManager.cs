@@ -206,8 +206,7 @@ public class PdfShapesManager : IPdfShapesManager
             canvasWidth * Cm, canvasHeight * Cm, image));
         var shape = _projectManager.CurrentProject.ShapeList
             .FirstOrDefault(shape => shape.Name == "Footer-" + rentaRaImage.FirstOrDefault().ImageName);
-        var s = shape != null ? shape.Text : string.Empty;
-        var footerText = s ?? string.Empty;
+        var footerText = shape?.Text ?? string.Empty;
         pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
             alignment: TextAlignment.LEFT));
 
@@ -351,11 +350,6 @@ public class PdfShapesManager : IPdfShapesManager
             // "BoundingBox" and "PixelRatio" entries feed the tile download.
             var pixelBox = model.ComputeBBox(false, _projectManager.CurrentProject.ViewGeoScales[viewName],
                 _projectManager.CurrentProject.CurrentGeoPosition.ToArray());
-            var bbox = pixelBox["BoundingBox"];
-            var xMin = bbox[0];
-            var yMin = bbox[1];
-            var pixelRatioDx = pixelBox["PixelRatio"][0];
-            var pixelRatioDy = pixelBox["PixelRatio"][1];
             // The department code and municipality code are joined into one commune key, for
             // example "75" + "056" gives "75056".
             var geoImage = await service.LoadGeoImagesAsync(false, pixelBox, 0, _projectManager.CurrentProject.SelectedParcel.Parcel.properties.departmentcode +
@@ -460,7 +454,7 @@ public class PdfShapesManager : IPdfShapesManager
             var image = Path.Combine(_projectManager.CurrentProject.FolderPath, snapshotImagePath);
 
             var resizedImagePath =
-                Path.Combine(Path.GetTempPath(), $"apres_{Guid.NewGuid().ToString()}{".png"}");
+                Path.Combine(Path.GetTempPath(), $"apres_{Guid.NewGuid()}.png");
             // The image is refitted to 18.48 cm by 360 pt (about 12.7 cm) to match the shape added
             // below.
             ImageHelper.CopyImageToFitPdfExport(image, resizedImagePath, canvasWidth * Cm, 360);
