@@ -119,8 +119,7 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
     public string CreateCerfaDocument(bool isTemporaryPdf = false)
     {
         var outputFileName = $"{_projectManager.CurrentProject?.Name}_CERFA.pdf";
-        var applicationBasePath = AppDomain.CurrentDomain.BaseDirectory;
-        const string templatePdfName = $"cerfa_13703-13.pdf";
+        const string templatePdfName = "cerfa_13703-13.pdf";
         var templatePdfPath = Path.Combine(Path.GetTempPath(), templatePdfName);
 
         // Path.Combine of the temp path and a constant name is never blank, so this branch does
@@ -242,8 +241,8 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
             .Where(image => image.CurrentView == dpNumber && image.IsRentaRaImage).ToList().Any()
             || !_projectManager.CurrentProject.LorveRelImageList.Any(image => image.CurrentView == dpNumber))
         {
-            var outputFileName1 = $"{_projectManager.CurrentProject?.Name}_{dpNumber ?? ""}_1.pdf";
-            outputPdfWithSatelliteImage = Path.Combine(Path.GetTempPath(), outputFileName1);
+            var satelliteFileName = $"{_projectManager.CurrentProject?.Name}_{dpNumber ?? ""}_1.pdf";
+            outputPdfWithSatelliteImage = Path.Combine(Path.GetTempPath(), satelliteFileName);
 
             var templatePdfPath = Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf");
             var localPdfWriter = new PdfWriter(outputPdfWithSatelliteImage);
@@ -340,8 +339,8 @@ public class PdfDocumentsCreator : IPdfDocumentsCreator
             .Where(image => image.CurrentView == dpNumber && image.IsRentaRaImage).ToList().Any()
             || !_projectManager.CurrentProject.LorveRelImageList.Any(image => image.CurrentView == dpNumber))
         {
-            var outputFileName1 = $"{_projectManager.CurrentProject?.Name}_{dpNumber ?? ""}_1.pdf";
-            outputPdfWithSatelliteImage = Path.Combine(Path.GetTempPath(), outputFileName1);
+            var satelliteFileName = $"{_projectManager.CurrentProject?.Name}_{dpNumber ?? ""}_1.pdf";
+            outputPdfWithSatelliteImage = Path.Combine(Path.GetTempPath(), satelliteFileName);
             
             var templatePdfPath = Path.Combine(Path.GetTempPath(), "Canvas_DP_Template.pdf");
             var localPdfWriter = new PdfWriter(outputPdfWithSatelliteImage);
