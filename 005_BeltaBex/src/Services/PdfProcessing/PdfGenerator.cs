@@ -32,7 +32,7 @@ public class PdfGenerator : IPdfGenerator
         // The whole run happens on a thread pool thread. Progress<T> callbacks post to the
         // synchronization context captured when they are created, and inside Task.Run there is
         // usually none, so they run on the pool.
-        bool generatePdfResult = await Task.Run(async () =>
+        return await Task.Run(async () =>
         {
             var pdfs = new List<string>();
 
@@ -156,26 +156,26 @@ public class PdfGenerator : IPdfGenerator
 
             if (pdfGenerationSettings.ShouldPrintDp3)
             {
-                bool dp3DpLongStatus = false;
-                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3", out dp3DpLongStatus);
-                if (dp3DpLongStatus)
+                bool dp3LongStatus = false;
+                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3", out dp3LongStatus);
+                if (dp3LongStatus)
                 {
                     MyLogger.LogInformation("Printing DP3-LONG");
-                    string pdfDp3DpLong = await _pdfDocumentsCreator.CreateDpCanvasDocument(
+                    string pdfDp3Long = await _pdfDocumentsCreator.CreateDpCanvasDocument(
                         "DP3-LONG", pdfGenerationSettings.ShouldPrintSingleDocument);
-                    pdfs.Add(pdfDp3DpLong);
+                    pdfs.Add(pdfDp3Long);
                     localProgressReporter.Report(new Tuple<string, double>("DP3", 0.5));
                     doneFileCount++;
                 }
 
-                bool dp3DpTransStatus = false;
-                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3-TRANS", out dp3DpTransStatus);
-                if (dp3DpTransStatus)
+                bool dp3TransStatus = false;
+                _projectManager.CurrentProject?.CompletedViewStatuses.TryGetValue("DP3-TRANS", out dp3TransStatus);
+                if (dp3TransStatus)
                 {
                     MyLogger.LogInformation("Printing DP3-TRANS");
-                    string pdfDp3DpTrans = await _pdfDocumentsCreator.CreateDpCanvasDocument(
+                    string pdfDp3Trans = await _pdfDocumentsCreator.CreateDpCanvasDocument(
                         "DP3-TRANS", pdfGenerationSettings.ShouldPrintSingleDocument);
-                    pdfs.Add(pdfDp3DpTrans);
+                    pdfs.Add(pdfDp3Trans);
                     localProgressReporter.Report(new Tuple<string, double>("DP3", 0.5));
                     doneFileCount++;
                 }
@@ -225,8 +225,6 @@ public class PdfGenerator : IPdfGenerator
                        .Where(pdf => !string.IsNullOrWhiteSpace(pdf))
                        .ToList());
         });
-
-        return generatePdfResult;
     }
 
     /// <summary>
