@@ -62,11 +62,10 @@ namespace BeltaBex.Services.PdfProcessing
 
         public iText.Layout.Element.Paragraph CreateDescription(string text)
         {
-            var result = new iText.Layout.Element.Paragraph(text)
+            return new iText.Layout.Element.Paragraph(text)
                     .SetFont(PdfFontFactory.CreateFont(FontBoldData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                     .SetFontColor(DefaultFontColor)
                     .SetFontSize(10);
-            return result;
         }
 
         public iText.Layout.Element.Paragraph CreateFieldLabel(string text, float width = 0)
@@ -83,22 +82,20 @@ namespace BeltaBex.Services.PdfProcessing
 
         public iText.Layout.Element.Paragraph CreateTitle(string text)
         {
-            var result = new iText.Layout.Element.Paragraph(text)
+            return new iText.Layout.Element.Paragraph(text)
                 .SetBackgroundColor(new iText.Kernel.Colors.DeviceRgb(61, 86, 163))
                 .SetFont(PdfFontFactory.CreateFont(FontBoldData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                 .SetFontColor(iText.Kernel.Colors.ColorConstants.WHITE)
                 .SetFontSize(14)
                 .SetTextAlignment(iText.Layout.Properties.TextAlignment.CENTER);
-            return result;
         }
 
         public iText.Layout.Element.Text CreateText(string text, bool isBold = false, iText.Kernel.Colors.DeviceRgb? color = null, int fontSize = 10)
         {
-            var result = new iText.Layout.Element.Text(text)
+            return new iText.Layout.Element.Text(text)
                 .SetFont(PdfFontFactory.CreateFont(isBold ? FontBoldData : FontRegularData, PdfFontFactory.EmbeddingStrategy.PREFER_EMBEDDED))
                 .SetFontColor(color ?? DefaultFontColor)
                 .SetFontSize(fontSize);
-            return result;
         }
 
         public iText.Layout.Element.Table CreateFormField(string fieldId, float height = 60, float width = 150)
