@@ -153,13 +153,13 @@ public class ProjectManagerJson : IProjectManager
     {
         // Name match is ordinal and case-sensitive, while folder names on some file systems are
         // not, so "Demo" and "demo" can map to the same folder.
-        var selectProject = _availableProjects.FirstOrDefault(model => model.Name == projectName);
+        var existingProject = _availableProjects.FirstOrDefault(model => model.Name == projectName);
 
-        switch (selectProject)
+        switch (existingProject)
         {
             // Si choix d'un existant
             case not null:
-                SelectProject(selectProject);
+                SelectProject(existingProject);
                 return;
             // Sinon, création d'un nouveau projet
             default:
@@ -253,11 +253,11 @@ public class ProjectManagerJson : IProjectManager
     {
         try
         {
-            var open = Path.Combine(_userSettings.UserProjectHomeFolder, projectName);
+            var folderPath = Path.Combine(_userSettings.UserProjectHomeFolder, projectName);
             
             // Path.Combine with an empty home folder or a rooted name can resolve outside the home
             // folder, and Directory.Exists never throws, so the catch mainly guards Combine.
-            if (!Directory.Exists(open)) return false;
+            if (!Directory.Exists(folderPath)) return false;
             
             MyLogger.LogWarning("Project Folder {FolderPath} existing", projectName);
             return true;
