@@ -109,9 +109,7 @@ public class JsonOperations
     {
         try
         {
-            var jsonObject = JObject.Parse(inputString);
-
-            return jsonObject;
+            return JObject.Parse(inputString);
         }
         catch (JsonException jsonEx)
         {

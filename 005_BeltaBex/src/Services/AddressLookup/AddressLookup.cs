@@ -352,9 +352,7 @@ public class AddressLookup(IAppConfiguration appConfiguration, HttpClient httpCl
         {
             { apiCommand, apiQuery }
         };
-        var urlApiRequest = PrepareGeoApiUrl(apiRequest, userQuery);
-
-        return urlApiRequest;
+        return PrepareGeoApiUrl(apiRequest, userQuery);
     }
 
     /// <summary>
