@@ -23,7 +23,6 @@ namespace BeltaBex.Services.PoolData;
 /// <param name="downloader">The downloader to use for pools data acquisition.</param>
 public class PoolDataService(IDownloader downloader) : IPoolDataService
 {
-    private IDownloader downloader = downloader;
     private static readonly ILogger<PoolDataService> MyLogger = Ioc.Default.GetRequiredService<ILogger<PoolDataService>>();
     private const string RelativeUrl = "pooldata.xlsx";
 
