@@ -1,9 +1,16 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using BeltaBex.Models.PdfProcessing;
 using BeltaBex.Models.ProjectManager;
 using BeltaBex.Services.PdfProcessing;
 using BeltaBex.Services.ProjectManager;
 using CommunityToolkit.Mvvm.DependencyInjection;
+using CylaRix.Controls;
+using CylaRix.Ui.Views.Pages.Dp.Menu.SubMenu;
+using ImageMagick;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.AcroForms.Fields;
 using UglyToad.PdfPig.Content;
@@ -163,8 +170,26 @@ public class PdfTests
     {
         var project = OpenProject();
         WriteBlankDpTemplate();
-        // What the DP7 canvas writes on "Terminé"; DP6 and DP8 have nothing.
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "dp3_view.png"), Path.Combine(project.FolderPath, "DP7.png"));
+        // DP7 gets a text through "Ajouter le texte"; DP8 is only opened and DP6 left unopened.
+        foreach (var view in new Control[] { new Dp7View(), new Dp8View() })
+        {
+            var window = new Window { Width = 1400, Height = 900, Content = view };
+            window.Show();
+            Dispatcher.UIThread.RunJobs();
+            var canvasView = window.GetLogicalDescendants().OfType<CanvasEldaNixView>().Single();
+            if (view is Dp7View)
+            {
+                canvasView.FindControl<TextBox>("txtNewTextBlock")!.Text = "Maison voisine";
+                canvasView.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "Ajouter le texte"))
+                    .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                Dispatcher.UIThread.RunJobs();
+            }
+            window.Close();
+        }
+        // Each view's map at its scale, as the map service saves it: a blue square.
+        foreach (var scale in project.ViewGeoScales.Values)
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "dp3_view.png"),
+                Path.Combine(project.FolderPath, $"{project.Name}_WmsFR_{scale}.jpg"), true);
 
         await Ioc.Default.GetRequiredService<IPdfGenerator>().GeneratePdf(new PdfGenerationSettings
         {
@@ -177,7 +202,20 @@ public class PdfTests
         Assert.Equal(3, pdf.NumberOfPages);
         Assert.Contains("PAYSAGERE", pdf.GetPage(1).Text);
         Assert.Contains("PROCHE", pdf.GetPage(2).Text);
-        Assert.Single(pdf.GetPage(2).GetImages());
         Assert.Contains("LOINTAIN", pdf.GetPage(3).Text);
+        // Both pictures show the map; only DP7's shows black text on it.
+        var (dp7Map, dp7Text) = MapAndTextPixels(pdf.GetPage(2));
+        var (dp8Map, dp8Text) = MapAndTextPixels(pdf.GetPage(3));
+        Assert.True(dp7Map > 1000 && dp8Map > 1000, $"map pixels: DP7 {dp7Map}, DP8 {dp8Map}");
+        Assert.True(dp7Text > 20 && dp8Text == 0, $"text pixels: DP7 {dp7Text}, DP8 {dp8Text}");
+    }
+
+    private static (int Map, int Text) MapAndTextPixels(Page page)
+    {
+        Assert.True(Assert.Single(page.GetImages()).TryGetPng(out var png));
+        using var image = new MagickImage(png);
+        using var pixels = image.GetPixels();
+        var colors = pixels.Select(p => p.ToColor()!).ToList();
+        return (colors.Count(c => c.B > 140 && c.R < 80), colors.Count(c => c.R < 40 && c.G < 40 && c.B < 40));
     }
 }

@@ -529,7 +529,7 @@ public class PdfShapesManager : IPdfShapesManager
                 logoWidth * Cm, logoHeight * Cm, logoPathTmp));
         }
 
-        var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"{viewName}.png");
+        var pdfImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath, $"_pdf{viewName}.png");
         float canvasWidth = 18.48f;
         var canvasHeight = 19.96f;
         var rentaRaImage =
@@ -567,11 +567,27 @@ public class PdfShapesManager : IPdfShapesManager
             pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
                 alignment: TextAlignment.LEFT));
         }
-        else
+        else if (_projectManager.CurrentProject.ViewGeoScales.TryGetValue(viewName, out var geoScale))
         {
-            // Without a rentara image the page shows the view's canvas as "Terminé" saved it.
+            // Without a rentara image the page shows what the view's canvas shows: its map at the
+            // view's scale and its shapes. A view never opened has no scale and gets no picture.
+            var snapshotImagePath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.png");
+            await Dispatcher.UIThread.InvokeAsync(async () =>
+            {
+                var canvasRenderer = new CanvasToImageRenderer();
+                canvasRenderer.SetProjectManager(_projectManager);
+                canvasRenderer.SetCanvasSize(2192, 2376);
+                canvasRenderer.SetBackgroundImage(Path.Combine(_projectManager.CurrentProject.FolderPath,
+                    $"{_projectManager.CurrentProject.Name}_WmsFR_{geoScale}.jpg"));
+                canvasRenderer.SetGeoScale(geoScale);
+                canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
+                        s.ViewVisibility.Contains(viewName)
+                        && !s.Name.ToLower().Contains("footer"))
+                    .ToList());
+                await canvasRenderer.TakeSnapShot(snapshotImagePath);
+            });
             pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, 92f, canvasWidth * Cm, canvasHeight * Cm,
-                pdfImagePath));
+                snapshotImagePath));
         }
 
         var text = _projectManager.CurrentProject.ShapeList.FirstOrDefault(shape => shape.Name == "Footer-" + viewName)
