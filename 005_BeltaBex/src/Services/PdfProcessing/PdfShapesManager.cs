@@ -258,10 +258,26 @@ public class PdfShapesManager : IPdfShapesManager
 
         float canvasWidth = 18.48f;
         float canvasHeight = 19.96f;
-        // The map background is the view's canvas map "<project>_WmsFR_<scale>.jpg" in the project
-        // folder, saved when the view showed it at that scale.
+        var image = await RenderViewMapSnapshot(viewName, zoom);
+        pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, 92f, canvasWidth * Cm,
+            canvasHeight * Cm, image));
+        var footerText = _projectManager.CurrentProject.ShapeList
+            .FirstOrDefault(shape => shape.Name == "Footer-" + viewName)?.Text ?? string.Empty;
+        pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
+            alignment: TextAlignment.LEFT));
+
+        return pdfShapes;
+    }
+
+    /// <summary>
+    /// Renders the view's canvas map "&lt;project&gt;_WmsFR_&lt;scale&gt;.jpg" in the project folder, saved
+    /// when the view showed it at that scale, with the view's shapes (footer aside), and returns the
+    /// image's path in the temp folder.
+    /// </summary>
+    private async Task<string> RenderViewMapSnapshot(string viewName, int geoScale)
+    {
         var backgroundImagePath = Path.Combine(_projectManager.CurrentProject.FolderPath,
-            $"{_projectManager.CurrentProject.Name}_WmsFR_{_projectManager.CurrentProject.ViewGeoScales[viewName]}.jpg");
+            $"{_projectManager.CurrentProject.Name}_WmsFR_{geoScale}.jpg");
         var snapshotImagePath =
             Path.Combine(Path.GetTempPath(),
                 $"{Guid.NewGuid()}.png");
@@ -271,22 +287,14 @@ public class PdfShapesManager : IPdfShapesManager
             canvasRenderer.SetProjectManager(_projectManager);
             canvasRenderer.SetCanvasSize(2192, 2376);
             canvasRenderer.SetBackgroundImage(backgroundImagePath);
-            canvasRenderer.SetGeoScale(_projectManager.CurrentProject.ViewGeoScales[viewName]);
+            canvasRenderer.SetGeoScale(geoScale);
             canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
                     s.ViewVisibility.Contains(viewName)
                     && !s.Name.ToLower().Contains("footer"))
                 .ToList());
             await canvasRenderer.TakeSnapShot(snapshotImagePath);
         });
-        var image = Path.Combine(_projectManager.CurrentProject.FolderPath, snapshotImagePath);
-        pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, 92f, canvasWidth * Cm,
-            canvasHeight * Cm, image));
-        var footerText = _projectManager.CurrentProject.ShapeList
-            .FirstOrDefault(shape => shape.Name == "Footer-" + viewName)?.Text ?? string.Empty;
-        pdfShapes.TextShapes.Add(new PdfTextShape(1.5f * Cm, PdfHeight - 773.955f, footerText, FontSize_S,
-            alignment: TextAlignment.LEFT));
-
-        return pdfShapes;
+        return snapshotImagePath;
     }
 
     public async Task<PdfShapesDTO> GetPdfShapesForDp2(string viewName)
@@ -569,25 +577,10 @@ public class PdfShapesManager : IPdfShapesManager
         }
         else if (_projectManager.CurrentProject.ViewGeoScales.TryGetValue(viewName, out var geoScale))
         {
-            // Without a rentara image the page shows what the view's canvas shows: its map at the
-            // view's scale and its shapes. A view never opened has no scale and gets no picture.
-            var snapshotImagePath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.png");
-            await Dispatcher.UIThread.InvokeAsync(async () =>
-            {
-                var canvasRenderer = new CanvasToImageRenderer();
-                canvasRenderer.SetProjectManager(_projectManager);
-                canvasRenderer.SetCanvasSize(2192, 2376);
-                canvasRenderer.SetBackgroundImage(Path.Combine(_projectManager.CurrentProject.FolderPath,
-                    $"{_projectManager.CurrentProject.Name}_WmsFR_{geoScale}.jpg"));
-                canvasRenderer.SetGeoScale(geoScale);
-                canvasRenderer.SetShapelist(_projectManager.CurrentProject.ShapeList.Where(s =>
-                        s.ViewVisibility.Contains(viewName)
-                        && !s.Name.ToLower().Contains("footer"))
-                    .ToList());
-                await canvasRenderer.TakeSnapShot(snapshotImagePath);
-            });
+            // Without a rentara image the page shows what the view's canvas shows, as DP1 does. A
+            // view never opened has no scale and gets no picture.
             pdfShapes.ImageShapes.Add(new PdfImageShape(1.23f * Cm, 92f, canvasWidth * Cm, canvasHeight * Cm,
-                snapshotImagePath));
+                await RenderViewMapSnapshot(viewName, geoScale)));
         }
 
         var text = _projectManager.CurrentProject.ShapeList.FirstOrDefault(shape => shape.Name == "Footer-" + viewName)
